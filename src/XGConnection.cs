@@ -9,6 +9,18 @@ namespace DalviZo
     public delegate void ReturntoPool(XGConnection Conn);
 
     /// <summary>
+    /// The start of the native connection object: the address and the database it reached.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct Csh_ConnAttrs
+    {
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
+        public char[] ip_str;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
+        public char[] db_name;
+    }
+
+    /// <summary>
     /// 连接XuGu数据库
     /// </summary>
     public sealed class XGConnection:DbConnection

@@ -110,9 +110,8 @@ namespace DalviZo
         /// <param name="mins">最小连接数量</param>
         public void SetConnAttribute_MinPoolconns(int mins)
         {
-            // The upper limit is 998 here and 999 for the maximum. Neither setter checks the
-            // minimum against the maximum.
-            if (mins < 1 || mins > 998)
+            // Neither setter checks the minimum against the maximum.
+            if (mins < 1 || mins > 999)
             {
                 throw new Exception("[E34311]:System.PoolnumOutOfRangeException:连接池最小连接数非法。");
             }

@@ -88,12 +88,11 @@ namespace DalviZo
                 {
                     continue;
                 }
-                // Both key and value are lower-cased before storing, so case-sensitive values such
-                // as passwords lose their case. Only pair[1] is kept, so in "pwd=a=b" everything
-                // after the second '=' is dropped. Segments without '=', and empty segments from a
-                // trailing ';', are skipped.
+                // The key is lower-cased before storing; the value keeps its case. Only pair[1] is
+                // kept, so in "pwd=a=b" everything after the second '=' is dropped. Segments
+                // without '=', and empty segments from a trailing ';', are skipped.
                 string key = pair[0].ToLowerInvariant().Trim();
-                string value = pair[1].ToLowerInvariant().Trim();
+                string value = pair[1].Trim();
                 Add(key, value);
             }
         }

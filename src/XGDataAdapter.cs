@@ -901,6 +901,9 @@ namespace DalviZo
         }
     }
 
+    public delegate void XGRowUpdatingEventHandler(object sender, XGRowUpdatingEventArgs e);
+    public delegate void XGRowUpdatedEventHandler(object sender, XGRowUpdatedEventArgs e);
+
     public sealed class XGRowUpdatingEventArgs : RowUpdatingEventArgs
     {
         private XGCommand m_cmd;

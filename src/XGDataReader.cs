@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 
 namespace DalviZo
 {
+    public delegate void Close_Reader_Sign();	// 关闭事件代理
     /// <summary>
     /// XGDataReader,XGCommand的DataReader形式的取数返回。移动游标使用，语法和System.Data类似
     /// 请使用close函数关闭XGDataReader,或使用XGDataReader.Dispose()后XGDataReader变
@@ -258,7 +259,6 @@ namespace DalviZo
             m_depth = 1;
         }
 
-        public delegate void Close_Reader_Sign();	// 关闭事件代理
         /// <summary>
         /// 定义关闭事件
         /// </summary>

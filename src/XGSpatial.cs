@@ -406,4 +406,107 @@ namespace DalviZo
             return tmp.ToString();
         }
     }
+
+    /// <summary>
+    /// Line A*x + B*y + C = 0, written "{A,B,C}".
+    /// </summary>
+    public struct XGLine
+    {
+        public double A { get; set; }
+
+        public double B { get; set; }
+
+        public double C { get; set; }
+
+        public XGLine(double a, double b, double c)
+            : this()
+        {
+            this.A = a;
+            this.B = b;
+            this.C = c;
+        }
+
+        public override string ToString()
+        {
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{{{0},{1},{2}}}", this.A, this.B, this.C);
+        }
+    }
+
+    /// <summary>
+    /// Box between two opposite corners, written "(x1,y1),(x2,y2)".
+    /// </summary>
+    public struct XGBox
+    {
+        public XGPoint UpperRight { get; set; }
+
+        public XGPoint LowerLeft { get; set; }
+
+        public XGBox(XGPoint upperRight, XGPoint lowerLeft)
+            : this()
+        {
+            this.UpperRight = upperRight;
+            this.LowerLeft = lowerLeft;
+        }
+
+        public override string ToString()
+        {
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", this.UpperRight, this.LowerLeft);
+        }
+    }
+
+    /// <summary>
+    /// Closed figure through its points, written "((x1,y1),...)".
+    /// </summary>
+    public struct XGPolygon
+    {
+        private readonly List<XGPoint> _points;
+
+        public XGPolygon(IEnumerable<XGPoint> points)
+            : this()
+        {
+            this._points = new List<XGPoint>(points);
+        }
+
+        public IList<XGPoint> Points
+        {
+            get { return this._points; }
+        }
+
+        public override string ToString()
+        {
+            StringBuilder tmp = new StringBuilder("(");
+            for (int i = 0; i < this._points.Count; i++)
+            {
+                if (i > 0)
+                {
+                    tmp.Append(",");
+                }
+                tmp.Append(this._points[i].ToString());
+            }
+            tmp.Append(")");
+            return tmp.ToString();
+        }
+    }
+
+    /// <summary>
+    /// Circle of a center and a radius, written "&lt;(x,y),r&gt;".
+    /// </summary>
+    public struct XGCircle
+    {
+        public XGPoint Center { get; set; }
+
+        public double Radius { get; set; }
+
+        public XGCircle(XGPoint center, double radius)
+            : this()
+        {
+            this.Center = center;
+            this.Radius = radius;
+        }
+
+        public override string ToString()
+        {
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "<{0},{1}>", this.Center, this.Radius);
+        }
+    }
 }

@@ -641,7 +641,7 @@ namespace DalviZo
             i++;
             if (get_Result_column_Type(ref Result_st, i, ref sql_type) == -15)
             {
-                throw new Exception("[E34401]:System.IndexOutOfRangeException:指定的列序号" + i.ToString() + "无效");
+                throw new Exception("[E34401]:System.IndexOutOfRangeException:指定的列序号" + (i-1).ToString() + "无效");
             }
 
             switch (sql_type)
@@ -780,9 +780,9 @@ namespace DalviZo
             decimal TmpDecimal;
             int nlen = 0;
             int sql_type = 0;
-            // NUMERIC is fetched as text, at most 20 bytes, and parsed. A status of -12 means the
+            // NUMERIC is fetched as text, at most 40 bytes, and parsed. A status of -12 means the
             // value exceeds the range of decimal, and GetString must be used instead.
-            sql_type = get_coldataValue(ref Result_st, i + 1, XGDbType.Numeric, ref TmpValue[0], 20, ref nlen);
+            sql_type = get_coldataValue(ref Result_st, i + 1, XGDbType.Numeric, ref TmpValue[0], XG_C_LOB, ref nlen);
             if (sql_type == -15)
             {
                 throw new Exception("[E34401]:System.IndexOutOfRangeException:指定的列序号" + i.ToString() + "无效");
@@ -2113,13 +2113,14 @@ namespace DalviZo
             int count = values.Length;
             int UpperBound;
             UpperBound = m_fieldnum;
+            UpperBound = Math.Min(count, m_fieldnum);
             for (i = 0; i < UpperBound; i++)
             {
-                // values must have at least m_fieldnum slots. The loop is bounded by the column
-                // count, not by values.Length.
+                // The loop is bounded by the column count and by values.Length, as in
+                // XGDataRecord.GetValues.
                 values[i] = this.GetValue(i);
             }
-            return m_fieldnum;
+            return UpperBound;
         }
         /// <summary>
         /// 判断Reader当前行相关的序列中的列值是否为NULL

@@ -182,10 +182,10 @@ namespace DalviZo
             byte[] temp_buf = System.Text.Encoding.Default.GetBytes(temp);
             int temp_len = temp_buf.Length;
             PutLobData(ref p_Bindata, ref temp_buf[0], temp_len);
+            lob_len += temp_len;
             // Ends the chunk sequence after every char append, so this overload suits only a
             // single final append.
             EndChunkWrite();
-            lob_len += temp_len;
         }
 
         public Object Clone()
@@ -264,7 +264,7 @@ namespace DalviZo
             int re = Read(buffer, 0, c_len);
             obj.Position = (int)dst_offset;
             obj.write(buffer, 0, re);
-            // Always returns 0 whatever was copied.
+            re_len = re;
             return re_len;
         }
 

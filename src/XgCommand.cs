@@ -2545,15 +2545,17 @@ namespace DalviZo
                             XGDbType tmp_bind_type = bind_type;
                             if (pd_type == ParameterDirection.Input)
                             {
-                                // For inputs, a byte is also widened to 2 bytes. Unlike the named
-                                // bind, the char input here keeps bind type TinyInt rather than
-                                // switching to CharN1.
+                                // For inputs, a byte is also widened to 2 bytes. A char input
+                                // switches to CharN1, as in the named bind.
                                 if (tmpx_typ.FullName == "System.SByte")
                                     v_cols[i] = BitConverter.GetBytes((short)(sbyte)((XGParameters)xgparams_list[i]).Value);
                                 else if (tmpx_typ.FullName == "System.Byte")
                                     v_cols[i] = BitConverter.GetBytes((short)(byte)tmpx1);
                                 else
+                                {
                                     v_cols[i] = BitConverter.GetBytes((char)((XGParameters)xgparams_list[i]).Value);
+                                    tmp_bind_type = XGDbType.CharN1;
+                                }
                                 param_sz[i] = v_cols[i].Length;
                                 param_sz[i] = 1;
                             }
@@ -3363,9 +3365,7 @@ namespace DalviZo
                             {
                                 var _tmp_m = (int)((XGParameters)xgparams_list[i]).Value;
                                 byte[] tmp_val2 = BitConverter.GetBytes((int)((XGParameters)xgparams_list[i]).Value);
-                                // Unlike the positional bind, the length here is 8 while only 4
-                                // bytes were written.
-                                param_sz[i] = (int)8;
+                                param_sz[i] = (int)4;
                                 v_cols[i] = new byte[8];
                                 tmp_val2.CopyTo(v_cols[i], 0);
                             }

@@ -161,6 +161,12 @@ static void conninfo_add(char *ci, size_t sz, const char *key, const char *val)
     snprintf(ci + n, sz - n, "' ");
 }
 
+static void quiet(void *arg, const char *message)
+{
+    (void)arg;
+    (void)message;
+}
+
 /* connects c->pg to c->host and c->db_name; -8 unreachable, -9 refused */
 static int pg_connect(Conn *c)
 {
@@ -183,6 +189,7 @@ static int pg_connect(Conn *c)
         return -9;
     }
     PQsetClientEncoding(pg, "UTF8");
+    PQsetNoticeProcessor(pg, quiet, NULL);
     if (c->pg) PQfinish(c->pg);
     c->pg = pg;
     snprintf(c->ip_str, sizeof c->ip_str, "%s", c->host);
@@ -502,7 +509,8 @@ static int param_value(int type, int elsz, const char *v, int len, char **out, i
         *oid = 21;
         break;
     case T_INT:
-        snprintf(buf, sizeof buf, "%d", *(const int32_t *)v);
+        if (len == 8) snprintf(buf, sizeof buf, "%lld", (long long)*(const int64_t *)v);
+        else snprintf(buf, sizeof buf, "%d", *(const int32_t *)v);
         *oid = 23;
         break;
     case T_BIGINT:
@@ -1354,6 +1362,18 @@ EXPORT int XGC_GetData(void **p_res, int col, int ctype, char *buf, int max, int
 
 /* ---------------------------------------------------------------- binding */
 
+/* bytes a value of a fixed-size type takes, whatever length the caller passes with it */
+static int fixed_size(int type)
+{
+    switch (type) {
+    case T_BOOL: return 1;
+    case T_TINYINT: case T_CHARN1: case T_SMALLINT: return 2;
+    case T_INT: case T_REAL: return 4;
+    case T_BIGINT: case T_DOUBLE: case T_BLOB: case T_CLOB: return 8;
+    default: return 0;
+    }
+}
+
 static int bind(Conn *c, int pos, const char *name, int dir, int type, char *value, int size, int *rlen)
 {
     if (!c) return -1;
@@ -1364,8 +1384,7 @@ static int bind(Conn *c, int pos, const char *name, int dir, int type, char *val
     b->vals = calloc(1, sizeof(char *));
     b->lens = calloc(1, sizeof(int));
     if (dir != DIR_OUTPUT && dir != DIR_RETURN && type != T_EMPTY) {
-        int n = type == T_BLOB || type == T_CLOB ? 8 : *rlen;
-        if (type == T_VARCHAR || type == T_CHAR) n = *rlen;
+        int n = fixed_size(type) > *rlen ? fixed_size(type) : *rlen;
         b->vals[0] = dupn(value, n);
         b->lens[0] = n;
     }

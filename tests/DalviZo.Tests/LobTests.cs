@@ -1,0 +1,90 @@
+using System;
+using System.Data;
+using Xunit;
+
+namespace DalviZo.Tests
+{
+    /// <summary>Job 15: LOBs.</summary>
+    public class LobTests
+    {
+        static XGClob Clob(string text)
+        {
+            var clob = new XGClob();
+            clob.BeginChunkWrite();
+            clob.write(text.ToCharArray(), 0, text.Length);
+            clob.EndChunkWrite();
+            return clob;
+        }
+
+        static string Text(XGClob clob, int offset, int count)
+        {
+            var chars = new char[count];
+            clob.Position = offset;
+            int n = clob.Read(chars, 0, count);
+            return new string(chars, 0, n);
+        }
+
+        [Fact]
+        public void Lobs_WrittenInChunksBoundAndReadBack()
+        {
+            var conn = Server.Open();
+            Server.Exec(conn, "drop table if exists t_lob");
+            Server.Exec(conn, "create table t_lob(id int, b blob, c clob)");
+            var blob = new XGBlob();
+            blob.BeginChunkWrite();
+            blob.write(new byte[] { 9, 1, 2, 3 }, 1, 3);
+            blob.write(new byte[] { 4, 5 }, 0, 2);
+            blob.EndChunkWrite();
+            var clob = new XGClob();
+            clob.BeginChunkWrite();
+            clob.write("hello ".ToCharArray(), 0, 6);
+            clob.write(System.Text.Encoding.UTF8.GetBytes("world"), 0, 5);
+            clob.EndChunkWrite();
+            var insert = new XGCommand("insert into t_lob values (1, ?, ?)", conn);
+            insert.Parameters.Add("b", XGDbType.LongVarBinary, blob, ParameterDirection.Input);
+            insert.Parameters.Add("c", XGDbType.LongVarChar, clob, ParameterDirection.Input);
+            Assert.Equal(1, insert.ExecuteNonQuery());
+
+            var r = new XGCommand("select b, c from t_lob", conn).ExecuteReader();
+            Assert.True(r.Read());
+            XGBlob b = r.GetXGBlob(0);
+            Assert.Equal(5, b.Length);
+            var buf = new byte[5];
+            Assert.Equal(5, b.Read(buf, 0, 5));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, buf);
+            b.Position = 3;
+            Assert.Equal(2, b.Read(buf, 0, 5));
+            Assert.Equal(new byte[] { 4, 5 }, buf[..2]);
+            b.Position = 6;
+            Assert.Contains("E34201", Assert.Throws<Exception>(() => b.Read(buf, 0, 1)).Message);
+            XGClob c = r.GetXGClob(1);
+            Assert.Equal(11, c.Length);
+            Assert.Equal("world", Text(c, 6, 10));
+            Assert.Equal("hello world", r.GetValue(1));
+            Assert.IsType<XGBlob>(r.GetValue(0));
+            r.Close();
+            conn.Close();
+        }
+
+        [Fact]
+        public void Clob_AppendCloneCopyToAndCompare()
+        {
+            XGClob a = Clob("abc");
+            a.Append("de".ToCharArray(), 0, 2);
+            Assert.Equal(5, a.Length);
+            var copy = (XGClob)a.Clone();
+            Assert.Equal(5, copy.Length);
+            Assert.Equal("abcde", Text(copy, 0, 5));
+            Assert.Equal(0, a.Compare(0, copy, 0, 5));
+
+            XGClob target = Clob("xxxxxx");
+            Assert.Equal(3, a.CopyTo(1, target, 2, 3));
+            Assert.Equal("xxbcdx", Text(target, 0, 6));
+            Assert.True(a.Compare(0, target, 0, 2) < 0);
+            Assert.Equal(0, a.Compare(1, target, 2, 3));
+
+            copy.Append(target);
+            Assert.Equal("abcdexxbcdx", Text(copy, 0, 11));
+        }
+    }
+}

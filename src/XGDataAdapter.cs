@@ -205,10 +205,11 @@ namespace DalviZo
             string pre_name2 = System.Text.Encoding.Default.GetString(pre_name);
             pre_name2 = pre_name2.TrimEnd('\0');
             string sql_ = this.m_SelectCommand.CommandText;
-            // The prepared statement is executed by name, and the command text keeps this form
-            // after Fill; the table name is parsed from the saved text instead.
+            // The prepared statement is executed by name; the table name is parsed from the saved
+            // text, which the command gets back after the read.
             this.m_SelectCommand.CommandText = "? " + pre_name2;
             XGDataReader reader = this.m_SelectCommand.ExecuteReader();
+            this.m_SelectCommand.CommandText = sql_;
             m_Select_TableName = GetFullTableName(sql_);
             int col_num = reader.FieldCount;
             //determin whether extra rowid column existed or not,if not,the record set will be not able to update.
@@ -342,6 +343,7 @@ namespace DalviZo
             string sql_ = this.m_SelectCommand.CommandText;
             this.m_SelectCommand.CommandText = "? " + pre_name2;
             XGDataReader reader = this.m_SelectCommand.ExecuteReader();
+            this.m_SelectCommand.CommandText = sql_;
             m_Select_TableName = GetFullTableName(sql_);
             int col_num = reader.FieldCount;
             string colname_c = reader.GetName((col_num - 1)).TrimEnd('\0');
@@ -499,8 +501,8 @@ namespace DalviZo
                     }
                 }
             }
-            // The plain form lists no columns, so values must match the table's full column order.
-            m_Insert_sql = "Insert into " + tablename + " values(" + stmt_2 + ")";
+            // The columns are named, so a query over some of a table's columns inserts into those.
+            m_Insert_sql = "Insert into " + tablename + " (" + stmt_3 + ") values(" + stmt_2 + ")";
 
             for (int i = 0; i < _Insert_list.Count; i++)
             {
@@ -653,7 +655,7 @@ namespace DalviZo
             }
             // Unlike Update(DataSet), this overload binds DBNull values directly instead of
             // rebuilding the column list.
-            m_Insert_sql = "INSERT INTO " + tablename + " VALUES(" + stmt_2 + ")";
+            m_Insert_sql = "INSERT INTO " + tablename + " (" + stmt_3 + ") VALUES(" + stmt_2 + ")";
 
             for (int i = 0; i < _Insert_list.Count; i++)
             {

@@ -590,23 +590,21 @@ namespace DalviZo
                     byte[] msg = new byte[err_len];
                     System.Array.Copy(err, msg, err_len);
                     m_error = System.Text.Encoding.Default.GetString(msg);
-                    // ArrayBindCount was already reset to 0 a few lines up. This cleanup therefore
-                    // does not run on the failure path.
-                    if (insert_sign == 1 && ArrayBindCount > 0)
+                    // The prepared statement of an array-bound UPDATE or DELETE is freed here too.
+                    if (insert_sign == 1)
                     {
                         string sqltext2 = "DEALLOCATE " + prepare_name;
-                        retcode = execute_no_query(ref connp, sqltext2);
+                        execute_no_query(ref connp, sqltext2);
                     }
                     throw new Exception("[E34501]:System.CommandExecuteException:sqlexecute err: " + m_error);
                 }
                 else
                 {
-                    // Success path: frees the prepared statement. retcode is overwritten with the
-                    // DEALLOCATE result, and that value is what gets returned.
+                    // Success path: frees the prepared statement and returns the rows affected.
                     if (insert_sign == 1)
                     {
                         string sqltext2 = "DEALLOCATE " + prepare_name;
-                        retcode = execute_no_query(ref connp, sqltext2);
+                        execute_no_query(ref connp, sqltext2);
                     }
                 }
                 return (retcode);
@@ -3845,12 +3843,12 @@ namespace DalviZo
                             {
                                 object[] bool_tmpx1 = (object[])((XGParameters)tmp_params).Value;
                                 v_cols_arry_b[i] = new byte[Arry_Sz * 4];
-                                // The bool buffer is allocated, and each length slot is set to 41,
-                                // but no values are written into it.
-                                byte[] temp_size = BitConverter.GetBytes(TYPE_BLOB_S);
+                                // One byte per row with length 1, as in the bool[] sibling.
+                                byte[] temp_size = BitConverter.GetBytes(1);
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
                                     Array.Copy(temp_size, 0, v_acl_len[i], k * 4, 4);
+                                    v_cols_arry_b[i][k] = BitConverter.GetBytes((bool)bool_tmpx1[k])[0];
                                 }
                                 retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 1, ref v_acl_len[i][0]);
                             }

@@ -64,6 +64,7 @@ typedef struct {
     PGconn *pg;
     char host[128], port[16], user[128], pwd[128];
     int autocommit, return_rowid, prep_seq;
+    int batch_row;       /* the row of array-bound values the next statement takes */
     char err[512];
     char last_id[32];
     Bind *binds;
@@ -774,8 +775,8 @@ static PGresult *try_exec(Conn *c, const char *sql, Params *p)
     return r;
 }
 
-/* the same query with a trailing ROWID column, or NULL when it reads more than one table */
-static PGresult *with_rowid(Conn *c, const char *q, Params *p)
+/* the query with a trailing ROWID column added, or NULL when it is no plain SELECT ... FROM */
+static char *rowid_query(const char *q)
 {
     const char *from = NULL;
     for (const char *f = q; !from && (f = strcasestr(f, "from")); f++)
@@ -783,12 +784,25 @@ static PGresult *with_rowid(Conn *c, const char *q, Params *p)
     if (!starts_word(skip_ws(q), "SELECT") || !from) return NULL;
     char *alt = malloc(strlen(q) + 32);
     sprintf(alt, "%.*s, ctid::text AS \"ROWID\" %s", (int)(from - q), q, from);
-    PGresult *r = try_exec(c, alt, p);
-    free(alt);
+    return alt;
+}
+
+/* every column but the trailing ROWID comes from one table */
+static int one_table(PGresult *r)
+{
     int nf = r ? PQnfields(r) : 0;
-    for (int i = 0; r && i < nf - 1; i++)
-        if (PQftable(r, i) == 0 || PQftable(r, i) != PQftable(r, 0)) nf = 0;
-    if (nf < 2) {
+    for (int i = 0; i < nf - 1; i++)
+        if (PQftable(r, i) == 0 || PQftable(r, i) != PQftable(r, 0)) return 0;
+    return nf >= 2;
+}
+
+/* the same query with a trailing ROWID column, or NULL when it reads more than one table */
+static PGresult *with_rowid(Conn *c, const char *q, Params *p)
+{
+    char *alt = rowid_query(q);
+    PGresult *r = alt ? try_exec(c, alt, p) : NULL;
+    free(alt);
+    if (r && !one_table(r)) {
         PQclear(r);
         r = NULL;
     }
@@ -810,6 +824,18 @@ static PGresult *with_insert_id(Conn *c, const char *q, Params *p)
 }
 
 enum { RUN_PLAIN, RUN_READER, RUN_NONQUERY };
+
+/* a statement name as SQL PREPARE stores it: folded to lower case unless quoted */
+static void prepared_name(const char *s, char *name, size_t sz)
+{
+    s = skip_ws(s);
+    if (*s == '"') {
+        snprintf(name, sz, "%.*s", (int)strcspn(s + 1, "\""), s + 1);
+        return;
+    }
+    snprintf(name, sz, "%.*s", (int)strcspn(s, "; \t\r\n"), s);
+    for (char *q = name; *q; q++) *q = (char)tolower((unsigned char)*q);
+}
 
 /*
  * Runs one text and collects a result for each statement in it. Statements the stand-in answers
@@ -835,7 +861,7 @@ static int run(Conn *c, const char *sql, PGresult ***out, int *nout, int mode)
     if (s[0] == '?') {
         /* "? name" runs the statement prepared under that name with the values bound by position */
         char name[128];
-        snprintf(name, sizeof name, "%.*s", (int)strcspn(skip_ws(s + 1), "; \t\r\n"), skip_ws(s + 1));
+        prepared_name(s + 1, name, sizeof name);
         PGresult *d = PQdescribePrepared(c->pg, name);
         int np = PQresultStatus(d) == PGRES_COMMAND_OK ? PQnparams(d) : 0;
         PQclear(d);
@@ -843,7 +869,7 @@ static int run(Conn *c, const char *sql, PGresult ***out, int *nout, int mode)
             order = realloc(order, (norder + 1) * sizeof(Bind *));
             order[norder++] = find_pos(c, i);
         }
-        build_params(order, norder, 0, &p);
+        build_params(order, norder, c->batch_row, &p);
         res = malloc(sizeof *res);
         res[n++] = PQexecPrepared(c->pg, name, p.n, p.vals, p.lens, p.fmts, 0);
         failed = result_failed(c, res[0]);
@@ -851,7 +877,8 @@ static int run(Conn *c, const char *sql, PGresult ***out, int *nout, int mode)
         free(order);
     } else {
         char *q = translate(c, s, starts_word(s, "PREPARE"), &order, &norder);
-        build_params(order, norder, 0, &p);
+        if (starts_word(s, "PREPARE")) norder = 0;   /* its $n belong to the statement it prepares */
+        build_params(order, norder, c->batch_row, &p);
         PGresult *alt = mode == RUN_READER && c->return_rowid ? with_rowid(c, q, &p)
                         : mode == RUN_NONQUERY                 ? with_insert_id(c, q, &p)
                                                                : NULL;
@@ -1405,4 +1432,114 @@ EXPORT int XGC_BindParamByName(void **p_conn, const char *name, int dir, int typ
     if (name && name[0] == ':') name++;
     *rt_code = 0;
     return bind(*p_conn, 0, name, dir, type, value, size, rlen);
+}
+
+EXPORT int XGC_BindParamArrayByPos(void **p_conn, int no, int num, int dir, int type, int rows, char *values, int elsz,
+                                   char *lens)
+{
+    Conn *c = *p_conn;
+    (void)num;
+    if (!c || rows <= 0) return -1;
+    Bind *b = new_bind(c, no, NULL);
+    b->dir = dir;
+    b->type = type;
+    b->elsz = elsz;
+    b->rows = rows;
+    b->vals = calloc(rows, sizeof(char *));
+    b->lens = calloc(rows, sizeof(int));
+    int prefixed = type == T_VARCHAR || type == T_CHAR || type == T_BINARY, fixed = fixed_size(type) || type == T_DATETIME;
+    size_t off = 0;
+    for (int r = 0; r < rows; r++) {
+        int32_t len;
+        memcpy(&len, lens + 4 * r, 4);
+        if (prefixed) {
+            /* a 4-byte length, then the bytes */
+            memcpy(&len, values + off, 4);
+            b->vals[r] = dupn(values + off + 4, len);
+            off += 4 + len;
+        } else if (fixed) {
+            /* elsz bytes a row; a length of 0 marks a NULL */
+            if (len > 0) b->vals[r] = dupn(values + (size_t)r * elsz, elsz);
+            len = elsz;
+        } else {
+            /* text forms packed end to end */
+            b->vals[r] = dupn(values + off, len);
+            off += len;
+        }
+        b->lens[r] = len;
+    }
+    return 0;
+}
+
+/* runs the statement once for each row of the array-bound values; the rows affected in all */
+EXPORT int XGC_ExecBatch(void **p_conn, const char *sql, int count)
+{
+    Conn *c = *p_conn;
+    int total = 0, rc = 0;
+    for (int r = 0; r < count && rc == 0; r++) {
+        PGresult **res;
+        int n;
+        c->batch_row = r;
+        rc = run(c, sql, &res, &n, RUN_PLAIN);
+        for (int i = 0; rc == 0 && i < n; i++) total += affected(res[i]) > 0 ? affected(res[i]) : 0;
+        if (rc == 0) free_results(res, n);
+    }
+    c->batch_row = 0;
+    clear_binds(c);
+    return rc < 0 ? rc : total;
+}
+
+EXPORT int XGC_UnPrepare(void **p_conn, const char *name);
+
+/* prepares a query under a name of the stand-in's own, written into the caller's buffer */
+EXPORT int XGC_Prepare2(void **p_conn, const char *sql, char *name)
+{
+    Conn *c = *p_conn;
+    Bind **order;
+    int norder;
+    if (!c || !c->pg) return -1;
+    snprintf(name, 100, "xgprep%d", ++c->prep_seq);
+    implicit_begin(c, sql);
+    char *q = translate(c, skip_ws(sql), 1, &order, &norder);
+    free(order);
+    PGresult *r = NULL;
+    char *alt = c->return_rowid ? rowid_query(q) : NULL;
+    if (alt) {
+        /* a single-table query gets a trailing ROWID column */
+        int intx = PQtransactionStatus(c->pg) == PQTRANS_INTRANS;
+        if (intx) PQclear(PQexec(c->pg, "SAVEPOINT xg_try"));
+        r = PQprepare(c->pg, name, alt, 0, NULL);
+        free(alt);
+        int ok = PQresultStatus(r) == PGRES_COMMAND_OK;
+        PQclear(r);
+        if (!ok && intx) PQclear(PQexec(c->pg, "ROLLBACK TO SAVEPOINT xg_try"));
+        if (intx) PQclear(PQexec(c->pg, "RELEASE SAVEPOINT xg_try"));
+        if (ok) {
+            PGresult *d = PQdescribePrepared(c->pg, name);
+            ok = one_table(d);
+            PQclear(d);
+            if (ok) {
+                free(q);
+                return 0;
+            }
+            XGC_UnPrepare(p_conn, name);
+        }
+    }
+    r = PQprepare(c->pg, name, q, 0, NULL);
+    free(q);
+    int rc = result_failed(c, r) ? -1 : 0;
+    PQclear(r);
+    return rc;
+}
+
+EXPORT int XGC_UnPrepare(void **p_conn, const char *name)
+{
+    Conn *c = *p_conn;
+    char sql[160];
+    if (!c || !c->pg) return -1;
+    snprintf(sql, sizeof sql, "DEALLOCATE \"%s\"", name);
+    PGresult *r = PQexec(c->pg, sql);
+    int rc = result_failed(c, r) ? -1 : 0;
+    PQclear(r);
+    return rc;
 }

@@ -1,0 +1,102 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using Xunit;
+
+namespace DalviZo.Tests
+{
+    /// <summary>Jobs 11 (data adapter) and 12 (command builder).</summary>
+    public class AdapterTests
+    {
+        static XGConnection Table(string name)
+        {
+            var conn = Server.Open();
+            Server.Exec(conn, "drop table if exists " + name);
+            Server.Exec(conn, "create table " + name + "(id int primary key, name varchar(20), extra int default 7)");
+            Server.Exec(conn, "insert into " + name + " values (1,'a',1),(2,'b',2),(3,'c',3)");
+            return conn;
+        }
+
+        [Fact]
+        public void DataSet_FillEditUpdateAndFillAgain()
+        {
+            var conn = Table("t_adapt");
+            var da = new XGDataAdapter("select name, id from t_adapt order by id", conn);
+            var ds = new DataSet();
+            Assert.Equal(3, da.Fill(ds, "t"));
+            DataTable t = ds.Tables["t"];
+            Assert.Equal(new[] { "name", "id" }, new[] { t.Columns[0].ColumnName, t.Columns[1].ColumnName });
+            t.Rows[0]["name"] = "A";
+            t.Rows.Add("d", 4);
+            t.Rows[2].Delete();
+            Assert.Equal(3, da.Update(ds, "t"));
+
+            var again = new DataSet();
+            Assert.Equal(3, da.Fill(again, "t"));
+            DataTable u = again.Tables["t"];
+            Assert.Equal("A,b,d", string.Join(",", u.Select("", "id").Select(r => r["name"])));
+            Assert.Equal(7, new XGCommand("select extra from t_adapt where id = 4", conn).ExecuteScalar());
+            conn.Close();
+        }
+
+        [Fact]
+        public void DataTable_FillEditUpdate()
+        {
+            var conn = Table("t_adapt_dt");
+            var da = new XGDataAdapter("select name, id from t_adapt_dt", conn);
+            var dt = new DataTable();
+            Assert.Equal(3, da.Fill(dt));
+            dt.Select("id = 2")[0]["name"] = "B";
+            dt.Rows.Add("e", 5);
+            dt.Select("id = 1")[0].Delete();
+            Assert.Equal(3, da.Update(dt));
+            Assert.Equal(3, da.Fill(dt));
+            Assert.Equal("B,c,e", string.Join(",", dt.Select("", "id").Select(r => r["name"])));
+            conn.Close();
+        }
+
+        [Fact]
+        public void Join_StaysReadOnly()
+        {
+            var conn = Table("t_adapt_join");
+            var da = new XGDataAdapter("select a.id, b.name from t_adapt_join a join t_adapt_join b on a.id = b.id", conn);
+            var ds = new DataSet();
+            Assert.Equal(3, da.Fill(ds, "j"));
+            Assert.Equal(2, ds.Tables["j"].Columns.Count);
+            ds.Tables["j"].Rows[0]["name"] = "z";
+            Assert.Contains("E34601", Assert.Throws<Exception>(() => da.Update(ds, "j")).Message);
+            conn.Close();
+        }
+
+        [Fact]
+        public void CommandBuilder_ThroughTheFactory()
+        {
+            var setup = Table("t_builder");
+            DbProviderFactory f = XGProviderFactory.Instance;
+            DbConnection conn = f.CreateConnection();
+            conn.ConnectionString = Server.ConnStr;
+            conn.Open();
+            DbCommand select = f.CreateCommand();
+            select.Connection = conn;
+            select.CommandText = "select id, name from t_builder";
+            DbDataAdapter da = f.CreateDataAdapter();
+            da.SelectCommand = select;
+            DbCommandBuilder cb = f.CreateCommandBuilder();
+            cb.DataAdapter = da;
+            DbCommand insert = cb.GetInsertCommand();
+            Assert.Equal("INSERT INTO t_builder (id, name) VALUES (?, ?)", insert.CommandText);
+            Assert.Equal(":p1", insert.Parameters[0].ParameterName);
+            DbCommand update = cb.GetUpdateCommand();
+            Assert.StartsWith("UPDATE t_builder SET id = ?, name = ? WHERE ((id = ?)", update.CommandText);
+            DbCommand delete = cb.GetDeleteCommand();
+            Assert.StartsWith("DELETE FROM t_builder WHERE ((id = ?)", delete.CommandText);
+            insert.Parameters[0].Value = 9;
+            insert.Parameters[1].Value = "nine";
+            Assert.Equal(1, insert.ExecuteNonQuery());
+            Assert.Equal("nine", new XGCommand("select name from t_builder where id = 9", setup).ExecuteScalar());
+            conn.Close();
+            setup.Close();
+        }
+    }
+}

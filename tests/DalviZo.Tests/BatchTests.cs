@@ -1,0 +1,110 @@
+using System;
+using System.Data;
+using Xunit;
+
+namespace DalviZo.Tests
+{
+    /// <summary>Jobs 6 (array-bound batches), 7 (Prepare) and 10 (transactions).</summary>
+    public class BatchTests
+    {
+        static long Count(XGConnection conn, string table) =>
+            (long)new XGCommand("select count(*) from " + table, conn).ExecuteScalar();
+
+        [Fact]
+        public void ArrayBind_InsertsUpdatesAndDeletesEveryRow()
+        {
+            var conn = Server.Open();
+            Server.Exec(conn, "drop table if exists t_batch");
+            Server.Exec(conn, "create table t_batch(id int, name varchar(10), ok bool, amount float8, seen timestamp, n bigint)");
+            var insert = new XGCommand("insert into t_batch values (?, ?, ?, ?, ?, ?)", conn) { ArrayBindCount = 3 };
+            insert.Parameters.AddWithValue("id", new object[] { 1, 2, 3 });
+            insert.Parameters.AddWithValue("name", new object[] { "a", "bb", "" });
+            insert.Parameters.AddWithValue("ok", new object[] { true, false, true });
+            insert.Parameters.AddWithValue("amount", new object[] { 1.5, DBNull.Value, -2.0 });
+            insert.Parameters.AddWithValue("seen", new[] { new DateTime(2024, 1, 2, 3, 4, 5), new DateTime(2024, 1, 3), new DateTime(1999, 12, 31) });
+            insert.Parameters.AddWithValue("n", new[] { 10L, 20L, 30L });
+            Assert.Equal(3, insert.ExecuteNonQuery());
+            Assert.Equal(2L, new XGCommand("select count(*) from t_batch where ok", conn).ExecuteScalar());
+            Assert.Equal(DBNull.Value, new XGCommand("select amount from t_batch where id = 2", conn).ExecuteScalar());
+            Assert.Equal("", new XGCommand("select name from t_batch where id = 3", conn).ExecuteScalar());
+
+            var update = new XGCommand("update t_batch set name = ? where id = ?", conn) { ArrayBindCount = 2 };
+            update.Parameters.AddWithValue("name", new object[] { "x", "y" });
+            update.Parameters.AddWithValue("id", new[] { 1, 3 });
+            Assert.Equal(2, update.ExecuteNonQuery());
+            Assert.Equal(2L, new XGCommand("select count(*) from t_batch where name in ('x', 'y')", conn).ExecuteScalar());
+
+            var delete = new XGCommand("delete from t_batch where id = ?", conn) { ArrayBindCount = 2 };
+            delete.Parameters.AddWithValue("id", new[] { 2, 3 });
+            Assert.Equal(2, delete.ExecuteNonQuery());
+            Assert.Equal(1L, Count(conn, "t_batch"));
+            conn.Close();
+        }
+
+        [Fact]
+        public void ArrayBind_FailedUpdateFreesItsPreparedStatement()
+        {
+            var conn = Server.Open();
+            Server.Exec(conn, "drop table if exists t_batch_fail");
+            Server.Exec(conn, "create table t_batch_fail(id int, name varchar(2) not null)");
+            Server.Exec(conn, "insert into t_batch_fail values (1, 'a')");
+            var bad = new XGCommand("update t_batch_fail set name = ? where id = ?", conn) { ArrayBindCount = 1 };
+            bad.Parameters.AddWithValue("name", new object[] { "too long" });
+            bad.Parameters.AddWithValue("id", new[] { 1 });
+            Assert.Contains("E34501", Assert.Throws<Exception>(() => bad.ExecuteNonQuery()).Message);
+            var good = new XGCommand("update t_batch_fail set name = ? where id = ?", conn) { ArrayBindCount = 1 };
+            good.Parameters.AddWithValue("name", new object[] { "b" });
+            good.Parameters.AddWithValue("id", new[] { 1 });
+            Assert.Equal(1, good.ExecuteNonQuery());
+            conn.Close();
+        }
+
+        [Fact]
+        public void Prepare_ThenExecute()
+        {
+            var conn = Server.Open();
+            Server.Exec(conn, "drop table if exists t_prepared");
+            Server.Exec(conn, "create table t_prepared(id int, name text)");
+            var cmd = new XGCommand("insert into t_prepared values (?, ?)", conn);
+            cmd.Prepare();
+            Assert.Equal(1L, new XGCommand("select count(*) from pg_prepared_statements where name = 'stc1'", conn).ExecuteScalar());
+            cmd.Parameters.AddWithValue("id", 1);
+            cmd.Parameters.AddWithValue("name", "one");
+            Assert.Equal(1, cmd.ExecuteNonQuery());
+            Assert.Equal("one", new XGCommand("select name from t_prepared", conn).ExecuteScalar());
+            var bad = new XGCommand("insert into t_no_such_table values (?)", conn);
+            Assert.Contains("CommandPrepareException", Assert.Throws<Exception>(() => bad.Prepare()).Message);
+            conn.Close();
+        }
+
+        [Fact]
+        public void Transactions_CommitRollbackAndCancel()
+        {
+            var conn = Server.Open();
+            var other = Server.Open();
+            Server.Exec(conn, "drop table if exists t_tx");
+            Server.Exec(conn, "create table t_tx(a int)");
+            XGTransaction tx = conn.BeginTransaction();
+            var insert = new XGCommand("insert into t_tx values (1)", conn) { Transaction = tx };
+            insert.ExecuteNonQuery();
+            Assert.Equal(0L, Count(other, "t_tx"));
+            tx.Commit();
+            Assert.Equal(1L, Count(other, "t_tx"));
+            Assert.Contains("E34331", Assert.Throws<Exception>(() => conn.BeginTransaction()).Message);
+
+            tx = conn.BeginTransaction(IsolationLevel.Serializable);
+            Assert.Equal("serializable", new XGCommand("select current_setting('transaction_isolation')", conn).ExecuteScalar());
+            insert.ExecuteNonQuery();
+            tx.Rollback();
+            Assert.Equal(1L, Count(conn, "t_tx"));
+
+            insert.Transaction = conn.BeginTransaction(IsolationLevel.ReadCommitted);
+            insert.ExecuteNonQuery();
+            insert.Cancel();
+            Assert.Equal(1L, Count(conn, "t_tx"));
+            conn.Close();
+            Assert.Contains("E34301", Assert.Throws<Exception>(() => conn.BeginTransaction()).Message);
+            other.Close();
+        }
+    }
+}

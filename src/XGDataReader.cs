@@ -2159,12 +2159,11 @@ namespace DalviZo
             if (this.Result_st != IntPtr.Zero)
             {
                 // Moving to the next rowset inside the native result comes first. A return of 100
-                // ends the read at once, so the queued list below is consulted only when no native
-                // result is held.
+                // leads on to the queued list below.
                 rr = next_c_rowset(ref this.Result_st );
                 if (rr== 100)
                 {
-                    return false;
+                    ret = false;
                 }
                 else ret = true ;
             }

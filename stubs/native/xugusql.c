@@ -65,6 +65,7 @@ typedef struct {
     char host[128], port[16], user[128], pwd[128];
     int autocommit, return_rowid, prep_seq;
     int batch_row;       /* the row of array-bound values the next statement takes */
+    int cursor_tx;       /* a transaction begun to keep a procedure's ref cursors open */
     char err[512];
     char last_id[32];
     Bind *binds;
@@ -825,6 +826,53 @@ static PGresult *with_insert_id(Conn *c, const char *q, Params *p)
 
 enum { RUN_PLAIN, RUN_READER, RUN_NONQUERY };
 
+/* a cursor name as the server takes it: quoted when it is no plain identifier */
+static void cursor_name(const char *name, int n, char *out, size_t sz)
+{
+    int plain = n > 0 && !isdigit((unsigned char)name[0]);
+    for (int i = 0; i < n; i++)
+        if (!(isalnum((unsigned char)name[i]) || name[i] == '_')) plain = 0;
+    if (plain) snprintf(out, sz, "%.*s", n, name);
+    else snprintf(out, sz, "\"%.*s\"", n, name);
+}
+
+/* "FETCH n from name ;" and "CLOSE name" from the server and ref cursor readers */
+static int cursor_statement(const char *s, char *sql, size_t sz)
+{
+    char name[260];
+    const char *p, *e;
+    long count = 0;
+    if (starts_word(s, "FETCH")) {
+        char *end;
+        count = strtol(skip_ws(s + 5), &end, 10);
+        p = skip_ws(end);
+        if (end == skip_ws(s + 5) || !starts_word(p, "from")) return 0;
+        p = skip_ws(p + 4);
+    } else if (starts_word(s, "CLOSE")) {
+        p = skip_ws(s + 5);
+    } else
+        return 0;
+    e = p + strlen(p);
+    while (e > p && (isspace((unsigned char)e[-1]) || e[-1] == ';')) e--;
+    if (e == p || *p == '"') return 0;
+    cursor_name(p, (int)(e - p), name, sizeof name);
+    if (count) snprintf(sql, sz, "FETCH %ld FROM %s", count, name);
+    else snprintf(sql, sz, "CLOSE %s", name);
+    return 1;
+}
+
+/* ends the transaction begun for a procedure's ref cursors once none of them is open */
+static void end_cursor_tx(Conn *c)
+{
+    if (!c->cursor_tx) return;
+    PGresult *r = PQexec(c->pg, "SELECT count(*) FROM pg_cursors WHERE NOT is_holdable");
+    if (PQresultStatus(r) == PGRES_TUPLES_OK && atoi(PQgetvalue(r, 0, 0)) == 0) {
+        PQclear(PQexec(c->pg, "COMMIT"));
+        c->cursor_tx = 0;
+    }
+    PQclear(r);
+}
+
 /* a statement name as SQL PREPARE stores it: folded to lower case unless quoted */
 static void prepared_name(const char *s, char *name, size_t sz)
 {
@@ -857,6 +905,19 @@ static int run(Conn *c, const char *sql, PGresult ***out, int *nout, int mode)
         return 0;
     }
     if (starts_word(s, "show") && starts_word(skip_ws(s + 4), "version")) s = "SELECT version()";
+    char cursor_sql[300];
+    if (cursor_statement(s, cursor_sql, sizeof cursor_sql)) {
+        PGresult *r = PQexec(c->pg, cursor_sql);
+        if (result_failed(c, r)) {
+            PQclear(r);
+            return -1;
+        }
+        *out = malloc(sizeof *res);
+        (*out)[0] = r;
+        *nout = 1;
+        if (starts_word(s, "CLOSE")) end_cursor_tx(c);
+        return 0;
+    }
     implicit_begin(c, s);
     if (s[0] == '?') {
         /* "? name" runs the statement prepared under that name with the values bound by position */
@@ -1541,5 +1602,252 @@ EXPORT int XGC_UnPrepare(void **p_conn, const char *name)
     PGresult *r = PQexec(c->pg, sql);
     int rc = result_failed(c, r) ? -1 : 0;
     PQclear(r);
+    return rc;
+}
+
+/* ---------------------------------------------------------------- server cursors */
+
+EXPORT int XGC_ExecwithServerCursorReader(void **p_conn, const char *sql, const char *cursor, void **out, int *field_num,
+                                          int64_t *rowcount, int *affected_num)
+{
+    Conn *c = *p_conn;
+    Bind **order;
+    int norder;
+    char name[260];
+    *out = NULL;
+    if (!c || !c->pg) return -1;
+    implicit_begin(c, sql);
+    cursor_name(cursor, (int)strlen(cursor), name, sizeof name);
+    char *q = translate(c, skip_ws(sql), 0, &order, &norder);
+    char *decl = malloc(strlen(q) + 300);
+    sprintf(decl, "DECLARE %s NO SCROLL CURSOR WITH HOLD FOR %s", name, q);
+    Params p;
+    build_params(order, norder, 0, &p);
+    PGresult *r = PQexecParams(c->pg, decl, p.n, p.types, p.vals, p.lens, p.fmts, 0);
+    params_free(&p);
+    free(order);
+    free(q);
+    free(decl);
+    clear_binds(c);
+    if (result_failed(c, r)) {
+        PQclear(r);
+        return -1;
+    }
+    PQclear(r);
+    /* the columns come with the result; the rows with each FETCH */
+    r = PQdescribePortal(c->pg, skip_ws(cursor));
+    if (PQresultStatus(r) != PGRES_COMMAND_OK) {
+        PQclear(r);
+        char q2[300];
+        snprintf(q2, sizeof q2, "FETCH 0 FROM %s", name);
+        r = PQexec(c->pg, q2);
+    }
+    PGresult **res = malloc(sizeof *res);
+    res[0] = r;
+    Result *rs = new_result(c, res, 1);
+    *field_num = PQnfields(r);
+    *rowcount = 0;
+    *affected_num = -1;
+    *out = rs;
+    return 0;
+}
+
+/* runs a FETCH and puts its rows in place of the result's; the number of rows that came */
+EXPORT int XGC_FetchServerCursorRowset_V2(void **p_conn, const char *sql, void **p_res)
+{
+    Conn *c = *p_conn;
+    Result *r = *p_res;
+    PGresult **res;
+    int n;
+    if (!r) return -1;
+    if (run(c, sql, &res, &n, RUN_PLAIN) < 0) return -1;
+    PGresult *rows = res[n - 1];
+    res[n - 1] = NULL;
+    free_results(res, n - 1);
+    PQclear(r->res[r->cur]);
+    r->res[r->cur] = rows;
+    r->row = -1;
+    return PQntuples(rows);
+}
+
+EXPORT int XGC_FetchRefCursorHead(void **p_conn, const char *cursor, void **out, int *field_num, int64_t *rowcount,
+                                  int *cache)
+{
+    Conn *c = *p_conn;
+    char name[260], sql[300];
+    *out = NULL;
+    if (!c || !c->pg) return -1;
+    cursor_name(cursor, (int)strlen(cursor), name, sizeof name);
+    snprintf(sql, sizeof sql, "FETCH %d FROM %s", *cache > 0 ? *cache : 200, name);
+    PGresult *r = PQexec(c->pg, sql);
+    if (result_failed(c, r)) {
+        PQclear(r);
+        return -1;
+    }
+    PGresult **res = malloc(sizeof *res);
+    res[0] = r;
+    *out = new_result(c, res, 1);
+    *field_num = PQnfields(r);
+    *rowcount = PQntuples(r);
+    *cache = PQntuples(r);
+    return 0;
+}
+
+/* ---------------------------------------------------------------- stored procedures */
+
+/* writes a returned value into an output buffer in the encoding the caller reads back */
+static int write_out(Bind *b, PGresult *r, int col)
+{
+    char tmp[64];
+    const char *v;
+    int n = 0;
+    if (!b->out || !b->rlen || b->type == T_EMPTY) return 0;
+    if (!r || col >= PQnfields(r) || PQntuples(r) == 0 || PQgetisnull(r, 0, col)) {
+        *b->rlen = 0;
+        return 0;
+    }
+    v = PQgetvalue(r, 0, col);
+    const void *src = tmp;
+    long long iv = 0;
+    switch (b->type) {
+    case T_BOOL:
+        tmp[0] = v[0] == 't' ? 'T' : 'F';
+        n = 1;
+        break;
+    case T_TINYINT:
+    case T_CHARN1: {
+        char *end;
+        iv = strtoll(v, &end, 10);
+        uint16_t ch = (uint16_t)(end != v && !*end ? iv : (unsigned char)v[0]);
+        memcpy(tmp, &ch, 2);
+        n = 2;
+        break;
+    }
+    case T_SMALLINT:
+    case T_INT:
+    case T_BIGINT: {
+        as_integer(v, PQftype(r, col), &iv);
+        int16_t s16 = (int16_t)iv;
+        int32_t s32 = (int32_t)iv;
+        int64_t s64 = iv;
+        n = b->type == T_SMALLINT ? 2 : b->type == T_INT && b->cap < 8 ? 4 : 8;
+        memcpy(tmp, n == 2 ? (void *)&s16 : n == 4 ? (void *)&s32 : (void *)&s64, n);
+        break;
+    }
+    case T_REAL:
+    case T_DOUBLE: {
+        double d = strtod(v, NULL);
+        float f = (float)d;
+        n = b->type == T_REAL ? 4 : 8;
+        memcpy(tmp, n == 4 ? (void *)&f : (void *)&d, n);
+        break;
+    }
+    case T_DATETIME:
+    case T_DATE:
+    case T_TIME: {
+        int y = 1970, mo = 1, d = 1, hh = 0, mi = 0;
+        int64_t ms = 0;
+        double ss = 0;
+        int kind = b->type == T_TIME ? 2 : parse_datetime(v, &y, &mo, &d, &ms);
+        if (kind == 2) {
+            sscanf(v, "%d:%d:%lf", &hh, &mi, &ss);
+            int32_t t = (int32_t)((hh * 3600 + mi * 60) * 1000 + (int)(ss * 1000 + 0.5));
+            memcpy(tmp, &t, 4);
+            n = 4;
+        } else if (kind == 1 && b->cap >= 12) {
+            int32_t ymd[3] = {y, mo, d};
+            memcpy(tmp, ymd, 12);
+            n = 12;
+        } else {
+            int64_t total = days_from_civil(y, mo, d) * 86400000LL + ms;
+            /* a return value travels in milliseconds, the other directions in microseconds */
+            if (b->type == T_DATETIME && b->dir != DIR_RETURN) total *= 1000;
+            memcpy(tmp, &total, 8);
+            n = 8;
+        }
+        break;
+    }
+    default:             /* text: strings, numerics, ref cursor names */
+        src = v;
+        n = PQgetlength(r, 0, col);
+        if (n == 0) {
+            src = "";
+            n = 1;
+        }
+        break;
+    }
+    *b->rlen = n;
+    if (n > b->cap) return -12;
+    memcpy(b->out, src, n);
+    return 0;
+}
+
+/* "execute name ( :a,:b)": calls the server's function or procedure with the values bound by name */
+EXPORT int XGC_Execute_procesure(void **p_conn, const char *sql, void **para)
+{
+    Conn *c = *p_conn;
+    char name[200], kind = 'f';
+    Bind *list[256];
+    int nlist = 0, rc = 0, cursors = 0;
+    (void)para;
+    if (!c || !c->pg) return -1;
+    const char *s = skip_ws(sql);
+    if (starts_word(s, "execute")) s = skip_ws(s + 7);
+    size_t nlen = strcspn(s, " (\t");
+    snprintf(name, sizeof name, "%.*s", (int)nlen, s);
+    for (const char *p = strchr(s, '('); p && (p = strchr(p, ':')) && nlist < 256;) {
+        p++;
+        size_t len = strspn(p, "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789_");
+        list[nlist++] = find_named(c, p, (int)len);
+        p += len;
+    }
+    for (int i = 0; i < c->nbinds; i++)
+        if (c->binds[i].type == T_REFCURSOR) cursors = 1;
+    /* a procedure's ref cursors stay open after the call, so it runs in a transaction of its own */
+    if (cursors && PQtransactionStatus(c->pg) == PQTRANS_IDLE) {
+        PQclear(PQexec(c->pg, "BEGIN"));
+        c->cursor_tx = 1;
+    } else
+        implicit_begin(c, sql);
+
+    char lower[200], *dot;
+    snprintf(lower, sizeof lower, "%s", (dot = strrchr(name, '.')) ? dot + 1 : name);
+    for (char *q = lower; *q; q++) *q = (char)tolower((unsigned char)*q);
+    const char *kv[1] = {lower};
+    PGresult *k = PQexecParams(c->pg, "SELECT prokind FROM pg_proc WHERE proname = $1 LIMIT 1", 1, NULL, kv, NULL,
+                               NULL, 0);
+    if (PQresultStatus(k) == PGRES_TUPLES_OK && PQntuples(k) > 0) kind = PQgetvalue(k, 0, 0)[0];
+    PQclear(k);
+
+    char *call = malloc(strlen(name) + 32 + nlist * 8);
+    int o = sprintf(call, kind == 'p' ? "CALL %s(" : "SELECT * FROM %s(", name);
+    Params p;
+    memset(&p, 0, sizeof p);
+    for (int i = 0; i < nlist; i++) {
+        Bind *b = list[i];
+        if (kind != 'p' && b && (b->dir == DIR_OUTPUT || b->dir == DIR_RETURN)) continue;
+        params_add(&p, b, 0);
+        o += sprintf(call + o, "%s$%d", p.n > 1 ? "," : "", p.n);
+    }
+    strcpy(call + o, ")");
+    PGresult *r = PQexecParams(c->pg, call, p.n, p.types, p.vals, p.lens, p.fmts, 0);
+    free(call);
+    params_free(&p);
+    if (result_failed(c, r)) {
+        PQclear(r);
+        clear_binds(c);
+        return -1;
+    }
+    /* the returned columns go to the output binds in call order, then to the return value */
+    int col = 0;
+    for (int i = 0; i < nlist; i++)
+        if (list[i] && list[i]->dir != DIR_INPUT && write_out(list[i], r, col++) < 0) rc = -12;
+    for (int i = 0; i < c->nbinds; i++) {
+        int listed = 0;
+        for (int j = 0; j < nlist; j++) listed |= list[j] == &c->binds[i];
+        if (!listed && c->binds[i].dir == DIR_RETURN && write_out(&c->binds[i], r, col++) < 0) rc = -12;
+    }
+    PQclear(r);
+    clear_binds(c);
     return rc;
 }

@@ -243,7 +243,8 @@ EXPORT int XGC_OpenConn_Ips(const char *connstr, int ntimes, void **attrs, void 
         char list[1024] = "";
         a = calloc(1, sizeof *a);
         conn_key(connstr, K_IPS, list, sizeof list);
-        for (char *tok = strtok(list, ","); tok; tok = strtok(NULL, ",")) {
+        char *save = NULL;
+        for (char *tok = strtok_r(list, ",", &save); tok; tok = strtok_r(NULL, ",", &save)) {
             tok = (char *)skip_ws(tok);
             if (!*tok) continue;
             a->ips = realloc(a->ips, (a->n + 1) * sizeof(char *));

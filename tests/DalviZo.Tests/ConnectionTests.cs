@@ -58,6 +58,22 @@ namespace DalviZo.Tests
         }
 
         [Fact]
+        public void Connection_RefusesMisuse()
+        {
+            Assert.Contains("E34303", Assert.Throws<Exception>(() => new XGConnection("").Open()).Message);
+            var conn = new XGConnection(Server.ConnStr);
+            Assert.Contains("E34301", Assert.Throws<Exception>(() => conn.ServerVersion).Message);
+            conn.Open();
+            Assert.Contains("E34302", Assert.Throws<Exception>(() => conn.Open()).Message);
+            var reader = new XGCommand("select 1", conn).ExecuteReader();
+            reader.Close();
+            Assert.Contains("E34801", Assert.Throws<Exception>(() => reader.Read()).Message);
+            Assert.Contains("E34501", Assert.Throws<Exception>(() => new XGCommand("select no_such_column", conn).ExecuteScalar()).Message);
+            conn.Close();
+            Assert.Contains("E34301", Assert.Throws<Exception>(() => Server.Exec(conn, "select 1")).Message);
+        }
+
+        [Fact]
         public void ExecuteNonQuery_GivesRowCounts()
         {
             var conn = Server.Open();

@@ -454,15 +454,18 @@ static int64_t parse_interval(const char *s)
 
 /* ---------------------------------------------------------------- bound values */
 
+static void free_bind(Bind *b)
+{
+    int n = b->rows ? b->rows : 1;
+    for (int r = 0; r < n && b->vals; r++) free(b->vals[r]);
+    free(b->vals);
+    free(b->lens);
+    memset(b, 0, sizeof *b);
+}
+
 static void clear_binds(Conn *c)
 {
-    for (int i = 0; i < c->nbinds; i++) {
-        Bind *b = &c->binds[i];
-        int n = b->rows ? b->rows : 1;
-        for (int r = 0; r < n; r++) free(b->vals[r]);
-        free(b->vals);
-        free(b->lens);
-    }
+    for (int i = 0; i < c->nbinds; i++) free_bind(&c->binds[i]);
     free(c->binds);
     c->binds = NULL;
     c->nbinds = 0;
@@ -473,11 +476,7 @@ static Bind *new_bind(Conn *c, int pos, const char *name)
     for (int i = 0; i < c->nbinds; i++) {
         Bind *b = &c->binds[i];
         if ((name && strcasecmp(b->name, name) == 0) || (!name && !b->name[0] && b->pos == pos)) {
-            int n = b->rows ? b->rows : 1;
-            for (int r = 0; r < n; r++) free(b->vals[r]);
-            free(b->vals);
-            free(b->lens);
-            memset(b, 0, sizeof *b);
+            free_bind(b);
             b->pos = pos;
             if (name) snprintf(b->name, sizeof b->name, "%s", name);
             return b;

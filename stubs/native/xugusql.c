@@ -761,13 +761,17 @@ static int use_database(Conn *c, const char *sql)
     return 0;
 }
 
-/* runs a statement that may fail without ending the caller's transaction; NULL when it fails */
-static PGresult *try_exec(Conn *c, const char *sql, Params *p)
+/*
+ * Runs a statement, or with a name prepares it, so that it may fail without ending the caller's
+ * transaction; NULL when it fails.
+ */
+static PGresult *try_exec(Conn *c, const char *name, const char *sql, Params *p)
 {
     int intx = PQtransactionStatus(c->pg) == PQTRANS_INTRANS;
     if (intx) PQclear(PQexec(c->pg, "SAVEPOINT xg_try"));
-    PGresult *r = PQexecParams(c->pg, sql, p->n, p->types, p->vals, p->lens, p->fmts, 0);
-    if (PQresultStatus(r) != PGRES_TUPLES_OK) {
+    PGresult *r = name ? PQprepare(c->pg, name, sql, 0, NULL)
+                       : PQexecParams(c->pg, sql, p->n, p->types, p->vals, p->lens, p->fmts, 0);
+    if (PQresultStatus(r) != (name ? PGRES_COMMAND_OK : PGRES_TUPLES_OK)) {
         PQclear(r);
         r = NULL;
         if (intx) PQclear(PQexec(c->pg, "ROLLBACK TO SAVEPOINT xg_try"));
@@ -801,7 +805,7 @@ static int one_table(PGresult *r)
 static PGresult *with_rowid(Conn *c, const char *q, Params *p)
 {
     char *alt = rowid_query(q);
-    PGresult *r = alt ? try_exec(c, alt, p) : NULL;
+    PGresult *r = alt ? try_exec(c, NULL, alt, p) : NULL;
     free(alt);
     if (r && !one_table(r)) {
         PQclear(r);
@@ -819,7 +823,7 @@ static PGresult *with_insert_id(Conn *c, const char *q, Params *p)
     if (!starts_word(s, "INSERT") || memchr(s, ';', len) || strcasestr(s, "returning")) return NULL;
     char *alt = malloc(len + 40);
     sprintf(alt, "%.*s RETURNING ctid::text AS xg_rowid", (int)len, s);
-    PGresult *r = try_exec(c, alt, p);
+    PGresult *r = try_exec(c, NULL, alt, p);
     free(alt);
     return r;
 }
@@ -1063,6 +1067,14 @@ static Result *new_result(Conn *c, PGresult **res, int n)
     r->nres = n;
     r->row = -1;
     return r;
+}
+
+/* a result holding one server result */
+static Result *single_result(Conn *c, PGresult *r)
+{
+    PGresult **res = malloc(sizeof *res);
+    res[0] = r;
+    return new_result(c, res, 1);
 }
 
 static PGresult *cur(Result *r)
@@ -1567,14 +1579,10 @@ EXPORT int XGC_Prepare2(void **p_conn, const char *sql, char *name)
     char *alt = c->return_rowid ? rowid_query(q) : NULL;
     if (alt) {
         /* a single-table query gets a trailing ROWID column */
-        int intx = PQtransactionStatus(c->pg) == PQTRANS_INTRANS;
-        if (intx) PQclear(PQexec(c->pg, "SAVEPOINT xg_try"));
-        r = PQprepare(c->pg, name, alt, 0, NULL);
+        r = try_exec(c, name, alt, NULL);
         free(alt);
-        int ok = PQresultStatus(r) == PGRES_COMMAND_OK;
+        int ok = r != NULL;
         PQclear(r);
-        if (!ok && intx) PQclear(PQexec(c->pg, "ROLLBACK TO SAVEPOINT xg_try"));
-        if (intx) PQclear(PQexec(c->pg, "RELEASE SAVEPOINT xg_try"));
         if (ok) {
             PGresult *d = PQdescribePrepared(c->pg, name);
             ok = one_table(d);
@@ -1642,9 +1650,7 @@ EXPORT int XGC_ExecwithServerCursorReader(void **p_conn, const char *sql, const 
         snprintf(q2, sizeof q2, "FETCH 0 FROM %s", name);
         r = PQexec(c->pg, q2);
     }
-    PGresult **res = malloc(sizeof *res);
-    res[0] = r;
-    Result *rs = new_result(c, res, 1);
+    Result *rs = single_result(c, r);
     *field_num = PQnfields(r);
     *rowcount = 0;
     *affected_num = -1;
@@ -1684,9 +1690,7 @@ EXPORT int XGC_FetchRefCursorHead(void **p_conn, const char *cursor, void **out,
         PQclear(r);
         return -1;
     }
-    PGresult **res = malloc(sizeof *res);
-    res[0] = r;
-    *out = new_result(c, res, 1);
+    *out = single_result(c, r);
     *field_num = PQnfields(r);
     *rowcount = PQntuples(r);
     *cache = PQntuples(r);

@@ -74,9 +74,7 @@ namespace DalviZo.Tests
         {
             var setup = Table("t_builder");
             DbProviderFactory f = XGProviderFactory.Instance;
-            DbConnection conn = f.CreateConnection();
-            conn.ConnectionString = Server.ConnStr;
-            conn.Open();
+            DbConnection conn = Server.OpenThroughFactory();
             DbCommand select = f.CreateCommand();
             select.Connection = conn;
             select.CommandText = "select id, name from t_builder";

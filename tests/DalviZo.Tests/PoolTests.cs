@@ -71,9 +71,7 @@ namespace DalviZo.Tests
         public void ProviderFactory_ObjectsWorkTogether()
         {
             DbProviderFactory f = XGProviderFactory.Instance;
-            DbConnection conn = f.CreateConnection();
-            conn.ConnectionString = Server.ConnStr;
-            conn.Open();
+            DbConnection conn = Server.OpenThroughFactory();
             DbCommand cmd = f.CreateCommand();
             cmd.Connection = conn;
             cmd.CommandText = "select ? + 1 as n";

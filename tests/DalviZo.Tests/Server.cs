@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 
 namespace DalviZo.Tests
 {
@@ -11,6 +12,14 @@ namespace DalviZo.Tests
         public static XGConnection Open(string extra = "")
         {
             var conn = new XGConnection(ConnStr + extra);
+            conn.Open();
+            return conn;
+        }
+
+        public static DbConnection OpenThroughFactory()
+        {
+            DbConnection conn = XGProviderFactory.Instance.CreateConnection();
+            conn.ConnectionString = ConnStr;
             conn.Open();
             return conn;
         }

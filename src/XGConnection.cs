@@ -29,10 +29,12 @@ namespace DalviZo
         string m_conn_str;
         XGTransaction m_trans;
         public int state;
-        ConnectionState m_state;
-        bool m_intrans;
+        internal ConnectionState m_state;
+        internal bool m_intrans;
         Csh_ConnAttrs Arm_conn_Attrs;
         private int cursor_num;
+        // Numbers the prepared statements of all commands on this connection: "STC1", "STC2", ...
+        internal int prepare_num;
         private ArrayList List_Servercursor;
         private IntPtr pconn_IpsAttr;
         private int m_iptimes;
@@ -282,9 +284,9 @@ namespace DalviZo
             {
                 throw new Exception("[E34303]:System.ConnectionStrException: 连接串不允许为空");
             }
-            // The connection string selects the multi-address entry point. m_iptimes counts opens
-            // passed to the native side and stays 1 after a -1 reset.
-            if (m_conn_str.Contains("IPS="))
+            // The connection string selects the multi-address entry point (IPS= in any case).
+            // m_iptimes counts opens passed to the native side and stays 1 after a -1 reset.
+            if (m_conn_str.ToUpper().Contains("IPS="))
             {
                 if (this.m_iptimes != -1)
                 {
@@ -381,6 +383,16 @@ namespace DalviZo
                 this.m_iptimes = 0;
             }
         }
+
+        // `using` and IDisposable.Dispose reach the connection's own Dispose through here.
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.Dispose();
+            }
+        }
+
         /// <summary>
         /// 关闭指定服务器端游标
         /// </summary>

@@ -182,7 +182,7 @@ namespace DalviZo
                     this.m_con_list.RemoveAt(0);
                     // A connection still in state 1 came straight from make_conn and has no
                     // callback yet. A returned connection is in state 2, already subscribed, and
-                    // is only reset to 1, so the handler is never added twice.
+                    // is reset to 1 and Open, so the handler is never added twice.
                     if (newConn.state == 1) //更改连接的脱离连接池的回调方法
                     {
                         newConn.return_conn += new ReturntoPool(Return_conntoPool);
@@ -190,6 +190,7 @@ namespace DalviZo
                     else//内部已经释放的连接标记
                     {
                         newConn.state = 1;
+                        newConn.m_state = System.Data.ConnectionState.Open;
                     }
                     newConn.use_pool = true;
                     this.m_con_inuse_list.Add(newConn);
@@ -209,11 +210,11 @@ namespace DalviZo
                 //list连接池为组，并且连接量已经达到最大量
                 Thread.Sleep(100);//等待100ms再尝试
                 // The wait is counted in 100 ms steps, so the limit triggers after about m_outtime
-                // plus one seconds. With 60, that is about 61 s.
+                // seconds.
                 outTime_Count+=100;
                 // Nothing here is locked, so concurrent callers can hand out or create connections
                 // against the same counts.
-                if (this.m_outtime > 0 && (outTime_Count / 1000) > this.m_outtime)
+                if (this.m_outtime > 0 && (outTime_Count / 1000) >= this.m_outtime)
                 {
                     throw new Exception("[E34313]:System.WaitConnTimeOutException:连接分配等候超时。");
                 }

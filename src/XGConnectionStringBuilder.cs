@@ -83,14 +83,14 @@ namespace DalviZo
             string[] strs = connectionString.Split(new char[] { ';' });
             foreach (string aPair in strs)
             {
-                string[] pair = aPair.Split(new char[] { '=' });
+                string[] pair = aPair.Split(new char[] { '=' }, 2);
                 if (pair.Length < 2)
                 {
                     continue;
                 }
-                // The key is lower-cased before storing; the value keeps its case. Only pair[1] is
-                // kept, so in "pwd=a=b" everything after the second '=' is dropped. Segments
-                // without '=', and empty segments from a trailing ';', are skipped.
+                // The key is lower-cased before storing; the value keeps its case and all of its
+                // text after the first '=', so "pwd=a=b" keeps "a=b". Segments without '=', and
+                // empty segments from a trailing ';', are skipped.
                 string key = pair[0].ToLowerInvariant().Trim();
                 string value = pair[1].Trim();
                 Add(key, value);
@@ -333,17 +333,17 @@ namespace DalviZo
         /// <returns></returns>
         public override bool Remove(string keyword)
         {
-            // Returns true even when nothing was removed, so the result cannot be used to detect a
-            // missing key. The value and key at the same index are removed together so the two
-            // lists stay aligned.
+            // Returns false when nothing was removed. The value and key at the same index are
+            // removed together so the two lists stay aligned.
             if (ContainsKey(keyword))
             {
                 int pos = find_seq(keyword);
                 p_listKValues.RemoveAt(pos);
                 p_listKeys.RemoveAt(pos);
                 m_pair_Count -= 1;
+                return true;
             }
-            return true;
+            return false;
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace DalviZo
 {
     /// <summary>
     /// A local transaction on one XGConnection. Creating it begins the transaction on the server,
-    /// with the isolation level when one is given; Commit and Rollback end it.
+    /// with the isolation level when one is given; Commit and Rollback end it, on the connection too.
     /// </summary>
     public sealed class XGTransaction : DbTransaction
     {
@@ -47,11 +47,13 @@ namespace DalviZo
         public override void Commit()
         {
             Execute("COMMIT");
+            m_Conn.m_intrans = false;
         }
 
         public override void Rollback()
         {
             Execute("ROLLBACK");
+            m_Conn.m_intrans = false;
         }
 
         private void Execute(string sql)

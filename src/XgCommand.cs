@@ -395,9 +395,9 @@ namespace DalviZo
             {
                 throw new System.Exception("[E34250]:System.commandtextException:CommandText不能为空");
             }
-            // cursor_num increases on every prepare, so names stay unique for this command object.
-            // Example: the third prepare is named "STC3".
-            cursor_num++;
+            // The connection numbers every prepare, so names stay unique on the connection.
+            // Example: the third prepare on it is named "STC3".
+            cursor_num = ++Connection.prepare_num;
             prepare_name = "STC" + cursor_num.ToString();
             string sqltext = "PREPARE " + prepare_name + " AS " + this.cmdText;
 
@@ -443,9 +443,9 @@ namespace DalviZo
             // Skips leading spaces so that "  select ..." is still recognised. Only the space
             // character is skipped, not tabs or newlines.
             for (; cmdText[str_idx] == ' '; str_idx++) ;
-            // The text must be longer than 6 characters before the first 6 after the spaces are
+            // More than 6 characters must follow the spaces before the first 6 of them are
             // compared. A bare "SELECT" therefore falls through and is executed.
-            if (cmdText.Length > 6)
+            if (cmdText.Length - str_idx > 6)
             {
                 if (cmdText.Substring(str_idx, 6).ToUpper() == select_cmd)
                 {
@@ -492,7 +492,7 @@ namespace DalviZo
                     if (cmdtype == 2 || cmdtype == 3)//update / delete
                     {
                         insert_sign = 1;
-                        cursor_num++;
+                        cursor_num = ++Connection.prepare_num;
                         prepare_name = "STC" + cursor_num.ToString();
                         string sqltext = "PREPARE " + prepare_name + " AS " + this.cmdText;
 
@@ -1015,14 +1015,15 @@ namespace DalviZo
 
         /// <summary>
         /// Copies text and connection. The parameter collection is the same instance, not a copy,
-        /// so adding to one clone's Parameters affects the other. CommandType, the transaction and
-        /// the cursor settings are not copied.
+        /// so adding to one clone's Parameters affects the other. CommandType is copied; the
+        /// transaction and the cursor settings are not.
         /// </summary>
         public object Clone()
         {
             XGCommand ncommand;
             ncommand = new XGCommand();
             ncommand.CommandText = this.CommandText;
+            ncommand.CommandType = this.CommandType;
             ncommand.Connection = this.Connection;
             ncommand.Parameters = this.Parameters;
             return (ncommand);
@@ -1034,8 +1035,8 @@ namespace DalviZo
         private IntPtr connp;
         private XGConnection m_Conn;
         /// <summary>
-        /// cursor_num starts at 0 for every command object, so the first prepared name is always
-        /// "STC1".
+        /// cursor_num holds the number of this command's last prepared name, taken from the
+        /// connection's count.
         /// </summary>
         private int cursor_num;
         private string cmdText = "";

@@ -78,6 +78,25 @@ namespace DalviZo.Tests
         }
 
         [Fact]
+        public void Commands_PrepareNamesStayUniqueAndShortTextAfterSpacesRuns()
+        {
+            var conn = Server.Open();
+            Server.Exec(conn, "drop table if exists t_prepared_two");
+            Server.Exec(conn, "create table t_prepared_two(id int, name text)");
+            Server.Exec(conn, "insert into t_prepared_two values (1, 'a'), (2, 'b')");
+            new XGCommand("select id from t_prepared_two", conn).Prepare();
+            new XGCommand("select name from t_prepared_two", conn).Prepare();
+            var update = new XGCommand("update t_prepared_two set name = ? where id = ?", conn) { ArrayBindCount = 2 };
+            update.Parameters.AddWithValue("name", new object[] { "x", "y" });
+            update.Parameters.AddWithValue("id", new[] { 1, 2 });
+            Assert.Equal(2, update.ExecuteNonQuery());
+            Assert.Equal(2L, Count(conn, "pg_prepared_statements"));
+            Assert.Equal(0, Server.Exec(conn, "  BEGIN"));
+            Assert.Equal(0, Server.Exec(conn, "     END"));
+            conn.Close();
+        }
+
+        [Fact]
         public void Transactions_CommitRollbackAndCancel()
         {
             var conn = Server.Open();
@@ -90,7 +109,10 @@ namespace DalviZo.Tests
             Assert.Equal(0L, Count(other, "t_tx"));
             tx.Commit();
             Assert.Equal(1L, Count(other, "t_tx"));
-            Assert.Contains("E34331", Assert.Throws<Exception>(() => conn.BeginTransaction()).Message);
+            tx = conn.BeginTransaction();
+            insert.ExecuteNonQuery();
+            tx.Rollback();
+            conn.BeginTransaction().Commit();
 
             tx = conn.BeginTransaction(IsolationLevel.Serializable);
             Assert.Equal("serializable", new XGCommand("select current_setting('transaction_isolation')", conn).ExecuteScalar());

@@ -19,6 +19,9 @@ namespace DalviZo.Tests
             conn.Close();
             Assert.Equal(ConnectionState.Closed, conn.State);
             conn.Dispose();
+            using (conn = new XGConnection(Server.ConnStr))
+                conn.Open();
+            Assert.Equal(ConnectionState.Closed, conn.State);
         }
 
         [Fact]
@@ -39,6 +42,10 @@ namespace DalviZo.Tests
             conn.Open();
             Assert.Equal("127.0.0.1", conn.DataSource);
             conn.Close();
+            conn.Open();
+            Assert.Equal("127.0.0.2", conn.DataSource);
+            conn.Dispose();
+            conn = new XGConnection(new XGConnectionStringBuilder(Server.ConnStr.Replace("IP=127.0.0.1", "IPS=127.0.0.2,127.0.0.1")).ConnectionString);
             conn.Open();
             Assert.Equal("127.0.0.2", conn.DataSource);
             conn.Dispose();

@@ -11,15 +11,17 @@ namespace DalviZo.Tests
         [Fact]
         public void ConnectionStringBuilder_ParsesAddsFindsByAliasRemovesAndComposes()
         {
-            var b = new XGConnectionStringBuilder("IP=127.0.0.1;DB=SYSTEM;User=Admin;PWD=Secret;");
+            var b = new XGConnectionStringBuilder("IP=127.0.0.1;DB=SYSTEM;User=Admin;PWD=Se=cr=et;");
             Assert.Equal(4, b.Count);
             Assert.Equal("Admin", b["USER ID"]);
-            Assert.Equal("Secret", b["password"]);
+            Assert.Equal("Se=cr=et", b["password"]);
+            b["password"] = "Secret";
             b.Add("Server", "10.0.0.1");
             Assert.Equal(4, b.Count);
             b.Add("port", 5138);
             Assert.True(b.Remove("database"));
             Assert.False(b.ContainsKey("db"));
+            Assert.False(b.Remove("database"));
             Assert.Equal("ip=10.0.0.1;user=Admin;pwd=Secret;port=5138;", b.ConnectionString);
             Assert.True(b.TryGetValue("uid", out object user));
             Assert.Equal("Admin", user);

@@ -33,12 +33,13 @@ namespace DalviZo.Tests
             Assert.Equal(ConnectionState.Open, second.State);
             var started = DateTime.Now;
             Assert.Contains("E34313", Assert.Throws<Exception>(() => pool.GetConnection()).Message);
-            Assert.True(DateTime.Now - started >= TimeSpan.FromSeconds(1));
+            Assert.InRange(DateTime.Now - started, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1.8));
             first.Close();
             XGConnection again = pool.GetConnection();
             Assert.Same(first, again);
+            Assert.Equal(ConnectionState.Open, again.State);
             Assert.Equal(1, new XGCommand("select 1", again).ExecuteScalar());
-            second.Dispose();
+            using (second) { }
             Assert.Equal(ConnectionState.Closed, second.State);
             XGConnection third = pool.GetConnection();
             Assert.NotSame(second, third);

@@ -49,6 +49,8 @@ namespace DalviZo.Tests
             Assert.Equal(14, cmd.Parameters[1].Value);
             Assert.Equal("got 5", cmd.Parameters[2].Value);
             Assert.Equal(19, cmd.Parameters[3].Value);
+            ((XGCommand)cmd.Clone()).ExecuteNonQuery();
+            Assert.Equal(28, cmd.Parameters[1].Value);
 
             var small = new XGCommand("xg_proc", conn) { CommandType = CommandType.StoredProcedure };
             small.Parameters.Add("a", XGDbType.Int, 5, ParameterDirection.Input);

@@ -143,8 +143,9 @@ namespace DalviZo
         {
             byte[] zeroByte = { 0x37 };
             // A length of -1 marks the end of the chunked write; the byte passed only has to be
-            // addressable.
+            // addressable. The total written is published into Length, as XGClob does.
             PutLobData(ref p_Bindata, ref zeroByte[0], -1);
+            Length = lob_len;
         }
 
         /// <summary>

@@ -193,8 +193,8 @@ namespace DalviZo
             XGClob obj = new XGClob();
             int c_len = Length;
             byte[] buffer = new byte[c_len];
-            // Reads from the current cursor rather than from 0, so a partly read source gives a
-            // shorter copy.
+            // Reads from 0, so a partly read source still gives the whole value.
+            Position = 0;
             int re_len = Read(buffer, 0, c_len);
             obj.BeginChunkWrite();
             obj.Append(buffer, 0, re_len);
@@ -231,6 +231,7 @@ namespace DalviZo
         {
             int c_len = Length;
             byte[] buffer = new byte[c_len];
+            Position = 0;
             int re_len = Read(buffer, 0, c_len);
             obj.Append(buffer, 0, re_len);
             return c_len;
@@ -244,6 +245,7 @@ namespace DalviZo
         {
             int c_len = Length;
             byte[] buffer = new byte[c_len];
+            Position = 0;
             int re_len = Read(buffer, 0, c_len);
             obj.Position = (int)dst_offset;
             obj.write(buffer, 0, re_len);

@@ -1087,18 +1087,19 @@ namespace DalviZo
             // buffer holds.
             get_coldataValue(ref Result_st, i + 1, XGDbType.IntervalD2s, ref TmpValue[0], 8, ref nlen);
             long tmpl, total_seconds;
-            UInt32 seconds,minutes, hours,days;
-            UInt32 SecondsInDay = 86400;//24*60*60;
-            UInt32 SecondsInHour= 3600;
+            long seconds,minutes, hours,days;
+            long SecondsInDay = 86400;//24*60*60;
+            long SecondsInHour= 3600;
 
             // The interval is in microseconds. For example, 90061000000 is 90061 seconds, which
-            // gives 1 day, 1 hour, 1 minute and 1 second. Fractions of a second are dropped.
+            // gives 1 day, 1 hour, 1 minute and 1 second. Fractions of a second are dropped, and a
+            // negative interval gives negative parts.
             tmpl = BitConverter.ToInt64(TmpValue, 0);
             total_seconds = tmpl / 1000000;
-            days = (UInt32)total_seconds / SecondsInDay;
-            hours = (UInt32)(total_seconds % SecondsInDay) / SecondsInHour;
-            minutes = (UInt32)(total_seconds % SecondsInDay % SecondsInHour) / 60;
-            seconds = (UInt32)(total_seconds % SecondsInDay % SecondsInHour) % 60;
+            days = total_seconds / SecondsInDay;
+            hours = (total_seconds % SecondsInDay) / SecondsInHour;
+            minutes = (total_seconds % SecondsInDay % SecondsInHour) / 60;
+            seconds = (total_seconds % SecondsInDay % SecondsInHour) % 60;
             return new TimeSpan((int)days, (int)hours, (int)minutes, (int)seconds);
         }
         /// <summary>
@@ -1734,8 +1735,8 @@ namespace DalviZo
 
                         // A comma directly after a closing brace has no element text in front of
                         // it, because startPos was set on the comma itself. Nothing is added in
-                        // that case.
-                        if (i1 != startPos)
+                        // that case; an empty quoted element ("" before the comma) is added as "".
+                        if (i1 != startPos || arraystring[i1 - 1] != '}')
                         {
                             if (arraystring[i1 - 1] == '"')
                                 columnItems.Add(arraystring.ToString().Substring(startPos+1, i1 - startPos-1));
@@ -2045,10 +2046,12 @@ namespace DalviZo
                     break;
                 case XG_C_CLOB:
                     // CLOB text is read through the LOB stream for its full length, decoded, and
-                    // then the stream is closed, so the returned value is a plain string.
+                    // then the stream is closed, so the returned value is a plain string; an empty
+                    // CLOB has nothing to read and gives "".
                     XGClob tmpclob = this.GetXGClob(i);
                     byte[] tmpclobdata = new byte[tmpclob.Length];
-                    tmpclob.Read(tmpclobdata, 0, tmpclob.Length);
+                    if (tmpclob.Length > 0)
+                        tmpclob.Read(tmpclobdata, 0, tmpclob.Length);
                     // 此处认为数据格式是ANSI
                     value = Encoding.Default.GetString(tmpclobdata,0,tmpclobdata.Length);
                     tmpclob.Close();
@@ -2204,7 +2207,6 @@ namespace DalviZo
                 m_fetch_off_Low = 0;
                 m_fetch_off_High = 0;
                 m_fetch_cur = -1;
-                m_Conn = null;
                 // Queued result sets come from the multi-result constructor. Each one is taken
                 // from the front of the list and removed, so the list always holds only the sets
                 // not yet visited.

@@ -52,13 +52,12 @@ namespace DalviZo
         //implement ICloneable => create a new object of XGParameters and copy value of the argument to the new object
         public object Clone()
         {
-            // The type is copied through DbType, so it passes through both maps. A Real parameter
-            // clones as Binary. Value is the same object reference. param_no and the source
-            // settings are not copied.
+            // The server type is copied as it is. Value is the same object reference. param_no
+            // and the source settings are not copied.
             XGParameters clone_p = new XGParameters()
             {
                 param_name = this.param_name,
-                DbType = this.DbType,
+                m_DbType = this.m_DbType,
                 Value = this.Value,
                 m_size = this.m_size,
                 m_param_type = this.m_param_type,
@@ -306,8 +305,8 @@ namespace DalviZo
 
         public override int Add(Object obj)
         {
-            // This overload does not assign param_no. It returns m_cur_index after the increment,
-            // so the first add returns 1.
+            // This overload does not assign param_no. It returns the index at which the parameter
+            // was added, so the first add returns 0.
             try
             {
                 XGParameters param = (XGParameters)obj;
@@ -326,7 +325,7 @@ namespace DalviZo
                 // Exception with this message and the original text appended.
                 throw new Exception("System.InvalidCastException:the supplied obj cannot be cast to a XGParameters object " + ex.ToString());
             }
-            return m_cur_index;
+            return m_paramlist.Count - 1;
         }
 
         /********************************************************/

@@ -1433,8 +1433,7 @@ namespace DalviZo
                             {
                                 // InputOutput strings grow to parm_.Size when that is larger than
                                 // the value. Example: Size 50 with "abc" gives a 50-byte buffer
-                                // with 3 bytes used. Otherwise nothing is assigned to
-                                // param_list_Byte on this path.
+                                // with 3 bytes used. Otherwise the value's own bytes are the buffer.
                                 int p_size = parm_.Size;
                                 byte[] tmp_str_val = System.Text.Encoding.Default.GetBytes((string)Parameters.m_paramlist[idx].Value);
                                 if (p_size > tmp_str_val.Length)
@@ -1445,6 +1444,7 @@ namespace DalviZo
                                 else
                                 {
                                     p_size = tmp_str_val.Length;
+                                    param_list_Byte[idx] = tmp_str_val;
                                 }
                                 param_rlen_list[idx] = tmp_str_val.Length;
                             }
@@ -1511,6 +1511,7 @@ namespace DalviZo
                                 else
                                 {
                                     p_size = tmp_str_val.Length;
+                                    param_list_Byte[idx] = tmp_str_val;
                                 }
                                 param_rlen_list[idx] = tmp_str_val.Length;
                             }
@@ -2037,6 +2038,7 @@ namespace DalviZo
                                 else
                                 {
                                     p_size = tmp_str_val.Length;
+                                    param_list_Byte[idx] = tmp_str_val;
                                 }
                                 param_rlen_list[idx] = tmp_str_val.Length;
                             }
@@ -2099,6 +2101,7 @@ namespace DalviZo
                                 else
                                 {
                                     p_size = tmp_str_val.Length;
+                                    param_list_Byte[idx] = tmp_str_val;
                                 }
                                 param_rlen_list[idx] = tmp_str_val.Length;
                             }
@@ -2795,7 +2798,7 @@ namespace DalviZo
                         {
                             // Numerics are sent as Value.ToString() text, which follows the
                             // current culture. For InputOutput with Size no larger than the text,
-                            // nothing is assigned to v_cols[i] on this path.
+                            // the text's own bytes are the buffer.
                             int arry_len = tmp_params.Size;
                             if (pd_type == ParameterDirection.Input)
                             {
@@ -2813,6 +2816,7 @@ namespace DalviZo
                                 else
                                 {
                                     arry_len = tmp_val1.Length;
+                                    v_cols[i] = tmp_val1;
                                 }
                                 param_sz[i] = tmp_val1.Length;
                             }
@@ -3280,6 +3284,8 @@ namespace DalviZo
                             {
                                 if (tmpx_typ.FullName == "System.SByte")
                                     v_cols[i] = BitConverter.GetBytes((short)(sbyte)((XGParameters)xgparams_list[i]).Value);
+                                else if (tmpx_typ.FullName == "System.Byte")
+                                    v_cols[i] = BitConverter.GetBytes((short)(byte)tmpx1);
                                 else
                                 {
                                     // For a char input the type is switched to CharN1, the same as
@@ -3535,6 +3541,7 @@ namespace DalviZo
                                 else
                                 {
                                     arry_len = tmp_val1.Length;
+                                    v_cols[i] = tmp_val1;
                                 }
                                 param_sz[i] = tmp_val1.Length;
                             }

@@ -67,6 +67,35 @@ namespace DalviZo.Tests
         }
 
         [Fact]
+        public void Lobs_BlobLengthEmptyClobAndWholeCopiesAfterARead()
+        {
+            var blob = new XGBlob();
+            blob.BeginChunkWrite();
+            blob.write(new byte[3000], 0, 3000);
+            blob.write(new byte[4], 0, 4);
+            blob.EndChunkWrite();
+            Assert.Equal(3004, blob.Length);
+            var conn = Server.Open();
+            Server.Exec(conn, "drop table if exists t_lob_empty");
+            Server.Exec(conn, "create table t_lob_empty(c clob)");
+            Server.Exec(conn, "insert into t_lob_empty values ('')");
+            var r = new XGCommand("select c from t_lob_empty", conn).ExecuteReader();
+            Assert.True(r.Read());
+            Assert.Equal("", r.GetValue(0));
+            Assert.Equal("", r.GetString(0));
+            r.Close();
+            conn.Close();
+
+            XGClob a = Clob("restore");
+            Assert.Equal("re", Text(a, 0, 2));
+            Assert.Equal("restore", Text((XGClob)a.Clone(), 0, 7));
+            Assert.Equal(0, a.Compare(0, Clob("rest"), 0, 4));
+            XGClob target = Clob("x");
+            Assert.Equal(7, a.CopyTo(target));
+            Assert.Equal("xrestore", Text(target, 0, 8));
+        }
+
+        [Fact]
         public void Clob_AppendCloneCopyToAndCompare()
         {
             XGClob a = Clob("abc");

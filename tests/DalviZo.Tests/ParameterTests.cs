@@ -118,6 +118,33 @@ namespace DalviZo.Tests
         }
 
         [Fact]
+        public void Parameters_ByteByNameInputOutputWithoutSizeAddIndexAndClone()
+        {
+            var conn = Server.Open();
+            Assert.Equal(250, Scalar(conn, "select :b::int", ("b", (byte)250)));
+            Server.Exec(conn, "create or replace function xg_inout(inout s varchar, inout n numeric) as $$" +
+                " begin s := upper(s); n := n + 1; end $$ language plpgsql");
+            var proc = new XGCommand("xg_inout", conn) { CommandType = CommandType.StoredProcedure };
+            proc.Parameters.Add("s", XGDbType.VarChar, "abc", ParameterDirection.InputOutput);
+            proc.Parameters.Add("n", XGDbType.Numeric, "1.5", ParameterDirection.InputOutput);
+            proc.ExecuteNonQuery();
+            Assert.Equal("ABC", proc.Parameters[0].Value);
+            Assert.Equal("2.5", proc.Parameters[1].Value);
+            var pos = new XGCommand("select ?::numeric * 2", conn);
+            pos.Parameters.Add("n", XGDbType.Numeric, 1.25m, ParameterDirection.InputOutput);
+            Assert.Equal("2.50", pos.ExecuteScalar());
+            pos.CommandText = "select :n::numeric * 2";
+            Assert.Equal("2.50", pos.ExecuteScalar());
+
+            var ps = new XGCommand().Parameters;
+            Assert.Equal(0, ps.Add((object)new XGParameters("a", 1)));
+            Assert.Equal(1, ps.Add((object)new XGParameters("b", 2)));
+            var real = new XGParameters("r", XGDbType.Real);
+            Assert.Equal(XGDbType.Real, ((XGParameters)real.Clone()).m_DbType);
+            conn.Close();
+        }
+
+        [Fact]
         public void Placeholders_SkipQuotesCastsAndAssignments()
         {
             var conn = Server.Open();

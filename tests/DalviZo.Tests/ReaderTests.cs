@@ -162,6 +162,20 @@ namespace DalviZo.Tests
         }
 
         [Fact]
+        public void Readers_NegativeIntervalEmptyArrayElementAndCloseConnectionAfterTheLastResult()
+        {
+            var conn = Server.Open();
+            var r = Query(conn, "select interval '-1 days -02:03:04', '{\"\",b}'::text[]");
+            Assert.Equal(-new TimeSpan(1, 2, 3, 4), r.GetTimeSpan(0));
+            Assert.Equal(new[] { "", "b" }, (string[])r.GetValue(1));
+            r.Close();
+            r = new XGCommand("select 1; select 2", conn).ExecuteReader(CommandBehavior.CloseConnection);
+            while (r.NextResult()) { }
+            r.Close();
+            Assert.Equal(ConnectionState.Closed, conn.State);
+        }
+
+        [Fact]
         public void Getters_MendedSlips()
         {
             var conn = Server.Open();

@@ -16,7 +16,7 @@ namespace DalviZo
         public XGDataAdapter DataAdapter
         {
             get { return m_DataAdapter; }
-            set { m_DataAdapter = value; }
+            set { base.DataAdapter = value; m_DataAdapter = value; }
         }
         public XGCommandBuilder() : base()
         {
@@ -25,6 +25,7 @@ namespace DalviZo
         public XGCommandBuilder(XGDataAdapter adapter) : base()
         {
             m_DataAdapter = adapter;
+            base.DataAdapter = adapter;
         }
 
         public void On_RowUpdating(object sender, XGRowUpdatingEventArgs e)

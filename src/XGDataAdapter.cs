@@ -187,7 +187,10 @@ namespace DalviZo
         public int Fill(DataSet dataSet, string srcTable)
         {
             // Rows are taken only from the query's own columns; trailing ROWID columns are treated
-            // as hidden and never become table columns.
+            // as hidden and never become table columns. A table of that name already in the set
+            // is refreshed as Fill(DataTable) does.
+            if (dataSet.Tables.Contains(srcTable))
+                return Fill(dataSet.Tables[srcTable]);
             int count = 0;
             bool access_not_book = true;
             DataTable dataTable = new DataTable(srcTable);
@@ -278,6 +281,9 @@ namespace DalviZo
                 dataTable.Rows.Add(dataRow);
                 count++;
             }
+            // The loaded rows are accepted, so a deleted row keeps its place (and its bookmark)
+            // until Update.
+            dataTable.AcceptChanges();
             //add
             dataSet.Tables.Add(dataTable);
             reader.Dispose();
@@ -325,9 +331,12 @@ namespace DalviZo
         public int Fill(DataTable dataTable)
         {
             // Filling a table throws away its existing columns and rows first, so a reused table
-            // always takes the new query's shape.
+            // always takes the new query's shape. Handlers of an earlier Fill come off first, so
+            // they are attached once.
             int count = 0;
             bool access_not_book = true;
+            dataTable.RowChanged -= On_DataRowChange;
+            dataTable.RowDeleting -= On_DataRowChange_delete;
             //clear dataTable
             dataTable.Columns.Clear();
             dataTable.Clear();
@@ -404,6 +413,7 @@ namespace DalviZo
                 dataTable.Rows.Add(dataRow);
                 count++;
             }
+            dataTable.AcceptChanges();
             reader.Dispose();
             m_Cur_FieldCount = col_num;
             m_Cur_Colname = colname;
@@ -467,8 +477,8 @@ namespace DalviZo
                 this.m_UpdateCommand.Connection = this.m_Connection;
                 Object[] update_row = (Object[])j;
                 int rr = (int)update_row[0];
-                // The row's position in the table picks its bookmark, so the WHERE clause depends
-                // on rows keeping the positions they had when read.
+                // The row's position in the table picks its bookmark; Fill accepts the rows it
+                // reads, so deleted rows keep their places and the positions stay those read.
                 wh_sql_ = "ROWID='" + m_BookMark[rr]?.ToString() + "';";
                 m_Update_sql = "UPDATE " + tablename + " SET " + extra_stmt_ + " WHERE " + wh_sql_;
                 m_UpdateCommand.CommandText = m_Update_sql;
@@ -789,6 +799,16 @@ namespace DalviZo
                 Object[] target_items = new Object[i + 1];
                 target_items[0] = rowIDINDEX;
                 items.CopyTo(target_items, 1);
+                // An added row that is edited again is inserted once, with its latest values.
+                if (rw.RowState == DataRowState.Added)
+                {
+                    for (int j = 0; j < _Insert_list.Count; j++)
+                    {
+                        if ((int)(((Object[])_Insert_list[j])[0]) == rowIDINDEX)
+                            _Insert_list[j] = target_items;
+                    }
+                    return;
+                }
                 // Only the latest values of a changed row are kept, so earlier entries with the
                 // same position are removed.
                 for (int j = 0; j < _Update_list.Count; j++)
@@ -799,8 +819,6 @@ namespace DalviZo
                         j--;
                     }
                 }
-                // An added row also raises a Change event when edited again, and is then queued as
-                // an update as well as an insert.
                 this._Update_list.Add(target_items);
             }
         }

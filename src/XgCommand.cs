@@ -555,9 +555,7 @@ namespace DalviZo
                     }
                     else if (3 == bind_ret)
                     {
-                        // BindParamsArray_By_Names binds nothing, so named placeholders with an
-                        // array bind run without values.
-                        BindParamsArray_By_Names(this.connp, this.Parameters, corry_size, params_list_all, params_size_list_all);
+                        BindParamsArray_By_Names(this.connp, this.Parameters, corry_size, params_list_all, params_size_list_all, CommandText);
                     }
                 }
                 if (ArrayBindCount == 0)
@@ -3803,7 +3801,7 @@ namespace DalviZo
 
         /// <summary>
         /// Binds each parameter as a column of Arry_Sz values, numbered from 1. Only Input is
-        /// allowed. Value is either an object[] (typed by its first element, nulls allowed) or a
+        /// allowed. Value is either an object[] (typed by its first non-null element) or a
         /// typed array such as int[] or string[]. Each element's 4-byte length goes into
         /// v_acl_len[i] at offset k*4. Any element type without a case throws.
         /// </summary>
@@ -3824,9 +3822,9 @@ namespace DalviZo
                 Type tmpx_type = tmpx1.GetType();
                 if (tmpx_type.FullName == "System.Object[]")
                 {
-                    // The element type is taken from element 0. Every element must then cast to
-                    // that type.
-                    tmpx_type = ((Object[])tmpx1)[0].GetType();
+                    // The element type is taken from the first element that is not null or
+                    // DBNull. Every element must then cast to that type; nulls stay NULL.
+                    tmpx_type = (Array.Find((Object[])tmpx1, o => o != null && o != (object)System.DBNull.Value) ?? System.DBNull.Value).GetType();
                     bind_type = Common_.turn_SiglDbtype2ObbenexDbType(tmpx_type, tmp_params.m_DbType);
                     switch (bind_type)
                     {
@@ -4408,22 +4406,65 @@ namespace DalviZo
         }
 
         /// <summary>
-        /// Has an empty loop body and binds nothing. It always returns the parameter count.
+        /// Binds each parameter's array at the position of its ':name' among the distinct names of
+        /// the text, in the order they first appear, whatever order the parameters were added in:
+        /// for "... :b, :a, :b" the parameter named b goes to position 1 and a to position 2.
+        /// Names match without regard to case, with or without a leading ':'.
         /// </summary>
-        private static int BindParamsArray_By_Names(IntPtr connpx, XGParameterCollection xgparams_list, int Arry_Sz, byte[][] v_cols_arry_b, byte[][] v_acl_len)
+        private static int BindParamsArray_By_Names(IntPtr connpx, XGParameterCollection xgparams_list, int Arry_Sz, byte[][] v_cols_arry_b, byte[][] v_acl_len, string cmdsql)
         {
             int _Count = xgparams_list.Count;
             int ret = 0, retcode = 0;
             string[] param_name_list = new string[_Count];
             for (int i = 0; i < _Count; i++)
             {
+                param_name_list[i] = ((XGParameters)xgparams_list[i]).ParameterName.TrimStart(':');
             }
+            XGParameterCollection by_pos = new XGParameterCollection();
+            foreach (string name in Placeholder_Names(cmdsql))
+            {
+                int idx = Array.FindIndex(param_name_list, n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
+                by_pos.Add((object)xgparams_list[idx]);
+            }
+            retcode = BindParamsArray_By_Pos(connpx, by_pos, Arry_Sz, v_cols_arry_b, v_acl_len);
             if (retcode < 0)
             {
                 return retcode;
             }
             ret = _Count;
             return (ret);
+        }
+
+        /// <summary>
+        /// The distinct ':name' placeholders of the text in the order they first appear. Quoted
+        /// text is passed over, and so are '::' casts, ':=' and ':' before a digit.
+        /// </summary>
+        private static List<string> Placeholder_Names(string cmdsql)
+        {
+            List<string> names = new List<string>();
+            char quote = '\0';
+            for (int i = 0; i < cmdsql.Length; i++)
+            {
+                char ch = cmdsql[i];
+                if (quote != '\0')
+                {
+                    if (ch == quote)
+                        quote = '\0';
+                }
+                else if (ch == '\'' || ch == '"')
+                    quote = ch;
+                else if (ch == ':' && i + 1 < cmdsql.Length && (char.IsLetter(cmdsql[i + 1]) || cmdsql[i + 1] == '_') && (i == 0 || cmdsql[i - 1] != ':'))
+                {
+                    int end = i + 1;
+                    while (end < cmdsql.Length && (char.IsLetterOrDigit(cmdsql[end]) || cmdsql[end] == '_'))
+                        end++;
+                    string name = cmdsql.Substring(i + 1, end - i - 1);
+                    if (!names.Exists(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase)))
+                        names.Add(name);
+                    i = end - 1;
+                }
+            }
+            return names;
         }
 
         /// <summary>

@@ -626,13 +626,15 @@ static Bind *find_pos(Conn *c, int pos)
 /*
  * Rewrites the caller's SQL for the server: '?' and ':name' placeholders outside quotes become $n
  * (names keep their first number), and the word ROWID becomes the row id (ctid). order[] receives
- * the bind behind each $n.
+ * the bind behind each $n. A name with no bind of its own takes the bind by position that its
+ * place among the distinct names gives (array binds for ':name' text arrive by position).
  */
 static char *translate(Conn *c, const char *sql, int force, Bind ***order, int *norder)
 {
     size_t n = strlen(sql), o = 0;
     char *out = malloc(n * 6 + 64);
-    int npos = 0;
+    const char **names = malloc((n / 2 + 1) * sizeof *names);
+    int npos = 0, nnames = 0;
     *order = NULL;
     *norder = 0;
     for (size_t i = 0; i < n;) {
@@ -671,7 +673,13 @@ static char *translate(Conn *c, const char *sql, int force, Bind ***order, int *
         } else if (ch == ':' && c->nbinds && (i == 0 || sql[i - 1] != ':') &&
                    (isalpha((unsigned char)sql[i + 1]) || sql[i + 1] == '_')) {
             while (isalnum((unsigned char)sql[i + len]) || sql[i + len] == '_') len++;
+            int k = 0;
+            while (k < nnames && !(strncasecmp(names[k], sql + i + 1, len - 1) == 0 &&
+                                   !(isalnum((unsigned char)names[k][len - 1]) || names[k][len - 1] == '_')))
+                k++;
+            if (k == nnames) names[nnames++] = sql + i + 1;
             b = find_named(c, sql + i + 1, (int)len - 1);
+            if (!b) b = find_pos(c, k + 1);
         } else {
             if ((isalpha((unsigned char)ch) || ch == '_') && (i == 0 || !(isalnum((unsigned char)sql[i - 1]) || sql[i - 1] == '_'))) {
                 while (isalnum((unsigned char)sql[i + len]) || sql[i + len] == '_' || sql[i + len] == '$') len++;
@@ -699,6 +707,7 @@ static char *translate(Conn *c, const char *sql, int force, Bind ***order, int *
         i += len;
     }
     out[o] = 0;
+    free(names);
     return out;
 }
 

@@ -57,6 +57,32 @@ namespace DalviZo.Tests
         }
 
         [Fact]
+        public void Update_EditsAndDeletesReachTheirRowsAndRefillsRefresh()
+        {
+            var conn = Table("t_adapt_rows");
+            var da = new XGDataAdapter("select id, name from t_adapt_rows order by id", conn);
+            var ds = new DataSet();
+            da.Fill(ds, "t");
+            DataTable t = ds.Tables["t"];
+            t.Rows[0].Delete();
+            t.Rows[2]["name"] = "Y";
+            DataRow added = t.Rows.Add(4, "d");
+            added["name"] = "D";
+            Assert.Equal(3, da.Update(ds, "t"));
+            t.Rows[1]["name"] = "B";
+            Assert.Equal(1, da.Update(ds, "t"));
+            Assert.Equal(3, da.Fill(ds, "t"));
+            Assert.Equal("2B,3Y,4D", string.Join(",", ds.Tables["t"].Select("", "id").Select(r => r["id"] + "" + r["name"])));
+
+            var dt = new DataTable();
+            da.Fill(dt);
+            da.Fill(dt);
+            dt.Rows.Add(5, "e");
+            Assert.Equal(1, da.Update(dt));
+            conn.Close();
+        }
+
+        [Fact]
         public void Join_StaysReadOnly()
         {
             var conn = Table("t_adapt_join");
@@ -94,6 +120,10 @@ namespace DalviZo.Tests
             Assert.Equal(1, insert.ExecuteNonQuery());
             Assert.Equal("nine", new XGCommand("select name from t_builder where id = 9", setup).ExecuteScalar());
             conn.Close();
+            var adapter = new XGDataAdapter("select id, name from t_builder", setup);
+            Assert.Equal(insert.CommandText, new XGCommandBuilder(adapter).GetInsertCommand().CommandText);
+            var byProperty = new XGCommandBuilder { DataAdapter = adapter };
+            Assert.StartsWith("DELETE FROM t_builder", byProperty.GetDeleteCommand().CommandText);
             setup.Close();
         }
     }

@@ -42,6 +42,22 @@ namespace DalviZo.Tests
         }
 
         [Fact]
+        public void ArrayBind_ByNameInAnyOrderAndNullFirst()
+        {
+            var conn = Server.Open();
+            Server.Exec(conn, "drop table if exists t_batch_named");
+            Server.Exec(conn, "create table t_batch_named(id int, amount float8, name text)");
+            var insert = new XGCommand("insert into t_batch_named values (:id, :amount, :name || :id)", conn) { ArrayBindCount = 2 };
+            insert.Parameters.AddWithValue("name", new object[] { "x", "y" });
+            insert.Parameters.AddWithValue(":amount", new object[] { DBNull.Value, 7.5 });
+            insert.Parameters.AddWithValue("ID", new[] { 1, 2 });
+            Assert.Equal(2, insert.ExecuteNonQuery());
+            Assert.Equal("y2", new XGCommand("select name from t_batch_named where id = 2 and amount = 7.5", conn).ExecuteScalar());
+            Assert.Equal(DBNull.Value, new XGCommand("select amount from t_batch_named where name = 'x1'", conn).ExecuteScalar());
+            conn.Close();
+        }
+
+        [Fact]
         public void ArrayBind_FailedUpdateFreesItsPreparedStatement()
         {
             var conn = Server.Open();

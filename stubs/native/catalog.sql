@@ -1,8 +1,9 @@
 -- Stand-in server catalog: the system views and the DATABASE() function that the provider's
 -- GetSchema("TABLES") query reads, and the CLOB and BLOB column types. They live in schema
--- xgsys, which is on the search path after public, so that they do not list themselves.
+-- xgsys, which server.sh puts on the login role's search path after public, so that they do not
+-- list themselves. server.sh loads this file into every database and into template1.
 CREATE SCHEMA IF NOT EXISTS xgsys;
-ALTER DATABASE "SYSTEM" SET search_path = "$user", public, xgsys;
+GRANT USAGE ON SCHEMA xgsys TO PUBLIC;
 
 CREATE OR REPLACE FUNCTION xgsys.database() RETURNS text
     LANGUAGE sql STABLE AS 'SELECT current_database()::text';

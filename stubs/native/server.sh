@@ -41,6 +41,10 @@ fi
 if [ -z "$(psql_su -d postgres -c "SELECT 1 FROM pg_database WHERE datname = 'SYSTEM'")" ]; then
     psql_su -d postgres -c "CREATE DATABASE \"SYSTEM\" OWNER $ROLE"
 fi
-psql_su -d SYSTEM -f "$here/catalog.sql"
-psql_su -d SYSTEM -c "GRANT USAGE ON SCHEMA xgsys TO $ROLE"
+psql_su -d postgres -c "ALTER ROLE $ROLE SET search_path = \"\$user\", public, xgsys"
+# The catalog goes into every database and into template1, which the databases made later copy.
+# The file is read by this script's user, not by postgres, who may not reach the checkout.
+for db in $(psql_su -d postgres -c "SELECT datname FROM pg_database WHERE datallowconn"); do
+    psql_su -d "$db" < "$here/catalog.sql"
+done
 echo "stand-in server up: IP=127.0.0.1;PORT=$PORT;DB=SYSTEM;USER=$ROLE;PWD=$PASS"

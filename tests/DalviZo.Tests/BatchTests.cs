@@ -54,6 +54,11 @@ namespace DalviZo.Tests
             Assert.Equal(2, insert.ExecuteNonQuery());
             Assert.Equal("y2", new XGCommand("select name from t_batch_named where id = 2 and amount = 7.5", conn).ExecuteScalar());
             Assert.Equal(DBNull.Value, new XGCommand("select amount from t_batch_named where name = 'x1'", conn).ExecuteScalar());
+            var update = new XGCommand("update t_batch_named set name = :name || :id where id = :id", conn) { ArrayBindCount = 2 };
+            update.Parameters.AddWithValue("id", new[] { 2, 1 });
+            update.Parameters.AddWithValue("name", new object[] { "q", "p" });
+            Assert.Equal(2, update.ExecuteNonQuery());
+            Assert.Equal("p1", new XGCommand("select name from t_batch_named where id = 1", conn).ExecuteScalar());
             conn.Close();
         }
 
@@ -101,7 +106,7 @@ namespace DalviZo.Tests
             Server.Exec(conn, "create table t_prepared_two(id int, name text)");
             Server.Exec(conn, "insert into t_prepared_two values (1, 'a'), (2, 'b')");
             new XGCommand("select id from t_prepared_two", conn).Prepare();
-            new XGCommand("select name from t_prepared_two", conn).Prepare();
+            new XGCommand("select name from t_prepared_two where id = :id or id = :id", conn).Prepare();
             var update = new XGCommand("update t_prepared_two set name = ? where id = ?", conn) { ArrayBindCount = 2 };
             update.Parameters.AddWithValue("name", new object[] { "x", "y" });
             update.Parameters.AddWithValue("id", new[] { 1, 2 });

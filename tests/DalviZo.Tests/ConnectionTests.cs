@@ -28,10 +28,13 @@ namespace DalviZo.Tests
         public void ChangeDatabase_MovesTheConnection()
         {
             var conn = Server.Open();
-            try { Server.Exec(conn, "CREATE DATABASE xgtest_other"); } catch (Exception) { }
+            Server.Exec(conn, "DROP DATABASE IF EXISTS xgtest_other WITH (FORCE)");
+            Server.Exec(conn, "CREATE DATABASE xgtest_other");
             conn.ChangeDatabase("xgtest_other");
             Assert.Equal("xgtest_other", conn.Database);
             Assert.Equal("xgtest_other", new XGCommand("select current_database()", conn).ExecuteScalar());
+            Server.Exec(conn, "create table t_other_listed(a int)");
+            Assert.Equal("xgtest_other", conn.GetSchema("TABLES").Select("TABLE_NAME = 't_other_listed'")[0]["TABLE_CATALOG"]);
             conn.Close();
         }
 

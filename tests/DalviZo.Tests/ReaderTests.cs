@@ -94,7 +94,7 @@ namespace DalviZo.Tests
             var conn = Server.Open();
             var r = Query(conn, "select point '(1.5,2)', lseg '[(0,0),(1,1)]', line '{1,-1,0}', box '(2,2),(0,0)'," +
                 " path '[(0,0),(1,1),(2,0)]', polygon '((0,0),(1,0),(1,1))', circle '<(1,2),3>', array[1,2,3], array[[1.5,2.5],[3.5,4.5]]::float8[]," +
-                " array['a','b c',null]::text[], '{}'::int[], path '((0,0),(1,1))'");
+                " array['a','b c',null]::text[], '{}'::int[], path '((0,0),(1,1))', array[[true,false],[false,true]]");
             Assert.Equal(new XGPoint(1.5, 2), r.GetPoint(0));
             Assert.Equal(new XGLseg(0, 0, 1, 1), r.GetLseg(1));
             Assert.Equal("{1,-1,0}", r.GetLine(2).ToString());
@@ -111,6 +111,7 @@ namespace DalviZo.Tests
             Assert.Equal(new[,] { { 1.5, 2.5 }, { 3.5, 4.5 } }, (double[,])r.GetValue(8));
             Assert.Equal(new[] { "a", "b c", null }, (string[])r.GetValue(9));
             Assert.Empty((int[])r.GetValue(10));
+            Assert.Equal(new[,] { { true, false }, { false, true } }, (bool[,])r.GetValue(12));
             Assert.Equal(typeof(int[]), r.GetFieldType(7));
             r.Close();
             conn.Close();

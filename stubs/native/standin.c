@@ -634,7 +634,8 @@ static char *translate(Conn *c, const char *sql, int force, Bind ***order, int *
     size_t n = strlen(sql), o = 0;
     char *out = malloc(n * 6 + 64);
     const char **names = malloc((n / 2 + 1) * sizeof *names);
-    int npos = 0, nnames = 0;
+    int *slot = malloc((n / 2 + 1) * sizeof *slot);   /* the $n of each distinct name, less one */
+    int npos = 0, nnames = 0, nk = 0;
     *order = NULL;
     *norder = 0;
     for (size_t i = 0; i < n;) {
@@ -670,16 +671,19 @@ static char *translate(Conn *c, const char *sql, int force, Bind ***order, int *
         Bind *b = NULL;
         if (ch == '?' && (c->nbinds || force)) {
             b = find_pos(c, ++npos);
-        } else if (ch == ':' && c->nbinds && (i == 0 || sql[i - 1] != ':') &&
+        } else if (ch == ':' && (c->nbinds || force) && (i == 0 || sql[i - 1] != ':') &&
                    (isalpha((unsigned char)sql[i + 1]) || sql[i + 1] == '_')) {
             while (isalnum((unsigned char)sql[i + len]) || sql[i + len] == '_') len++;
-            int k = 0;
-            while (k < nnames && !(strncasecmp(names[k], sql + i + 1, len - 1) == 0 &&
-                                   !(isalnum((unsigned char)names[k][len - 1]) || names[k][len - 1] == '_')))
-                k++;
-            if (k == nnames) names[nnames++] = sql + i + 1;
+            for (nk = 0; nk < nnames; nk++)
+                if (strncasecmp(names[nk], sql + i + 1, len - 1) == 0 &&
+                    !(isalnum((unsigned char)names[nk][len - 1]) || names[nk][len - 1] == '_'))
+                    break;
+            if (nk == nnames) {
+                names[nnames] = sql + i + 1;
+                slot[nnames++] = -1;
+            }
             b = find_named(c, sql + i + 1, (int)len - 1);
-            if (!b) b = find_pos(c, k + 1);
+            if (!b) b = find_pos(c, nk + 1);
         } else {
             if ((isalpha((unsigned char)ch) || ch == '_') && (i == 0 || !(isalnum((unsigned char)sql[i - 1]) || sql[i - 1] == '_'))) {
                 while (isalnum((unsigned char)sql[i + len]) || sql[i + len] == '_' || sql[i + len] == '$') len++;
@@ -694,20 +698,19 @@ static char *translate(Conn *c, const char *sql, int force, Bind ***order, int *
             i += len;
             continue;
         }
-        int k = -1;
-        if (ch == ':')
-            for (int j = 0; j < *norder; j++)
-                if ((*order)[j] == b && b) k = j;
+        int k = ch == ':' ? slot[nk] : -1;
         if (k < 0) {
             *order = realloc(*order, (*norder + 1) * sizeof(Bind *));
             (*order)[*norder] = b;
             k = (*norder)++;
+            if (ch == ':') slot[nk] = k;
         }
         o += sprintf(out + o, "$%d", k + 1);
         i += len;
     }
     out[o] = 0;
     free(names);
+    free(slot);
     return out;
 }
 
@@ -1350,6 +1353,17 @@ EXPORT int XGC_GetData(void **p_res, int col, int ctype, char *buf, int max, int
         raw = PQunescapeBytea((const unsigned char *)v, &rawlen);
         v = (const char *)raw;
     }
+    char *conv = NULL;
+    if (t == 1000) {
+        /* a boolean array in the true/false words the provider's array parser reads */
+        conv = malloc(vlen * 5 + 1);
+        size_t k = 0;
+        for (int i = 0; i < vlen; i++)
+            k += v[i] == 't' ? sprintf(conv + k, "true") : v[i] == 'f' ? sprintf(conv + k, "false") : sprintf(conv + k, "%c", v[i]);
+        v = conv;
+        vlen = (int)k;
+        rawlen = k;
+    }
     long long iv;
     int rc = 0;
     switch (ctype) {
@@ -1466,6 +1480,7 @@ EXPORT int XGC_GetData(void **p_res, int col, int ctype, char *buf, int max, int
         break;
     }
     if (raw) PQfreemem(raw);
+    free(conv);
     return rc;
 }
 

@@ -58,6 +58,9 @@ typedef struct {
     char **owned;
 } Params;
 
+/* a row id handed out, and the id its row has after UPDATEs by that id moved it */
+typedef struct { char was[32], now[32]; } Moved;
+
 typedef struct {
     char ip_str[128];    /* the layout of Csh_ConnAttrs comes first */
     char db_name[128];
@@ -68,6 +71,9 @@ typedef struct {
     int cursor_tx;       /* a transaction begun to keep a procedure's ref cursors open */
     char err[512];
     char last_id[32];
+    char rowid_arg[32];  /* the id in ROWID='...' of the text translated last */
+    Moved *moved;        /* kept until row ids are handed out again (SET RETURN_ROWID ON) */
+    int nmoved;
     Bind *binds;
     int nbinds;
 } Conn;
@@ -279,6 +285,7 @@ EXPORT int XGC_CloseConn(void **p_conn)
     if (!c) return 0;
     clear_binds(c);
     if (c->pg) PQfinish(c->pg);
+    free(c->moved);
     free(c);
     *p_conn = NULL;
     return 0;
@@ -616,6 +623,25 @@ static Bind *find_named(Conn *c, const char *name, int n)
     return NULL;
 }
 
+static Moved *find_moved(Conn *c, const char *id)
+{
+    for (int i = 0; i < c->nmoved; i++)
+        if (strcmp(c->moved[i].was, id) == 0) return &c->moved[i];
+    return NULL;
+}
+
+/* the row named by rowid_arg now has the id now */
+static void row_moved(Conn *c, const char *now)
+{
+    Moved *m = find_moved(c, c->rowid_arg);
+    if (!m) {
+        c->moved = realloc(c->moved, (c->nmoved + 1) * sizeof *c->moved);
+        m = &c->moved[c->nmoved++];
+        snprintf(m->was, sizeof m->was, "%s", c->rowid_arg);
+    }
+    snprintf(m->now, sizeof m->now, "%s", now);
+}
+
 static Bind *find_pos(Conn *c, int pos)
 {
     for (int i = 0; i < c->nbinds; i++)
@@ -625,7 +651,8 @@ static Bind *find_pos(Conn *c, int pos)
 
 /*
  * Rewrites the caller's SQL for the server: '?' and ':name' placeholders outside quotes become $n
- * (names keep their first number), and the word ROWID becomes the row id (ctid). order[] receives
+ * (names keep their first number), and the word ROWID becomes the row id (ctid); in ROWID='id' an id
+ * whose row an UPDATE has moved names the row where it is now. order[] receives
  * the bind behind each $n. A name with no bind of its own takes the bind by position that its
  * place among the distinct names gives (array binds for ':name' text arrive by position).
  */
@@ -638,6 +665,7 @@ static char *translate(Conn *c, const char *sql, int force, Bind ***order, int *
     int npos = 0, nnames = 0, nk = 0;
     *order = NULL;
     *norder = 0;
+    c->rowid_arg[0] = 0;
     for (size_t i = 0; i < n;) {
         char ch = sql[i];
         size_t len = 1;
@@ -690,6 +718,15 @@ static char *translate(Conn *c, const char *sql, int force, Bind ***order, int *
                 if (len == 5 && strncasecmp(sql + i, "ROWID", 5) == 0) {
                     o += sprintf(out + o, "ctid");
                     i += len;
+                    const char *v = skip_ws(sql + i);
+                    v = *v == '=' ? skip_ws(v + 1) : "";
+                    size_t idl = *v == '\'' ? strcspn(v + 1, "'") : 0;
+                    if (idl && idl < sizeof c->rowid_arg && v[1 + idl] == '\'') {
+                        snprintf(c->rowid_arg, sizeof c->rowid_arg, "%.*s", (int)idl, v + 1);
+                        Moved *m = find_moved(c, c->rowid_arg);
+                        o += sprintf(out + o, "='%s'", m ? m->now : c->rowid_arg);
+                        i = (size_t)(v + 2 + idl - sql);
+                    }
                     continue;
                 }
             }
@@ -826,15 +863,16 @@ static PGresult *with_rowid(Conn *c, const char *q, Params *p)
     return r;
 }
 
-/* the same INSERT returning the row id of its last row, or NULL */
+/* the same INSERT returning the row id of its last row, or UPDATE by ROWID its row's new id; or NULL */
 static PGresult *with_insert_id(Conn *c, const char *q, Params *p)
 {
     const char *s = skip_ws(q);
     size_t len = strlen(s);
+    int moves = starts_word(s, "UPDATE") && c->rowid_arg[0];
     while (len > 0 && (isspace((unsigned char)s[len - 1]) || s[len - 1] == ';')) len--;
-    if (!starts_word(s, "INSERT") || memchr(s, ';', len) || strcasestr(s, "returning")) return NULL;
+    if (!(starts_word(s, "INSERT") || moves) || memchr(s, ';', len) || strcasestr(s, "returning")) return NULL;
     char *alt = malloc(len + 40);
-    sprintf(alt, "%.*s RETURNING ctid::text AS xg_rowid", (int)len, s);
+    sprintf(alt, "%.*s RETURNING ctid::text AS %s", (int)len, s, moves ? "xg_moved" : "xg_rowid");
     PGresult *r = try_exec(c, NULL, alt, p);
     free(alt);
     return r;
@@ -918,6 +956,7 @@ static int run(Conn *c, const char *sql, PGresult ***out, int *nout, int mode)
     if (starts_word(s, "USE")) return use_database(c, s);
     if (starts_word(s, "SET") && starts_word(skip_ws(s + 3), "RETURN_ROWID")) {
         c->return_rowid = starts_word(skip_ws(skip_ws(s + 3) + 12), "ON");
+        if (c->return_rowid) c->nmoved = 0;
         return 0;
     }
     if (starts_word(s, "show") && starts_word(skip_ws(s + 4), "version")) s = "SELECT version()";
@@ -1014,6 +1053,8 @@ EXPORT int XGC_Execute_no_query(void **p_conn, const char *sql)
         count = affected(r);
         if (PQnfields(r) == 1 && strcmp(PQfname(r, 0), "xg_rowid") == 0 && PQntuples(r) > 0)
             snprintf(c->last_id, sizeof c->last_id, "%s", PQgetvalue(r, PQntuples(r) - 1, 0));
+        if (PQnfields(r) == 1 && strcmp(PQfname(r, 0), "xg_moved") == 0 && PQntuples(r) == 1)
+            row_moved(c, PQgetvalue(r, 0, 0));
     }
     free_results(res, n);
     return count < 0 ? 0 : count;

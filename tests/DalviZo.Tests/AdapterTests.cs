@@ -71,8 +71,10 @@ namespace DalviZo.Tests
             Assert.Equal(3, da.Update(ds, "t"));
             t.Rows[1]["name"] = "B";
             Assert.Equal(1, da.Update(ds, "t"));
+            t.Rows[1]["name"] = "BB";
+            Assert.Equal(1, da.Update(ds, "t"));
             Assert.Equal(3, da.Fill(ds, "t"));
-            Assert.Equal("2B,3Y,4D", string.Join(",", ds.Tables["t"].Select("", "id").Select(r => r["id"] + "" + r["name"])));
+            Assert.Equal("2BB,3Y,4D", string.Join(",", ds.Tables["t"].Select("", "id").Select(r => r["id"] + "" + r["name"])));
 
             var dt = new DataTable();
             da.Fill(dt);

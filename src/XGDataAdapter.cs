@@ -567,6 +567,7 @@ namespace DalviZo
                 }
                 count += this.m_InsertCommand.ExecuteNonQuery();
                 this.m_InsertCommand.Parameters.Clear();
+                Inserted(dataTable, (int)update_row[0]);
             }
             _Insert_list.Clear();
             //Delete asist
@@ -685,6 +686,7 @@ namespace DalviZo
                 }
                 count += this.m_InsertCommand.ExecuteNonQuery();
                 this.m_InsertCommand.Parameters.Clear();
+                Inserted(dataTable, (int)update_row[0]);
             }
             _Insert_list.Clear();
             //Delete asist
@@ -777,6 +779,18 @@ namespace DalviZo
             }
         }
 
+        /// <summary>
+        /// An inserted row takes the row id the server gave it as its bookmark and is accepted, so
+        /// later edits and deletes of it are written by that id.
+        /// </summary>
+        private void Inserted(DataTable dataTable, int position)
+        {
+            while (m_BookMark.Count <= position)
+                m_BookMark.Add(null);
+            m_BookMark[position] = m_InsertCommand.get_insert_rowid();
+            dataTable.Rows[position].AcceptChanges();
+        }
+
         //update event
         private void On_DataRowChange(Object sender, DataRowChangeEventArgs e)
         {
@@ -832,8 +846,20 @@ namespace DalviZo
             Object[] items = rw.ItemArray;
             int i = items.Length;
             // RowDeleting fires while the row is still readable, so its position and values can be
-            // captured here.
-            if (DataRowAction.Delete == dataRowAction)
+            // captured here. An added row never reaches the server: its insert entry goes, and the
+            // added rows after it move up one place, as the table moves them.
+            if (rw.RowState == DataRowState.Added)
+            {
+                for (int j = _Insert_list.Count - 1; j >= 0; j--)
+                {
+                    Object[] entry = (Object[])_Insert_list[j];
+                    if ((int)entry[0] == rowIDINDEX)
+                        _Insert_list.RemoveAt(j);
+                    else if ((int)entry[0] > rowIDINDEX)
+                        entry[0] = (int)entry[0] - 1;
+                }
+            }
+            else if (DataRowAction.Delete == dataRowAction)
             {
                 Object[] target_items = new Object[i + 1];
                 target_items[0] = rowIDINDEX;

@@ -2852,13 +2852,12 @@ namespace DalviZo
                                 else
                                 {
                                     // When the text fills Size, a DateTime-declared parameter gets
-                                    // 20 bytes (TYPE_INTERVAL_H). Any other type gets Size bytes,
-                                    // so text longer than Size makes CopyTo throw.
+                                    // 20 bytes (TYPE_INTERVAL_H); the buffer always holds the text.
                                     if (tmp_params.m_DbType == XGDbType.DateTime)
                                     {
                                         arry_len = TYPE_INTERVAL_H;
                                     }
-                                    v_cols[i] = new byte[arry_len];
+                                    v_cols[i] = new byte[Math.Max(arry_len, tmp_val1.Length)];
                                     tmp_val1.CopyTo(v_cols[i], 0);
                                 }
                                 param_sz[i] = tmp_val1.Length;
@@ -3581,7 +3580,7 @@ namespace DalviZo
                                     {
                                         arry_len = TYPE_INTERVAL_H;
                                     }
-                                    v_cols[i] = new byte[arry_len];
+                                    v_cols[i] = new byte[Math.Max(arry_len, tmp_val1.Length)];
                                     tmp_val1.CopyTo(v_cols[i], 0);
                                 }
                                 param_sz[i] = tmp_val1.Length;

@@ -72,15 +72,22 @@ namespace DalviZo.Tests
             t.Rows[1]["name"] = "B";
             Assert.Equal(1, da.Update(ds, "t"));
             t.Rows[1]["name"] = "BB";
-            Assert.Equal(1, da.Update(ds, "t"));
-            Assert.Equal(3, da.Fill(ds, "t"));
-            Assert.Equal("2BB,3Y,4D", string.Join(",", ds.Tables["t"].Select("", "id").Select(r => r["id"] + "" + r["name"])));
+            added["name"] = "DD";
+            DataRow dropped = t.Rows.Add(10, "j"), kept = t.Rows.Add(11, "k");
+            dropped.Delete();
+            kept["name"] = "kk";
+            Assert.Equal(3, da.Update(ds, "t"));
+            Assert.Equal(4, da.Fill(ds, "t"));
+            Assert.Equal("2BB,3Y,4DD,11kk", string.Join(",", ds.Tables["t"].Select("", "id").Select(r => r["id"] + "" + r["name"])));
 
             var dt = new DataTable();
             da.Fill(dt);
             da.Fill(dt);
-            dt.Rows.Add(5, "e");
+            DataRow e = dt.Rows.Add(5, "e");
             Assert.Equal(1, da.Update(dt));
+            e["name"] = "E";
+            Assert.Equal(1, da.Update(dt));
+            Assert.Equal("E", new XGCommand("select name from t_adapt_rows where id = 5", conn).ExecuteScalar());
             conn.Close();
         }
 

@@ -135,6 +135,11 @@ namespace DalviZo.Tests
             Assert.Equal("2.50", pos.ExecuteScalar());
             pos.CommandText = "select :n::numeric * 2";
             Assert.Equal("2.50", pos.ExecuteScalar());
+            var text = new XGCommand("select upper(?)", conn);
+            text.Parameters.Add("s", XGDbType.VarChar, "abc", ParameterDirection.InputOutput);
+            Assert.Equal("ABC", text.ExecuteScalar());
+            text.CommandText = "select upper(:s)";
+            Assert.Equal("ABC", text.ExecuteScalar());
 
             var ps = new XGCommand().Parameters;
             Assert.Equal(0, ps.Add((object)new XGParameters("a", 1)));

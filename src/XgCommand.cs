@@ -2901,9 +2901,7 @@ namespace DalviZo
                                 }
                                 else
                                 {
-                                    // Both branches allocate Size bytes. A Guid text longer than
-                                    // Size makes CopyTo throw.
-                                    v_cols[i] = new byte[arry_len];
+                                    v_cols[i] = new byte[Math.Max(arry_len, tmp_val1.Length)];
                                     tmp_val1.CopyTo(v_cols[i], 0);
                                 }
                                 param_sz[i] = tmp_val1.Length;
@@ -3101,7 +3099,7 @@ namespace DalviZo
                                     {
                                         arry_len = TYPE_INTERVAL_H;
                                     }
-                                    v_cols[i] = new byte[arry_len];
+                                    v_cols[i] = new byte[Math.Max(arry_len, tmp_val1.Length)];
                                     tmp_val1.CopyTo(v_cols[i], 0);
                                 }
                                 param_sz[i] = tmp_val1.Length;
@@ -3625,7 +3623,7 @@ namespace DalviZo
                                 }
                                 else
                                 {
-                                    v_cols[i] = new byte[arry_len];
+                                    v_cols[i] = new byte[Math.Max(arry_len, tmp_val1.Length)];
                                     tmp_val1.CopyTo(v_cols[i], 0);
                                 }
                                 param_sz[i] = tmp_val1.Length;

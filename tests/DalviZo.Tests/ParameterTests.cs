@@ -140,6 +140,11 @@ namespace DalviZo.Tests
             Assert.Equal("ABC", text.ExecuteScalar());
             text.CommandText = "select upper(:s)";
             Assert.Equal("ABC", text.ExecuteScalar());
+            var guid = new XGCommand("select upper(?::text)", conn);
+            guid.Parameters.Add("g", XGDbType.Guid, new Guid("3f2504e0-4f89-11d3-9a0c-0305e82c3301"), ParameterDirection.InputOutput);
+            Assert.Equal("3F2504E0-4F89-11D3-9A0C-0305E82C3301", guid.ExecuteScalar());
+            guid.CommandText = "select upper(:g::text)";
+            Assert.Equal("3F2504E0-4F89-11D3-9A0C-0305E82C3301", guid.ExecuteScalar());
 
             var ps = new XGCommand().Parameters;
             Assert.Equal(0, ps.Add((object)new XGParameters("a", 1)));

@@ -31,6 +31,12 @@ local all postgres trust
 host all all 127.0.0.0/8 scram-sha-256
 HBA
 fi
+# A pid file left by a server that no longer runs (the machine stopped under it) may name a
+# process that now stands under that number, and would keep the server from being started.
+pid=$(head -1 "$DATA/postmaster.pid" 2>/dev/null || true)
+if [ -n "$pid" ] && ! tr '\0' ' ' < "/proc/$pid/cmdline" 2>/dev/null | grep -qF -- "-D $DATA"; then
+    rm -f "$DATA/postmaster.pid" "$DATA/.s.PGSQL.$PORT" "$DATA/.s.PGSQL.$PORT.lock"
+fi
 if ! as_pg "$BIN/pg_ctl" -D "$DATA" status >/dev/null 2>&1; then
     as_pg "$BIN/pg_ctl" -D "$DATA" -l "$DATA/server.log" -w start >/dev/null
 fi

@@ -114,7 +114,10 @@ namespace DalviZo
                     throw new Exception("[E34301]:System.InValidConnectionException:连接尚未处于活动状态");
                 }
 
-                    return (String)new XGCommand("show version", this).ExecuteScalar();
+                XGCommand comm = new XGCommand("show version", this);
+                String version = (String)comm.ExecuteScalar();
+                comm.Dispose();
+                return version;
             }
         }
 
@@ -149,7 +152,7 @@ namespace DalviZo
 
         /// <summary>
         /// The name is concatenated into the USE statement unquoted. Database changes only after
-        /// the command succeeds, and the command is not disposed when it fails.
+        /// the command succeeds; the command is disposed either way.
         /// </summary>
         public override void ChangeDatabase(string databaseName)
         {
@@ -162,6 +165,7 @@ namespace DalviZo
             }
             catch (Exception e)
             {
+                comm.Dispose();
                 throw new Exception(e.ToString() + " USE DATABASE " + databaseName + " Failure");
             }
             comm.Dispose();
@@ -177,7 +181,7 @@ namespace DalviZo
 
         /// <summary>
         /// Lists base tables and views of the current database and schema as four string columns
-        /// with the row type in TABLE_TYPE. The reader is not closed here.
+        /// with the row type in TABLE_TYPE. The reader is closed and the command disposed after.
         /// </summary>
         public DataTable GetTable()
         {
@@ -199,6 +203,8 @@ namespace DalviZo
                 row[3] = reader.GetString(3);
                 null_table.Rows.Add(row);
             }
+            reader.Close();
+            comm.Dispose();
             return null_table;
         }
 
@@ -303,8 +309,7 @@ namespace DalviZo
                 err = XGC_OpenConn(this.ConnectionString, out this.pconn);
             }
             
-            // Only -8 and -9 raise exceptions. Other negative codes fall through, the state
-            // becomes Open and pconn is still marshalled below.
+            // -8 and -9 have messages of their own; any other negative code fails the open too.
             if (err < 0)
             {
                 if (err == -8)
@@ -315,6 +320,7 @@ namespace DalviZo
                 {
                     throw new Exception("[E34305]:System.InValidConnectionException:指定的连接串无效");
                 }
+                throw new Exception("[E34306]:System.InValidConnectionException:连接失败,错误码 " + err);
             }
             this.m_state = ConnectionState.Open;
             this.state = 1;

@@ -160,60 +160,68 @@ namespace DalviZo
             }
             int i = 0;
             // The pool is built lazily on the first request and rebuilt whenever n_active drops
-            // back to 0.
-            if (this.n_active == 0)//第一个连接创建时，初始化连接池的内容; n_active：当前活动连接数量
+            // back to 0. The lists are in place before the first open, so the connections opened
+            // before a failing one stay in the pool and are counted.
+            lock (this)
             {
-                ArrayList initial_list = new ArrayList();
-                for (i = 0; i < this.m_min_cons; i++)//初始化 m_min_cons 数量的连接
+                if (this.n_active == 0)//第一个连接创建时，初始化连接池的内容; n_active：当前活动连接数量
                 {
-                    newConn = this.make_conn();
-                    this.n_active++;
-                    initial_list.Add(newConn); //将连接送到可用列表 m_con_list
+                    ArrayList initial_list = new ArrayList();
+                    this.m_con_inuse_list = new ArrayList();
+                    this.m_con_list = initial_list;
+                    for (i = 0; i < this.m_min_cons; i++)//初始化 m_min_cons 数量的连接
+                    {
+                        newConn = this.make_conn();
+                        this.n_active++;
+                        initial_list.Add(newConn); //将连接送到可用列表 m_con_list
+                    }
                 }
-                this.m_con_inuse_list = new ArrayList();
-                this.m_con_list = initial_list;
             }
             int outTime_Count = 0;
             while (true)//使用循环尝试获取可用连接
             {
-                if (this.m_con_list.Count > 0)//尝试从 m_con_list 连接列表中获取可用连接
+                // The lists and counts are changed only under the pool's lock; the wait below is
+                // outside it, so connections can come back meanwhile.
+                lock (this)
                 {
-                    newConn = (XGConnection)this.m_con_list[0];
-                    this.m_con_list.RemoveAt(0);
-                    // A connection still in state 1 came straight from make_conn and has no
-                    // callback yet. A returned connection is in state 2, already subscribed, and
-                    // is reset to 1 and Open, so the handler is never added twice.
-                    if (newConn.state == 1) //更改连接的脱离连接池的回调方法
+                    if (this.m_con_list.Count > 0)//尝试从 m_con_list 连接列表中获取可用连接
                     {
+                        newConn = (XGConnection)this.m_con_list[0];
+                        this.m_con_list.RemoveAt(0);
+                        // A connection still in state 1 came straight from make_conn and has no
+                        // callback yet. A returned connection is in state 2, already subscribed, and
+                        // is reset to 1 and Open, so the handler is never added twice.
+                        if (newConn.state == 1) //更改连接的脱离连接池的回调方法
+                        {
+                            newConn.return_conn += new ReturntoPool(Return_conntoPool);
+                        }
+                        else//内部已经释放的连接标记
+                        {
+                            newConn.state = 1;
+                            newConn.m_state = System.Data.ConnectionState.Open;
+                        }
+                        newConn.use_pool = true;
+                        this.m_con_inuse_list.Add(newConn);
+                        return newConn;//直接退出循环
+                    }
+                    // With no idle connection, all of them are in use; another is created while fewer
+                    // than m_max_cons are, so the total never exceeds the maximum. That holds also after
+                    // a disposed connection left fewer than m_min_cons.
+                    if (this.m_con_inuse_list.Count < this.m_max_cons)//可用连接列表为空，但是连接中正在使用的连接过多，申请增加临时连接
+                    {
+                        newConn = this.make_conn();
                         newConn.return_conn += new ReturntoPool(Return_conntoPool);
+                        this.n_active++;
+                        newConn.use_pool = true;
+                        this.m_con_inuse_list.Add(newConn);
+                        return newConn;//直接退出循环
                     }
-                    else//内部已经释放的连接标记
-                    {
-                        newConn.state = 1;
-                        newConn.m_state = System.Data.ConnectionState.Open;
-                    }
-                    newConn.use_pool = true;
-                    this.m_con_inuse_list.Add(newConn);
-                    return newConn;//直接退出循环
-                }
-                // Extra connections are created only once at least m_min_cons are in use and fewer
-                // than m_max_cons are, so the total never exceeds the maximum.
-                if (this.m_con_inuse_list.Count >= this.m_min_cons && this.m_con_inuse_list.Count < this.m_max_cons)//可用连接列表为空，但是连接中正在使用的连接过多，申请增加临时连接
-                {
-                    newConn = this.make_conn();
-                    newConn.return_conn += new ReturntoPool(Return_conntoPool);
-                    this.n_active++;
-                    newConn.use_pool = true;
-                    this.m_con_inuse_list.Add(newConn);
-                    return newConn;//直接退出循环
                 }
                 //list连接池为组，并且连接量已经达到最大量
                 Thread.Sleep(100);//等待100ms再尝试
                 // The wait is counted in 100 ms steps, so the limit triggers after about m_outtime
                 // seconds.
                 outTime_Count+=100;
-                // Nothing here is locked, so concurrent callers can hand out or create connections
-                // against the same counts.
                 if (this.m_outtime > 0 && (outTime_Count / 1000) >= this.m_outtime)
                 {
                     throw new Exception("[E34313]:System.WaitConnTimeOutException:连接分配等候超时。");
@@ -227,17 +235,20 @@ namespace DalviZo
         /// <param name="Conn">要回收的连接，生命周期为线程</param>
         private void Return_conntoPool(XGConnection Conn)
         {
-            this.m_con_inuse_list.Remove(Conn);
-            // use_pool is false only when the connection called its own Dispose. That connection
-            // is closed for good and removed from the count instead of being requeued.
-            if (Conn.use_pool)
+            lock (this)
             {
-                this.m_con_list.Add(Conn);
-            }
-            else //连接池的管理的创建的连接销毁时从列表中移除
-            {
-                Conn.Dispose();
-                this.n_active--;
+                this.m_con_inuse_list.Remove(Conn);
+                // use_pool is false only when the connection called its own Dispose. That connection
+                // is closed for good and removed from the count instead of being requeued.
+                if (Conn.use_pool)
+                {
+                    this.m_con_list.Add(Conn);
+                }
+                else //连接池的管理的创建的连接销毁时从列表中移除
+                {
+                    Conn.Dispose();
+                    this.n_active--;
+                }
             }
         }
 

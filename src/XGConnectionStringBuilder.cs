@@ -208,6 +208,7 @@ namespace DalviZo
             }
             set
             {
+                check_value(value);
                 // Setting through an alias updates the existing entry in place, so the pair's
                 // position in the output string does not change.
                 if (ContainsKey(keyword))
@@ -232,6 +233,7 @@ namespace DalviZo
             // Because ContainsKey resolves aliases, Add("pwd", x) on a builder holding "password"
             // overwrites that entry's value. The original key spelling is kept, so the output
             // still says "password=x".
+            check_value(value);
             if (ContainsKey(keyword))
             {
                 {
@@ -245,6 +247,16 @@ namespace DalviZo
             p_listKeys.Add(keyword.Trim());
             p_listKValues.Add(value);
             m_pair_Count += 1;
+        }
+
+        // The pairs are joined unquoted, so a value holding the pair separator ';' would end its
+        // pair early and let the rest be read as further pairs; such a value is refused.
+        private static void check_value(object value)
+        {
+            if (value != null && value.ToString().Contains(';'))
+            {
+                throw new ArgumentException("a connection string value cannot contain ';'", nameof(value));
+            }
         }
 
         /// <summary>
@@ -302,7 +314,7 @@ namespace DalviZo
                     return false;
                 }
                 // 检查是否具有相同的值
-                if (!p_listKValues[i].Equals(connectionStringBuilder[key]))
+                if (!Equals(p_listKValues[i], connectionStringBuilder[key]))
                 {
                     return false;
                 }

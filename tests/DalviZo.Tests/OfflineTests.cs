@@ -25,6 +25,9 @@ namespace DalviZo.Tests
             Assert.Equal("ip=10.0.0.1;user=Admin;pwd=Secret;port=5138;", b.ConnectionString);
             Assert.True(b.TryGetValue("uid", out object user));
             Assert.Equal("Admin", user);
+            Assert.Throws<ArgumentException>(() => b["pwd"] = "Se;cret");
+            Assert.Throws<ArgumentException>(() => b.Add("db", "a;b"));
+            Assert.Equal("Secret", b["pwd"]);
         }
 
         [Fact]

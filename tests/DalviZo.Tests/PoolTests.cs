@@ -47,6 +47,19 @@ namespace DalviZo.Tests
             Assert.Equal(1, new XGCommand("select 1", third).ExecuteScalar());
             third.Close();
             again.Close();
+
+            // A disposed connection that leaves fewer than the minimum is made up for.
+            pool = Pool();
+            pool.SetConnAttribute_MinPoolconns(2);
+            pool.SetConnAttribute_MaxPoolconns(2);
+            pool.SetConnAttribute_TimeOut(1);
+            XGConnection kept = pool.GetConnection();
+            pool.GetConnection().Dispose();
+            XGConnection replacement = pool.GetConnection();
+            Assert.Equal(ConnectionState.Open, replacement.State);
+            pool.Dispose();
+            kept.Close();
+            replacement.Close();
         }
 
         [Fact]

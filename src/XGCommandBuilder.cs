@@ -78,10 +78,16 @@ namespace DalviZo
         }
         /// <summary>
         /// The adapter is cast to XGDataAdapter, so any other adapter type throws
-        /// InvalidCastException here.
+        /// InvalidCastException here. The base calls this with the adapter it still holds to
+        /// take the handler off, and with a new one to attach it.
         /// </summary>
         protected override void SetRowUpdatingHandler(DbDataAdapter adapter)
         {
+            if (adapter == base.DataAdapter)
+            {
+                ((XGDataAdapter)adapter).RowUpdating -= On_RowUpdating;
+                return;
+            }
             m_DataAdapter = (XGDataAdapter)adapter;
             m_DataAdapter.RowUpdating += On_RowUpdating;
         }

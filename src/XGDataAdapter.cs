@@ -415,6 +415,7 @@ namespace DalviZo
             }
             dataTable.AcceptChanges();
             reader.Dispose();
+            XGCSUnPrepare(ref this.m_SelectCommand.Connection.pconn, pre_name2);
             m_Cur_FieldCount = col_num;
             m_Cur_Colname = colname;
             m_Cur_ColType = coltype;
@@ -737,6 +738,15 @@ namespace DalviZo
             if (m_DeleteCommand != null)
                 m_DeleteCommand.Dispose();
         }
+        // `using` and IDisposable.Dispose reach the adapter's own Dispose through here.
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.Dispose();
+            }
+        }
+
         /// <summary>
         /// The finalizer runs the same cleanup, so Dispose can run twice; the flags it resets keep
         /// the second run from repeating the list and connection work.
@@ -869,8 +879,8 @@ namespace DalviZo
         }
         
         /// <summary>
-        /// Returns the first word after the last FROM, or after SHOW; a FROM inside a subquery or
-        /// string earlier in the text is passed over.
+        /// Returns the first word after the outer query's FROM, or after SHOW; a FROM inside
+        /// parentheses or quotes, or inside a longer word, is passed over.
         /// </summary>
         private String GetFullTableName(string selectSQL)
         {
@@ -882,9 +892,29 @@ namespace DalviZo
             }
             if (selectSQL.IndexOf("select", StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                // The last FROM is used, so a trailing clause that contains "from" would be taken
-                // as the table.
-                Int32 tmpStart_ = selectSQL.LastIndexOf("from", StringComparison.OrdinalIgnoreCase);
+                // The first FROM that stands as a word outside parentheses and quotes.
+                Int32 tmpStart_ = -1;
+                int depth_ = 0;
+                char quote_ = '\0';
+                for (int p = 0; p + 4 <= selectSQL.Length && tmpStart_ < 0; p++)
+                {
+                    char ch = selectSQL[p];
+                    if (quote_ != '\0')
+                    {
+                        if (ch == quote_)
+                            quote_ = '\0';
+                    }
+                    else if (ch == '\'' || ch == '"')
+                        quote_ = ch;
+                    else if (ch == '(')
+                        depth_++;
+                    else if (ch == ')')
+                        depth_--;
+                    else if (depth_ == 0 && string.Compare(selectSQL, p, "from", 0, 4, StringComparison.OrdinalIgnoreCase) == 0
+                        && (p == 0 || !(char.IsLetterOrDigit(selectSQL[p - 1]) || selectSQL[p - 1] == '_'))
+                        && (p + 4 == selectSQL.Length || !(char.IsLetterOrDigit(selectSQL[p + 4]) || selectSQL[p + 4] == '_')))
+                        tmpStart_ = p;
+                }
                 if (tmpStart_ < 0)
                 {
                     throw new Exception("[E34060]:此SQL不包含FROM关键字");

@@ -44,7 +44,7 @@ namespace DalviZo.Tests
         public void DataTable_FillEditUpdate()
         {
             var conn = Table("t_adapt_dt");
-            var da = new XGDataAdapter("select name, id from t_adapt_dt", conn);
+            var da = new XGDataAdapter("select name, id from t_adapt_dt where name <> 'from'", conn);
             var dt = new DataTable();
             Assert.Equal(3, da.Fill(dt));
             dt.Select("id = 2")[0]["name"] = "B";
@@ -53,7 +53,15 @@ namespace DalviZo.Tests
             Assert.Equal(3, da.Update(dt));
             Assert.Equal(3, da.Fill(dt));
             Assert.Equal("B,c,e", string.Join(",", dt.Select("", "id").Select(r => r["name"])));
+            Assert.Equal(0L, new XGCommand("select count(*) from pg_prepared_statements", conn).ExecuteScalar());
             conn.Close();
+            XGConnection own;
+            using (var byString = new XGDataAdapter("select name, id from t_adapt_dt", Server.ConnStr))
+            {
+                own = byString.SelectCommand.Connection;
+                Assert.Equal(3, byString.Fill(new DataTable()));
+            }
+            Assert.Equal(ConnectionState.Closed, own.State);
         }
 
         [Fact]

@@ -154,9 +154,13 @@ namespace DalviZo
         public int write(byte[] b_data, int index, int length)
         {
             int put_len = PutLobData(ref p_Bindata, ref b_data[index], length);
-            // Counts the requested length rather than put_len, the value the native call returns.
-            lob_len += length;
-            return (length);
+            // The native call returns the bytes it took, or a negative code when the write failed.
+            if (put_len < 0)
+            {
+                throw (new System.Exception("[E34202]:System.IOException:LOB数据写入失败 " + put_len));
+            }
+            lob_len += put_len;
+            return (put_len);
         }
 
 

@@ -135,8 +135,13 @@ namespace DalviZo
                 prePos = -1;
             }
             int put_len = PutLobData(ref p_Bindata, ref b_data[index], length);
-            lob_len += length;
-            return (length);
+            // The native call returns the bytes it took, or a negative code when the write failed.
+            if (put_len < 0)
+            {
+                throw (new System.Exception("[E34202]:System.IOException:LOB数据写入失败 " + put_len));
+            }
+            lob_len += put_len;
+            return (put_len);
         }
 
 
@@ -171,7 +176,10 @@ namespace DalviZo
 
         public void Append(byte[] b_data, int offset, int len)
         {
-            PutLobData(ref p_Bindata, ref b_data[offset], len);
+            if (PutLobData(ref p_Bindata, ref b_data[offset], len) < 0)
+            {
+                throw (new System.Exception("[E34202]:System.IOException:LOB数据写入失败"));
+            }
             lob_len += len;
         }
 
@@ -181,7 +189,10 @@ namespace DalviZo
             System.Array.Copy(buffer, offset, temp, 0, len);
             byte[] temp_buf = System.Text.Encoding.Default.GetBytes(temp);
             int temp_len = temp_buf.Length;
-            PutLobData(ref p_Bindata, ref temp_buf[0], temp_len);
+            if (PutLobData(ref p_Bindata, ref temp_buf[0], temp_len) < 0)
+            {
+                throw (new System.Exception("[E34202]:System.IOException:LOB数据写入失败"));
+            }
             lob_len += temp_len;
             // Ends the chunk sequence after every char append, so this overload suits only a
             // single final append.
@@ -298,18 +309,19 @@ namespace DalviZo
             int lob_len = 0;
             if (prePos >= 0)
             {
-                // Unlike the byte overload, a failed seek is ignored and the read goes on from the
-                // old position.
-                Lob_Read_SetPos(ref p_Bindata, prePos);
+                if (Lob_Read_SetPos(ref p_Bindata, prePos) < 0)
+                {
+                    throw (new System.Exception("[E34201]:System.IndexOutOfRangeException:设定的数据偏移量 " + prePos + "无效"));
+                }
                 prePos = -1;
             }
             byte[] temp = new byte[count];
             lob_len = GetLobData(ref p_Bindata, ref temp[0], count);
             int err_code = lob_len;
-            char[] datatemp = new char[lob_len];
-            // Widens each byte into one char with no decoding, so this is exact only for
-            // single-byte data.
-            System.Array.Copy(temp, 0, datatemp, 0, lob_len);
+            // The bytes are decoded as write(char[]) encoded them, so count is in bytes and the
+            // return value in chars.
+            char[] datatemp = System.Text.Encoding.Default.GetChars(temp, 0, lob_len);
+            err_code = datatemp.Length;
             System.Array.Copy(datatemp, 0, buffer, offset, err_code);
             return err_code;
         }
@@ -339,6 +351,10 @@ namespace DalviZo
             }
 
             int err_code = PutLobData(ref p_Bindata, ref bytes[0], put_len);
+            if (err_code < 0)
+            {
+                throw (new System.Exception("[E34202]:System.IOException:LOB数据写入失败 " + err_code));
+            }
             // lob_len grows by bytes written even when this overwrites at an earlier position.
             lob_len += put_len;
             return put_len;

@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.Data;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 namespace DalviZo
 {
@@ -314,7 +315,20 @@ namespace DalviZo
                 }
                 else
                 {
-                    // HasRows goes by the row count recorded for the current result.
+                    // HasRows goes by the row count recorded for the current result. A server
+                    // cursor reports none, so its first batch is fetched here, as the first Read
+                    // would, and counted; a failed fetch is left for Read to report.
+                    if (use_server_cursor && m_fetch_cur == -1)
+                    {
+                        int ret = fetch_with_ServerCursor(ref m_Ser_connp, "FETCH " + m_fetch_size.ToString() + " from " + Server_cursorname + " ;", ref Result_st);
+                        if (ret >= 0)
+                        {
+                            m_fetch_off_Low = 0;
+                            m_fetch_off_High = ret;
+                            m_fetch_cur = 0;
+                            m_RowCount = ret;
+                        }
+                    }
                     if (m_RowCount > 0)
                         return true;
                     else
@@ -620,6 +634,15 @@ namespace DalviZo
         {
             long count = length;
             string tmp = this.GetString(i);
+            if (tmp == null)
+            {
+                throw new Exception("[E34411]:无法将类型'System.DBNull'转换为char ");
+            }
+            // A null buffer asks for the length of the whole value.
+            if (buffer == null)
+            {
+                return tmp.Length;
+            }
             int offset = (int)dataIndex;
             // At most the characters that remain after offset are copied. With a 10-character
             // value, offset 8 and length 5, two characters are copied.
@@ -797,7 +820,7 @@ namespace DalviZo
             }
             byte[] realdecimal = new byte[nlen];
             Array.Copy(TmpValue, realdecimal, nlen);
-            TmpDecimal = decimal.Parse(System.Text.Encoding.Default.GetString(realdecimal));
+            TmpDecimal = decimal.Parse(System.Text.Encoding.Default.GetString(realdecimal), CultureInfo.InvariantCulture);
             return TmpDecimal;
         }
         /// <summary>
@@ -1317,8 +1340,8 @@ namespace DalviZo
             // on commas. "(1.5,2)" becomes X = 1.5 and Y = 2.
             string[] pstr = point.Substring(1, point.Length - 2).Split( ',' );
             {
-                p.X = Convert.ToDouble(pstr[0]);
-                p.Y = Convert.ToDouble(pstr[1]);
+                p.X = Convert.ToDouble(pstr[0], CultureInfo.InvariantCulture);
+                p.Y = Convert.ToDouble(pstr[1], CultureInfo.InvariantCulture);
             }
             return p;
         }
@@ -1358,7 +1381,7 @@ namespace DalviZo
             byte[] realstring = new byte[nlen-2];
             Array.Copy(TmpValue, 1, realstring, 0, nlen-2);
             string[] pstr = Encoding.Default.GetString(realstring).Split(',');
-            return new XGPoint(Convert.ToDouble(pstr[0]), Convert.ToDouble(pstr[1]));
+            return new XGPoint(Convert.ToDouble(pstr[0], CultureInfo.InvariantCulture), Convert.ToDouble(pstr[1], CultureInfo.InvariantCulture));
         }
         
         public XGLine? GetLine(int i)
@@ -1391,7 +1414,7 @@ namespace DalviZo
             string[] pstr = Encoding.Default.GetString(realstring).Split( ',' );
             // The outer brackets are removed, and the three comma-separated numbers that remain go
             // to XGLine in order.
-            return new XGLine(Convert.ToDouble(pstr[0]), Convert.ToDouble(pstr[1]), Convert.ToDouble(pstr[2]));
+            return new XGLine(Convert.ToDouble(pstr[0], CultureInfo.InvariantCulture), Convert.ToDouble(pstr[1], CultureInfo.InvariantCulture), Convert.ToDouble(pstr[2], CultureInfo.InvariantCulture));
         }
         public XGLseg? GetLseg(int i)
         {
@@ -1594,7 +1617,7 @@ namespace DalviZo
             // The first two are joined again so that BuildPoint can strip the parentheses.
             string[] pstr = Encoding.Default.GetString(realstring).Split(',');
             string po = pstr[0] +","+ pstr[1];
-            return new XGCircle( BuildPoint(po) , Convert.ToDouble(pstr[2]));
+            return new XGCircle( BuildPoint(po) , Convert.ToDouble(pstr[2], CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// 按序列号获获取Reader中的Clob列的值
@@ -1781,15 +1804,15 @@ namespace DalviZo
                                arraydim[5]];
                         foreach (string columnItem in columnItems)
                         {
-                            // A NULL element, compared without regard to case, is converted from
-                            // null rather than from its text.
+                            // A NULL element, compared without regard to case, takes the element
+                            // type's default (null, or 0 and false for value types).
                             if (string.Compare(columnItem, "NULL", StringComparison.OrdinalIgnoreCase) == 0)
                             {
-                                ((T[,,,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3], dimstep[4], dimstep[5]++] = (T)Convert.ChangeType(null, typeof(T));
+                                ((T[,,,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3], dimstep[4], dimstep[5]++] = default(T);
                             }
                             else
                             {
-                                ((T[,,,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3], dimstep[4], dimstep[5]++] = (T)Convert.ChangeType(columnItem, typeof(T));
+                                ((T[,,,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3], dimstep[4], dimstep[5]++] = (T)Convert.ChangeType(columnItem, typeof(T), CultureInfo.InvariantCulture);
                             }
                             // Elements arrive in row-major order. The last index is bumped when
                             // the element is stored, and this block carries any overflow outward
@@ -1818,11 +1841,11 @@ namespace DalviZo
                         {
                             if (string.Compare(columnItem, "NULL", StringComparison.OrdinalIgnoreCase) == 0)
                             {
-                                ((T[,,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3], dimstep[4]++] = (T)Convert.ChangeType(null, typeof(T));
+                                ((T[,,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3], dimstep[4]++] = default(T);
                             }
                             else
                             {
-                                ((T[,,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3], dimstep[4]++] = (T)Convert.ChangeType(columnItem, typeof(T));
+                                ((T[,,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3], dimstep[4]++] = (T)Convert.ChangeType(columnItem, typeof(T), CultureInfo.InvariantCulture);
                             }
                             int x = dimstep[4] / arraydim[4];
                             int y = (dimstep[3] + x) / arraydim[3];
@@ -1843,11 +1866,11 @@ namespace DalviZo
                         {
                             if (string.Compare(columnItem, "NULL", StringComparison.OrdinalIgnoreCase) == 0)
                             {
-                                ((T[,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3]++] = (T)Convert.ChangeType(null, typeof(T));
+                                ((T[,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3]++] = default(T);
                             }
                             else
                             {
-                                ((T[,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3]++] = (T)Convert.ChangeType(columnItem, typeof(T));
+                                ((T[,,,])retarray)[dimstep[0], dimstep[1], dimstep[2], dimstep[3]++] = (T)Convert.ChangeType(columnItem, typeof(T), CultureInfo.InvariantCulture);
                             }
                             int x = dimstep[3] / arraydim[3];
                             int y = (dimstep[2] + x) / arraydim[2];
@@ -1866,11 +1889,11 @@ namespace DalviZo
                         {
                             if (string.Compare(columnItem, "NULL", StringComparison.OrdinalIgnoreCase) == 0)
                             {
-                                ((T[,,])retarray)[dimstep[0], dimstep[1], dimstep[2]++] = (T)Convert.ChangeType(null, typeof(T));
+                                ((T[,,])retarray)[dimstep[0], dimstep[1], dimstep[2]++] = default(T);
                             }
                             else
                             {
-                                ((T[,,])retarray)[dimstep[0], dimstep[1], dimstep[2]++] = (T)Convert.ChangeType(columnItem, typeof(T));
+                                ((T[,,])retarray)[dimstep[0], dimstep[1], dimstep[2]++] = (T)Convert.ChangeType(columnItem, typeof(T), CultureInfo.InvariantCulture);
                             }
                             // Carry for three dimensions. In a 2 x 2 x 3 array, index (0,1,3)
                             // after the increment becomes (1,0,0).
@@ -1889,11 +1912,11 @@ namespace DalviZo
                         {
                             if (string.Compare(columnItem, "NULL", StringComparison.OrdinalIgnoreCase) == 0)
                             {
-                                ((T[,])retarray)[dimstep[0], dimstep[1]++] = (T)Convert.ChangeType(null, typeof(T));
+                                ((T[,])retarray)[dimstep[0], dimstep[1]++] = default(T);
                             }
                             else
                             {
-                                ((T[,])retarray)[dimstep[0], dimstep[1]++] = (T)Convert.ChangeType(columnItem, typeof(T));
+                                ((T[,])retarray)[dimstep[0], dimstep[1]++] = (T)Convert.ChangeType(columnItem, typeof(T), CultureInfo.InvariantCulture);
                             }
                             // Two-dimensional carry. In a 2 x 2 array, the element stored at [0,1]
                             // leaves dimstep[1] at 2, and the carry turns that into row 1, column
@@ -1912,9 +1935,9 @@ namespace DalviZo
                         foreach (string columnItem in columnItems)
                         {
                             if (string.Compare(columnItem, "NULL", StringComparison.OrdinalIgnoreCase) == 0)
-                                retarray.SetValue(Convert.ChangeType(null, typeof(T)), dimstep[0]++);
+                                retarray.SetValue(default(T), dimstep[0]++);
                             else
-                                retarray.SetValue(Convert.ChangeType(columnItem, typeof(T)), dimstep[0]++);
+                                retarray.SetValue(Convert.ChangeType(columnItem, typeof(T), CultureInfo.InvariantCulture), dimstep[0]++);
                         }
                         return retarray;
                     }
@@ -2299,6 +2322,7 @@ namespace DalviZo
                         m_fetch_off_Low = 0;
                         m_fetch_off_High = ret;
                         m_fetch_cur = 0;
+                        m_RowCount = ret;
                     }
                 }
                 else if (m_fetch_cur >= m_fetch_off_High)

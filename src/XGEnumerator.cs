@@ -28,8 +28,11 @@ namespace DalviZo
         public object Current { get { return Current_val; } }
 
         public bool MoveNext() {
-            // Each call consumes one row from the reader this enumerator shares.
-            return m_reader.Read();
+            // Each call consumes one row from the reader this enumerator shares; Current is that
+            // reader standing on the row, or null past the end.
+            bool more = m_reader.Read();
+            Current_val = more ? m_reader : null;
+            return more;
         }
 
         /// <summary>

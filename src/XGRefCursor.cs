@@ -28,6 +28,8 @@ namespace DalviZo
 
         [DllImport("xugusql", EntryPoint = "XGC_FetchRefCursorHead", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
         private static extern int execute_FetchRefCursor_Head(ref IntPtr p_conn, string Cursor_name,out IntPtr Result_Ptr, ref int Field_num, ref long RowCount, ref int Cache_Num);
+        [DllImport("xugusql", EntryPoint = "XGC_GetError", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
+        private static extern int get_conn_error(ref IntPtr p_conn, ref byte err, ref int rlen);
 
         public XGRefCursor(){ }
 
@@ -57,6 +59,14 @@ namespace DalviZo
             // The field count, row count and the cache count of 200 are passed by ref. The values
             // left after the call are handed to the reader.
             int res = execute_FetchRefCursor_Head(ref connp , Cursor_Name,out ResultPtr,ref Field_num,ref RowCount,ref cached_num);
+            // A failed fetch (no such cursor, for one) leaves no result to read and opens nothing.
+            if (res < 0)
+            {
+                byte[] err = new byte[512];
+                int err_len = 0;
+                get_conn_error(ref connp, ref err[0], ref err_len);
+                throw new Exception("[E34501]:System.CommandExecuteException:sqlexecute err: " + System.Text.Encoding.Default.GetString(err, 0, err_len));
+            }
 
             string sql = Cursor_Name;
 

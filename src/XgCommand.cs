@@ -700,14 +700,12 @@ namespace DalviZo
                         }
                     case TYPE_R4://r4
                         {
-                            // float.Parse and double.Parse use the current culture. Text from the
-                            // server written with a '.' decimal separator depends on that culture
-                            // parsing '.'.
-                            return (float.Parse(System.Text.Encoding.Default.GetString(re_val).TrimEnd('\0')));
+                            // The server writes a '.' decimal separator whatever the culture.
+                            return (float.Parse(System.Text.Encoding.Default.GetString(re_val).TrimEnd('\0'), System.Globalization.CultureInfo.InvariantCulture));
                         }
                     case TYPE_R8://r8
                         {
-                            return (double.Parse(System.Text.Encoding.Default.GetString(re_val).TrimEnd('\0')));
+                            return (double.Parse(System.Text.Encoding.Default.GetString(re_val).TrimEnd('\0'), System.Globalization.CultureInfo.InvariantCulture));
                         }
                     // Date and datetime text are both parsed with DateTime.Parse under the current
                     // culture.

@@ -75,6 +75,7 @@ namespace DalviZo.Tests
             blob.write(new byte[4], 0, 4);
             blob.EndChunkWrite();
             Assert.Equal(3004, blob.Length);
+            Assert.Contains("E34202", Assert.Throws<Exception>(() => new XGBlob().write(new byte[] { 1 }, 0, 1)).Message);
             var conn = Server.Open();
             Server.Exec(conn, "drop table if exists t_lob_empty");
             Server.Exec(conn, "create table t_lob_empty(c clob)");
@@ -86,6 +87,7 @@ namespace DalviZo.Tests
             r.Close();
             conn.Close();
 
+            Assert.Equal("héllo", Text(Clob("héllo"), 0, 6));
             XGClob a = Clob("restore");
             Assert.Equal("re", Text(a, 0, 2));
             Assert.Equal("restore", Text((XGClob)a.Clone(), 0, 7));

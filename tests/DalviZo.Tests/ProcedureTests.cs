@@ -17,6 +17,7 @@ namespace DalviZo.Tests
             Server.Exec(conn, "create table t_cursor as select g as id from generate_series(1, 450) g");
             var cmd = new XGCommand("select id from t_cursor order by id", conn) { Use_Server_Cursor = true };
             XGDataReader r = cmd.ExecuteReader();
+            Assert.True(r.HasRows);
             Assert.Equal(1, Scalar(conn, "select count(*) from pg_cursors"));
             long n = 0, sum = 0;
             while (r.Read())
@@ -82,6 +83,7 @@ namespace DalviZo.Tests
             r.Close();
             Server.Exec(conn, "insert into t_after_cursor values (1)");
             Assert.Equal(1, Scalar(other, "select count(*) from t_after_cursor"));
+            Assert.Contains("E34501", Assert.Throws<Exception>(() => new XGRefCursor(conn, "xg_no_cursor").GetDataReader()).Message);
             other.Close();
             conn.Close();
         }

@@ -43,6 +43,8 @@ namespace DalviZo.Tests
             var chars = new char[4];
             Assert.Equal(2, r.GetChars(15, 4, chars, 1, 3));
             Assert.Equal(new[] { '\0', 'e', 'f', '\0' }, chars);
+            Assert.Equal(6, r.GetChars(15, 0, null, 0, 0));
+            Assert.Contains("E34411", Assert.Throws<Exception>(() => r.GetChars(16, 0, chars, 0, 1)).Message);
             Assert.True(r.IsDBNull(16));
             Assert.False(r.IsDBNull(15));
             Assert.Equal(DBNull.Value, r.GetValue(16));
@@ -91,10 +93,12 @@ namespace DalviZo.Tests
         [Fact]
         public void GeometricAndArrayColumns_ReadBack()
         {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             var conn = Server.Open();
             var r = Query(conn, "select point '(1.5,2)', lseg '[(0,0),(1,1)]', line '{1,-1,0}', box '(2,2),(0,0)'," +
                 " path '[(0,0),(1,1),(2,0)]', polygon '((0,0),(1,0),(1,1))', circle '<(1,2),3>', array[1,2,3], array[[1.5,2.5],[3.5,4.5]]::float8[]," +
-                " array['a','b c',null]::text[], '{}'::int[], path '((0,0),(1,1))', array[[true,false],[false,true]]");
+                " array['a','b c',null]::text[], '{}'::int[], path '((0,0),(1,1))', array[[true,false],[false,true]], array[1,null,3], 123.45::numeric(10,2)");
             Assert.Equal(new XGPoint(1.5, 2), r.GetPoint(0));
             Assert.Equal(new XGLseg(0, 0, 1, 1), r.GetLseg(1));
             Assert.Equal("{1,-1,0}", r.GetLine(2).ToString());
@@ -113,8 +117,12 @@ namespace DalviZo.Tests
             Assert.Empty((int[])r.GetValue(10));
             Assert.Equal(new[,] { { true, false }, { false, true } }, (bool[,])r.GetValue(12));
             Assert.Equal(typeof(int[]), r.GetFieldType(7));
+            Assert.Equal(new[] { 1, 0, 3 }, (int[])r.GetValue(13));
+            Assert.Equal(123.45m, r.GetDecimal(14));
             r.Close();
+            Assert.Equal(2.5, new XGCommand("select 2.5::float8", conn).ExecuteScalar());
             conn.Close();
+            System.Globalization.CultureInfo.CurrentCulture = culture;
         }
 
         [Fact]

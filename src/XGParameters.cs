@@ -165,6 +165,11 @@ namespace DalviZo
             this.m_param_type = (int)parameterDirection;
             this.Direction = parameterDirection;
             this.m_value = value;
+            this.IsNullable = isNullable;
+            this.Precision = precision;
+            this.Scale = scale;
+            this.SourceColumn = srcColumn;
+            this.SourceVersion = srcVersion;
         }
 
         /// <summary>
@@ -193,6 +198,10 @@ namespace DalviZo
         public override bool SourceColumnNullMapping { get; set; }
 
         public override bool IsNullable { get; set; }
+
+        public override byte Precision { get; set; }
+
+        public override byte Scale { get; set; }
     }
 
     /// <summary>
@@ -243,7 +252,7 @@ namespace DalviZo
         public List<XGParameters> m_paramlist;
         private Param_IEnumerator m_IEnumerator;
         XGDbType m_cur_type;
-        object root;
+        object root = new object();
         int m_cur_index;
 
         //override function
@@ -429,8 +438,9 @@ namespace DalviZo
 
         public override void Insert(int index, object value)
         {
-            // The value is wrapped in a new parameter with an empty name.
-            XGParameters param = new XGParameters("", value);
+            // A parameter is inserted as it is; any other value is wrapped in a new parameter with
+            // an empty name.
+            XGParameters param = value as XGParameters ?? new XGParameters("", value);
             param.param_no = m_cur_index;
             m_cur_index += 1;
             m_paramlist.Insert(index, param);

@@ -249,12 +249,13 @@ namespace DalviZo
         }
 
         /// <summary>
-        /// Releases the server cursor opened by the last reader, if any, then resets every field so
-        /// the object no longer refers to the connection. Clearing Parameters also empties a
-        /// collection that a Clone shares with this command.
+        /// Frees the statement Prepare made and the server cursor opened by the last reader, if
+        /// any, then resets every field so the object no longer refers to the connection.
+        /// Clearing Parameters also empties a collection that a Clone shares with this command.
         /// </summary>
         public void Dispose()
         {
+            release_prepared();
             if (m_use_server_cursor)
             {
                 // An empty name means no cursor was registered, so there is nothing to close on
@@ -272,6 +273,26 @@ namespace DalviZo
             this.Connection = null;
             if (Parameters.Count > 0)
                 Parameters.Clear();
+        }
+
+        // `using` and IDisposable.Dispose reach the command's own Dispose through here.
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.Dispose();
+            }
+        }
+
+        // Frees the statement that Prepare made on the server, while its connection is open.
+        private void release_prepared()
+        {
+            if (use_prepare && Connection != null && Connection.state == 1)
+            {
+                this.connp = Connection.pconn;
+                execute_no_query(ref connp, "DEALLOCATE " + prepare_name);
+            }
+            use_prepare = false;
         }
 
         /// <summary>
@@ -384,6 +405,8 @@ namespace DalviZo
         /// </summary>
         public override void Prepare()
         {
+            // The statement an earlier Prepare of this command left on the server is freed first.
+            release_prepared();
             prepare_name = null;
             if (Connection.state == 1)
             {
@@ -1404,8 +1427,10 @@ namespace DalviZo
                             }
                             else if (parm_.Direction == ParameterDirection.InputOutput)
                             {
+                                // The buffer has the 12 bytes of room that the bind declares.
                                 DateTime Time_val = (DateTime)Parameters.m_paramlist[idx].Value;
-                                param_list_Byte[idx] = BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10);
+                                param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10).CopyTo(param_list_Byte[idx], 0);
                                 param_rlen_list[idx] = 8;
                             }
                             else
@@ -1617,7 +1642,14 @@ namespace DalviZo
                                 int Field_num = 0;
                                 long RowCount = 0;
                                 int cache_num = 200;
-                                execute_FetchRefCursor_Head(ref t_conn, cur_name, out Result_Ptr, ref Field_num, ref RowCount, ref cache_num);
+                                // A cursor that cannot be fetched gives no result to read.
+                                if (execute_FetchRefCursor_Head(ref t_conn, cur_name, out Result_Ptr, ref Field_num, ref RowCount, ref cache_num) < 0)
+                                {
+                                    byte[] err = new byte[512];
+                                    int err_len = 0;
+                                    get_conn_error(ref t_conn, ref err[0], ref err_len);
+                                    throw new Exception("[E34501]:System.CommandExecuteException:sqlexecute err: " + System.Text.Encoding.Default.GetString(err, 0, err_len));
+                                }
                                 this.m_Conn.Add_ServerCursor(cur_name);
                                 tmp_result_.m_Conn = m_Conn;
                                 tmp_result_.Field_num = Field_num;
@@ -1770,16 +1802,17 @@ namespace DalviZo
                         {
                             if (parm_.Direction == ParameterDirection.Input)
                             {
-                                // BitConverter writes a bool as 1 byte. The Output buffer is 4
-                                // bytes, and the returned value is read back as the character 'T'
-                                // for true.
+                                // BitConverter writes a bool as 1 byte. The Output and InputOutput
+                                // buffers are 4 bytes, and the returned value is read back as the
+                                // character 'T' for true.
                                 param_list_Byte[idx] = BitConverter.GetBytes((bool)Parameters.m_paramlist[idx].Value);
                                 param_rlen_list[idx] = param_list_Byte[idx].Length;
                             }
                             else if (parm_.Direction == ParameterDirection.InputOutput)
                             {
-                                param_list_Byte[idx] = BitConverter.GetBytes((bool)Parameters.m_paramlist[idx].Value);
-                                param_rlen_list[idx] = param_list_Byte[idx].Length;
+                                param_list_Byte[idx] = new byte[4];
+                                BitConverter.GetBytes((bool)Parameters.m_paramlist[idx].Value).CopyTo(param_list_Byte[idx], 0);
+                                param_rlen_list[idx] = 1;
                             }
                             else
                             {
@@ -1991,8 +2024,8 @@ namespace DalviZo
                             else if (parm_.Direction == ParameterDirection.InputOutput)
                             {
                                 DateTime Time_val = (DateTime)Parameters.m_paramlist[idx].Value;
-                                // A DateTime value declared as Date is placed in a 12-byte buffer
-                                // so that a year/month/day reply fits.
+                                // The value is placed in a 12-byte buffer, the room the bind declares,
+                                // so that also a year/month/day reply to a Date fits.
                                 if (parm_.m_DbType == XGDbType.Date)
                                 {
                                     param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
@@ -2000,8 +2033,8 @@ namespace DalviZo
                                 }
                                 else
                                 {
-                                    param_list_Byte[idx] = BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10);
-
+                                    param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                    BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10).CopyTo(param_list_Byte[idx], 0);
                                 }
                                 param_rlen_list[idx] = 8;
                             }
@@ -2206,7 +2239,7 @@ namespace DalviZo
                                 bool_tmp = BitConverter.ToChar(param_list_Byte[idx], 0);
                                 // The value is returned as char when a char was passed in, and as
                                 // sbyte otherwise.
-                                if (tmp.GetType().FullName == "System.Char")
+                                if (tmp != null && tmp.GetType().FullName == "System.Char")
                                 {
                                     Parameters.m_paramlist[idx].Value = bool_tmp;
                                 }
@@ -2586,8 +2619,10 @@ namespace DalviZo
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
-                            v_cols[i] = BitConverter.GetBytes((bool)((XGParameters)xgparams_list[i]).Value);
-                            param_sz[i] = v_cols[i].Length;
+                            // The buffer has the 4 bytes of room that the bind declares.
+                            v_cols[i] = new byte[4];
+                            BitConverter.GetBytes((bool)((XGParameters)xgparams_list[i]).Value).CopyTo(v_cols[i], 0);
+                            param_sz[i] = 1;
 
                         }
                         else
@@ -2726,15 +2761,16 @@ namespace DalviZo
                         if (pd_type == ParameterDirection.Input)
                         {
                             DateTime Time_val = ((DateTime)((XGParameters)xgparams_list[i]).Value);
-                            // Microseconds since 1970-01-01 as an 8-byte value. Output gets 12
-                            // bytes of room, and the capacity passed is always 12.
+                            // Microseconds since 1970-01-01 as an 8-byte value. Output and
+                            // InputOutput get 12 bytes of room, the capacity passed.
                             v_cols[i] = BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10);
                             param_sz[i] = (int)8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             DateTime Time_val = ((DateTime)((XGParameters)xgparams_list[i]).Value);
-                            v_cols[i] = BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10);
+                            v_cols[i] = new byte[TYPE_TIME_TZ];
+                            BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10).CopyTo(v_cols[i], 0);
                             param_sz[i] = (int)8;
                         }
                         else
@@ -3122,8 +3158,7 @@ namespace DalviZo
                         }
                         break;
                     // An array value is sent as the text "{a,b,c}" built from each element's
-                    // ToString(). An empty array would lose its opening brace to the Remove,
-                    // giving "}".
+                    // ToString(); an empty array gives "{}".
                     case XGDbType.Array:
                         {
                             StringBuilder sb = new StringBuilder();
@@ -3133,7 +3168,8 @@ namespace DalviZo
                             {
                                 sb.Append(item.ToString() + ",");
                             }
-                            sb.Remove(sb.Length - 1, 1);
+                            if (aaayyy.Length > 0)
+                                sb.Remove(sb.Length - 1, 1);
                             sb.Append("}");
                             v_cols[i] = System.Text.Encoding.Default.GetBytes(((sb.ToString())));
                             param_sz[i] = v_cols[i].Length;
@@ -3318,8 +3354,10 @@ namespace DalviZo
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
-                            v_cols[i] = BitConverter.GetBytes((bool)((XGParameters)xgparams_list[i]).Value);
-                            param_sz[i] = v_cols[i].Length;
+                            // The buffer has the 4 bytes of room that the bind declares.
+                            v_cols[i] = new byte[4];
+                            BitConverter.GetBytes((bool)((XGParameters)xgparams_list[i]).Value).CopyTo(v_cols[i], 0);
+                            param_sz[i] = 1;
                         }
                         else
                         {
@@ -3460,7 +3498,8 @@ namespace DalviZo
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             DateTime Time_val = ((DateTime)((XGParameters)xgparams_list[i]).Value);
-                            v_cols[i] = BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10);
+                            v_cols[i] = new byte[TYPE_TIME_TZ];
+                            BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10).CopyTo(v_cols[i], 0);
                             param_sz[i] = (int)8;
                         }
                         else

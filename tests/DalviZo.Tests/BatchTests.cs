@@ -93,6 +93,10 @@ namespace DalviZo.Tests
             cmd.Parameters.AddWithValue("name", "one");
             Assert.Equal(1, cmd.ExecuteNonQuery());
             Assert.Equal("one", new XGCommand("select name from t_prepared", conn).ExecuteScalar());
+            cmd.Prepare();
+            Assert.Equal(1L, new XGCommand("select count(*) from pg_prepared_statements", conn).ExecuteScalar());
+            using (cmd) { }
+            Assert.Equal(0L, new XGCommand("select count(*) from pg_prepared_statements", conn).ExecuteScalar());
             var bad = new XGCommand("insert into t_no_such_table values (?)", conn);
             Assert.Contains("CommandPrepareException", Assert.Throws<Exception>(() => bad.Prepare()).Message);
             conn.Close();

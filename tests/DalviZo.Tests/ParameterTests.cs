@@ -130,6 +130,11 @@ namespace DalviZo.Tests
             proc.ExecuteNonQuery();
             Assert.Equal("ABC", proc.Parameters[0].Value);
             Assert.Equal("2.5", proc.Parameters[1].Value);
+            Server.Exec(conn, "create or replace function xg_tiny(out t smallint) as $$ begin t := 7; end $$ language plpgsql");
+            var tiny = new XGCommand("xg_tiny", conn) { CommandType = CommandType.StoredProcedure };
+            tiny.Parameters.Add("t", XGDbType.TinyInt, null, ParameterDirection.Output);
+            tiny.ExecuteNonQuery();
+            Assert.Equal((sbyte)7, tiny.Parameters[0].Value);
             var pos = new XGCommand("select ?::numeric * 2", conn);
             pos.Parameters.Add("n", XGDbType.Numeric, 1.25m, ParameterDirection.InputOutput);
             Assert.Equal("2.50", pos.ExecuteScalar());
@@ -149,6 +154,10 @@ namespace DalviZo.Tests
             var ps = new XGCommand().Parameters;
             Assert.Equal(0, ps.Add((object)new XGParameters("a", 1)));
             Assert.Equal(1, ps.Add((object)new XGParameters("b", 2)));
+            var inserted = new XGParameters("z", 0);
+            ps.Insert(0, inserted);
+            Assert.Same(inserted, ps[0]);
+            Assert.Equal(0, Scalar(conn, "select cardinality(?::int[])", ("a", new int[0])));
             var real = new XGParameters("r", XGDbType.Real);
             Assert.Equal(XGDbType.Real, ((XGParameters)real.Clone()).m_DbType);
             conn.Close();

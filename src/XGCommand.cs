@@ -482,7 +482,6 @@ namespace DalviZo
             // statement runs unbound.
             if (!(Judge_withParam(this.cmdText)))
                 p_num = 0; ;
-            var LIME_B = DateTime.Now;
             // Plain path: no placeholders, a single native execute, and the return code is passed
             // through.
             if (p_num == 0)
@@ -585,10 +584,6 @@ namespace DalviZo
                     retcode = execute_no_query(ref connp, CommandText);
                 else
                 {
-                    // LIME_B, LIME_E and LIME_C are timing values that are computed and never
-                    // read.
-                    var LIME_E = DateTime.Now;
-                    var LIME_C = LIME_E - LIME_B;
                     if (insert_sign == 1)
                     {
                         string sqltext = "? " + prepare_name;
@@ -599,8 +594,6 @@ namespace DalviZo
                     // The count is reset after each batch, so the next ExecuteNonQuery runs as a
                     // single statement unless ArrayBindCount is set again.
                     ArrayBindCount = 0;
-                    var LIME_E2 = DateTime.Now;
-                    var LIME_C2 = LIME_E2 - LIME_E;
                 }
                 if (retcode < 0)
                 {
@@ -1274,14 +1267,12 @@ namespace DalviZo
                             // 1. Output gets an empty 4-byte buffer of length 0.
                             if (parm_.Direction == ParameterDirection.Input)
                             {
-                                byte tx_null = 0;
-                                param_list_Byte[idx] = BitConverter.GetBytes((short)tx_null);
+                                param_list_Byte[idx] = new byte[2];
                                 param_rlen_list[idx] = 1;
                             }
                             else if (parm_.Direction == ParameterDirection.InputOutput)
                             {
-                                byte tx_null = 0;
-                                param_list_Byte[idx] = BitConverter.GetBytes((short)tx_null);
+                                param_list_Byte[idx] = new byte[2];
                                 param_rlen_list[idx] = 1;
                             }
                             else
@@ -1485,9 +1476,8 @@ namespace DalviZo
                             // capacity passed stays the pre-replacement length of 0.
                             if (param_list_Byte[idx].Length == 0)
                             {
-                                byte tx_null = 0;
                                 param_rlen_list[idx] = 1;
-                                param_list_Byte[idx] = BitConverter.GetBytes((short)tx_null);
+                                param_list_Byte[idx] = new byte[2];
                             }
                             // Char is bound as VarChar to the native side.
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], XGDbType.VarChar, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
@@ -1738,14 +1728,12 @@ namespace DalviZo
                         {
                             if (parm_.Direction == ParameterDirection.Input)
                             {
-                                byte tx_null = 0;
-                                param_list_Byte[idx] = BitConverter.GetBytes((short)tx_null);
+                                param_list_Byte[idx] = new byte[2];
                                 param_rlen_list[idx] = 1;
                             }
                             else if (parm_.Direction == ParameterDirection.InputOutput)
                             {
-                                byte tx_null = 0;
-                                param_list_Byte[idx] = BitConverter.GetBytes((short)tx_null);
+                                param_list_Byte[idx] = new byte[2];
                                 param_rlen_list[idx] = 1;
                             }
                             else
@@ -2084,9 +2072,8 @@ namespace DalviZo
                             ObbenexCharN1 = param_list_Byte[idx].Length;
                             if (param_list_Byte[idx].Length == 0)
                             {
-                                byte tx_null = 0;
                                 param_rlen_list[idx] = 1;
-                                param_list_Byte[idx] = BitConverter.GetBytes((short)tx_null);
+                                param_list_Byte[idx] = new byte[2];
                             }
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], XGDbType.VarChar, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
@@ -2484,8 +2471,7 @@ namespace DalviZo
                         // A null input is sent as 2 zero bytes with length 1.
                         if (pd_type == ParameterDirection.Input)
                         {
-                            byte tx_null = 0;
-                            v_cols[i] = BitConverter.GetBytes((short)tx_null);
+                            v_cols[i] = new byte[2];
                             param_sz[i] = 1;
                         }
                         else
@@ -2910,9 +2896,8 @@ namespace DalviZo
                             // taken before the replacement, so the capacity passed is 0.
                             if (v_cols[i].Length == 0)
                             {
-                                byte tx_null = 0;
                                 param_sz[i] = 1;
-                                v_cols[i] = BitConverter.GetBytes((short)tx_null);
+                                v_cols[i] = new byte[2];
                             }
                             retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         }
@@ -2952,9 +2937,8 @@ namespace DalviZo
                             m_size = v_cols[i].Length;
                             if (v_cols[i].Length == 0)
                             {
-                                byte tx_null = 0;
                                 param_sz[i] = 1;
-                                v_cols[i] = BitConverter.GetBytes((short)tx_null);
+                                v_cols[i] = new byte[2];
                             }
                             retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         }
@@ -3150,9 +3134,8 @@ namespace DalviZo
                             m_size = v_cols[i].Length;
                             if (v_cols[i].Length == 0)
                             {
-                                byte tx_null = 0;
                                 param_sz[i] = 1;
-                                v_cols[i] = BitConverter.GetBytes((short)tx_null);
+                                v_cols[i] = new byte[2];
                             }
                             retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, XGDbType.VarChar, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         }
@@ -3225,8 +3208,7 @@ namespace DalviZo
                         m_size = (int)4;
                         if (pd_type == ParameterDirection.Input)
                         {
-                            byte tx_null = 0;
-                            v_cols[i] = BitConverter.GetBytes((short)tx_null);
+                            v_cols[i] = new byte[2];
                             param_sz[i] = 1;
                         }
                         else
@@ -3632,9 +3614,8 @@ namespace DalviZo
                             m_size = v_cols[i].Length;
                             if (v_cols[i].Length == 0)
                             {
-                                byte tx_null = 0;
                                 param_sz[i] = 1;
-                                v_cols[i] = BitConverter.GetBytes((short)tx_null);
+                                v_cols[i] = new byte[2];
                             }
                             // Recomputed after an empty string is replaced, so the capacity passed
                             // is 2 rather than 0.

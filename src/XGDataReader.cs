@@ -725,8 +725,8 @@ namespace DalviZo
             int len = 0;
             // This buffer and the limit passed with it are 12 bytes, which is large enough for
             // both encodings handled below.
-            byte[] datearray = new byte[XG_C_TIME_TZ];
-            sql_type = get_coldataValue(ref Result_st, i + 1, XGDbType.DateTime, ref datearray[0], XG_C_TIME_TZ, ref len);
+            byte[] datearray = new byte[12];
+            sql_type = get_coldataValue(ref Result_st, i + 1, XGDbType.DateTime, ref datearray[0], 12, ref len);
             if (sql_type == -15)
             {
                 throw new Exception("[E34401]:System.IndexOutOfRangeException:指定的列序号" + i.ToString() + "无效");
@@ -744,7 +744,7 @@ namespace DalviZo
                 tmpl = BitConverter.ToInt64(datearray, 0);
                 tmpvalue = new DateTime(tmpl * 10000 + 621355968000000000L);
             }
-            else if (len == XG_C_TIME_TZ)
+            else if (len == 12)
             {
                 int year, month, day;
                 year = BitConverter.ToInt32(datearray, 0);
@@ -764,8 +764,8 @@ namespace DalviZo
             DateTime tmpvalue = DateTime.Now;
             int sql_type;
             int len = 0;
-            byte[] datearray = new byte[XG_C_TIME_TZ];
-            sql_type = get_coldataValue(ref Result_st, i + 1, XGDbType.DateTime, ref datearray[0], XG_C_TIME_TZ, ref len);
+            byte[] datearray = new byte[12];
+            sql_type = get_coldataValue(ref Result_st, i + 1, XGDbType.DateTime, ref datearray[0], 12, ref len);
             if (sql_type == -15)
             {
                 throw new Exception("[E34401]:System.IndexOutOfRangeException:指定的列序号" + i.ToString() + "无效");
@@ -782,7 +782,7 @@ namespace DalviZo
                 tmpl = BitConverter.ToInt64(datearray, 0);
                 tmpvalue = new DateTime(tmpl * 10000 + 621355968000000000L);
             }
-            else if (len == XG_C_TIME_TZ)
+            else if (len == 12)
             {
                 int year, month, day;
                 year = BitConverter.ToInt32(datearray, 0);
@@ -799,13 +799,13 @@ namespace DalviZo
         /// <returns>decimal</returns>
         override public decimal GetDecimal(int i)
         {
-            byte[] TmpValue = new byte[XG_C_LOB];
+            byte[] TmpValue = new byte[40];
             decimal TmpDecimal;
             int nlen = 0;
             int sql_type = 0;
             // NUMERIC is fetched as text, at most 40 bytes, and parsed. A status of -12 means the
             // value exceeds the range of decimal, and GetString must be used instead.
-            sql_type = get_coldataValue(ref Result_st, i + 1, XGDbType.Numeric, ref TmpValue[0], XG_C_LOB, ref nlen);
+            sql_type = get_coldataValue(ref Result_st, i + 1, XGDbType.Numeric, ref TmpValue[0], 40, ref nlen);
             if (sql_type == -15)
             {
                 throw new Exception("[E34401]:System.IndexOutOfRangeException:指定的列序号" + i.ToString() + "无效");
@@ -1215,9 +1215,7 @@ namespace DalviZo
                 typeof(bool),typeof(bool),typeof(bool),typeof(string),typeof(string),typeof(string),typeof(string)
 			};
 
-            // XG_C_NCHAR has the value 18, which is the length of ColumnNames and ColumnTypes. It
-            // bounds the schema columns added.
-            for (int i = 0; i < XG_C_NCHAR; i++)
+            for (int i = 0; i < ColumnNames.Length; i++)
             {
                 schemaTable.Columns.Add(ColumnNames[i], ColumnTypes[i]);
             }
@@ -1256,15 +1254,13 @@ namespace DalviZo
                 // Bit 2 set means NULL is not allowed.
                 schemaRow[ColumnNames[8]] = !((col_modi & 2) == 2);// 是否Null
                 schemaRow[ColumnNames[9]] = false; // 默认 只读
-                // The XG_C_ constants are used here as plain indices. 10 to 15 are IsRowVersion,
-                // IsUnique, IsKey, IsAutoIncrement, BaseSchemaName and BaseCatalogName.
-                schemaRow[ColumnNames[XG_C_DATE]] = false; // 行版本号
+                schemaRow[ColumnNames[10]] = false; // 行版本号
                 // Bit 64 is IsUnique, bit 4 is IsKey and bit 8 is IsAutoIncrement.
-                schemaRow[ColumnNames[XG_C_TIME]] = (col_modi & 64) == 64;
-                schemaRow[ColumnNames[XG_C_TIME_TZ]] = (col_modi & 4) == 4;
-                schemaRow[ColumnNames[XG_C_DATETIME]] = (col_modi & 8) == 8;
-                schemaRow[ColumnNames[XG_C_DATETIME_TZ]] = "";
-                schemaRow[ColumnNames[XG_C_BINARY]] = "";
+                schemaRow[ColumnNames[11]] = (col_modi & 64) == 64;
+                schemaRow[ColumnNames[12]] = (col_modi & 4) == 4;
+                schemaRow[ColumnNames[13]] = (col_modi & 8) == 8;
+                schemaRow[ColumnNames[14]] = "";
+                schemaRow[ColumnNames[15]] = "";
                 schemaRow[ColumnNames[16]] = TableName;
                 schemaRow[ColumnNames[17]] = tmpcolname;
                 schemaTable.Rows.Add(schemaRow);

@@ -1061,9 +1061,7 @@ namespace DalviZo
         private bool use_prepare;
 
         /// <summary>
-        /// Type codes returned by the native side in ExecuteScalar's XGtype. Several of them are
-        /// also used elsewhere in this file as plain byte sizes, for example TYPE_TIME_TZ as 12 and
-        /// TYPE_INTERVAL_D2H as 19, so changing a value here also changes those buffer sizes.
+        /// Type codes returned by the native side in ExecuteScalar's XGtype.
         /// </summary>
         public const int TYPE_EMPTY = 0;
         public const int TYPE_NULL = 1;
@@ -1280,7 +1278,7 @@ namespace DalviZo
                                 param_list_Byte[idx] = new byte[4];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)4;
+                            ObbenexCharN1 = 4;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -1328,7 +1326,7 @@ namespace DalviZo
                             }
                             else
                             {
-                                ObbenexCharN1 = (int)4;
+                                ObbenexCharN1 = 4;
                             }
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
@@ -1393,18 +1391,18 @@ namespace DalviZo
                             else if (parm_.Direction == ParameterDirection.InputOutput)
                             {
                                 byte[] tmp_val1 = BitConverter.GetBytes((((DateTime)Parameters.m_paramlist[idx].Value).Ticks - 621355968000000000L) / 10);
-                                // InputOutput dates use a 12-byte buffer (TYPE_TIME_TZ) with the
-                                // 8-byte value at the start, so a longer reply fits.
-                                param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                // InputOutput dates use a 12-byte buffer with the 8-byte
+                                // value at the start, so a longer reply fits.
+                                param_list_Byte[idx] = new byte[12];
                                 tmp_val1.CopyTo(param_list_Byte[idx], 0);
                                 param_rlen_list[idx] = 8;
                             }
                             else
                             {
-                                param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                param_list_Byte[idx] = new byte[12];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)XGCommand.TYPE_TIME_TZ;
+                            ObbenexCharN1 = 12;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -1420,16 +1418,16 @@ namespace DalviZo
                             {
                                 // The buffer has the 12 bytes of room that the bind declares.
                                 DateTime Time_val = (DateTime)Parameters.m_paramlist[idx].Value;
-                                param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                param_list_Byte[idx] = new byte[12];
                                 BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10).CopyTo(param_list_Byte[idx], 0);
                                 param_rlen_list[idx] = 8;
                             }
                             else
                             {
-                                param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                param_list_Byte[idx] = new byte[12];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)XGCommand.TYPE_TIME_TZ;
+                            ObbenexCharN1 = 12;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -1741,7 +1739,7 @@ namespace DalviZo
                                 param_list_Byte[idx] = new byte[4];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)4;
+                            ObbenexCharN1 = 4;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -1782,7 +1780,7 @@ namespace DalviZo
                                 param_list_Byte[idx] = new byte[2];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)2;
+                            ObbenexCharN1 = 2;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], ObbenexType, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -1807,7 +1805,7 @@ namespace DalviZo
                                 param_list_Byte[idx] = new byte[4];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)4;
+                            ObbenexCharN1 = 4;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -1816,12 +1814,12 @@ namespace DalviZo
                             if (parm_.Direction == ParameterDirection.Input)
                             {
                                 param_list_Byte[idx] = BitConverter.GetBytes((short)Parameters.m_paramlist[idx].Value);
-                                param_rlen_list[idx] = (int)2;
+                                param_rlen_list[idx] = 2;
                             }
                             else if (parm_.Direction == ParameterDirection.InputOutput)
                             {
                                 byte[] tmp_val1 = BitConverter.GetBytes((short)Parameters.m_paramlist[idx].Value);
-                                param_rlen_list[idx] = (int)2;
+                                param_rlen_list[idx] = 2;
                                 param_list_Byte[idx] = new byte[2];
                                 tmp_val1.CopyTo(param_list_Byte[idx], 0);
                             }
@@ -1830,7 +1828,7 @@ namespace DalviZo
                                 param_list_Byte[idx] = new byte[2];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)2;
+                            ObbenexCharN1 = 2;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -1875,7 +1873,7 @@ namespace DalviZo
                             }
                             else
                             {
-                                ObbenexCharN1 = (int)4;
+                                ObbenexCharN1 = 4;
                             }
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
@@ -1947,7 +1945,7 @@ namespace DalviZo
                                 // other output types, which start at 0.
                                 param_rlen_list[idx] = 4;
                             }
-                            ObbenexCharN1 = (int)4;
+                            ObbenexCharN1 = 4;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -1963,18 +1961,18 @@ namespace DalviZo
                             else if (parm_.Direction == ParameterDirection.InputOutput)
                             {
                                 byte[] tmp_str_val = System.Text.Encoding.Default.GetBytes((string)Parameters.m_paramlist[idx].Value);
-                                // 19-byte buffer (TYPE_INTERVAL_D2H). A date text longer than 19
-                                // bytes makes CopyTo throw.
-                                param_list_Byte[idx] = new byte[XGCommand.TYPE_INTERVAL_D2H];
+                                // 19-byte buffer. A date text longer than 19 bytes makes
+                                // CopyTo throw.
+                                param_list_Byte[idx] = new byte[19];
                                 tmp_str_val.CopyTo(param_list_Byte[idx], 0);
                                 param_rlen_list[idx] = tmp_str_val.Length;
                             }
                             else
                             {
-                                param_list_Byte[idx] = new byte[XGCommand.TYPE_INTERVAL_D2H];
+                                param_list_Byte[idx] = new byte[19];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)XGCommand.TYPE_INTERVAL_D2H;
+                            ObbenexCharN1 = 19;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -1988,16 +1986,16 @@ namespace DalviZo
                             else if (parm_.Direction == ParameterDirection.InputOutput)
                             {
                                 byte[] tmp_str_val = System.Text.Encoding.Default.GetBytes((string)Parameters.m_paramlist[idx].Value);
-                                param_list_Byte[idx] = new byte[XGCommand.TYPE_INTERVAL_D2H];
+                                param_list_Byte[idx] = new byte[19];
                                 tmp_str_val.CopyTo(param_list_Byte[idx], 0);
                                 param_rlen_list[idx] = tmp_str_val.Length;
                             }
                             else
                             {
-                                param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                param_list_Byte[idx] = new byte[12];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)XGCommand.TYPE_TIME_TZ;
+                            ObbenexCharN1 = 12;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -2016,22 +2014,22 @@ namespace DalviZo
                                 // so that also a year/month/day reply to a Date fits.
                                 if (parm_.m_DbType == XGDbType.Date)
                                 {
-                                    param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                    param_list_Byte[idx] = new byte[12];
                                     BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10).CopyTo(param_list_Byte[idx], 0);
                                 }
                                 else
                                 {
-                                    param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                    param_list_Byte[idx] = new byte[12];
                                     BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10).CopyTo(param_list_Byte[idx], 0);
                                 }
                                 param_rlen_list[idx] = 8;
                             }
                             else
                             {
-                                param_list_Byte[idx] = new byte[XGCommand.TYPE_TIME_TZ];
+                                param_list_Byte[idx] = new byte[12];
                                 param_rlen_list[idx] = 0;
                             }
-                            ObbenexCharN1 = (int)XGCommand.TYPE_TIME_TZ;
+                            ObbenexCharN1 = 12;
                             retcode = XGCSBindParamByName(ref connp, param_name_list[idx], param_inout_list[idx], tmp_type, ref param_list_Byte[idx][0], ObbenexCharN1, ref param_rt_code[idx], ref param_rlen_list[idx]);
                         }
                         break;
@@ -2297,7 +2295,7 @@ namespace DalviZo
                                 DateTime Time_val;
                                 // A 12-byte reply holds three little-endian ints: year, month,
                                 // day. Example: bytes for 2020, 5, 1 give a date at midnight.
-                                if (TYPE_TIME_TZ == param_rlen_list[idx])
+                                if (12 == param_rlen_list[idx])
                                 {
                                     int year_val = BitConverter.ToInt32(param_list_Byte[idx], 0);
                                     int month_val = BitConverter.ToInt32(param_list_Byte[idx], 4);
@@ -2324,7 +2322,7 @@ namespace DalviZo
                         case XGDbType.Date://date
                             {
                                 DateTime Time_val;
-                                if (TYPE_TIME_TZ == param_rlen_list[idx])
+                                if (12 == param_rlen_list[idx])
                                 {
                                     int year_val = BitConverter.ToInt32(param_list_Byte[idx], 0);
                                     int month_val = BitConverter.ToInt32(param_list_Byte[idx], 4);
@@ -2347,7 +2345,7 @@ namespace DalviZo
                         case XGDbType.Time://time
                             {
                                 DateTime Time_val;
-                                if (TYPE_TIME_TZ == param_rlen_list[idx])
+                                if (12 == param_rlen_list[idx])
                                 {
                                     int year_val = BitConverter.ToInt32(param_list_Byte[idx], 0);
                                     int month_val = BitConverter.ToInt32(param_list_Byte[idx], 4);
@@ -2430,11 +2428,11 @@ namespace DalviZo
         private static int Judge_sqltype(string cmdsql)
         {
             if (cmdsql.ToLower().Contains("select "))
-                return XGCommand.TYPE_I2;
+                return 4;
             else if (cmdsql.ToLower().Contains("insert "))
                 return 1;
             else if (cmdsql.ToLower().Contains("update "))
-                return XGCommand.TYPE_BOOL;
+                return 2;
             else if (cmdsql.ToLower().Contains("delete "))
                 return 3;
             else
@@ -2455,7 +2453,7 @@ namespace DalviZo
                 Type tmpx_typ = typeof(System.DBNull);
                 XGParameters tmp_params = (XGParameters)xgparams_list[i];
                 object tmpx1 = tmp_params.Value;
-                int m_size = (int)0;
+                int m_size = 0;
                 if (tmpx1 != null)
                     tmpx_typ = tmpx1.GetType();
                 // The bind type comes from the runtime type of Value combined with m_DbType. A
@@ -2467,7 +2465,7 @@ namespace DalviZo
                 switch (bind_type)
                 {
                     case XGDbType.Empty://empty
-                        m_size = (int)4;
+                        m_size = 4;
                         // A null input is sent as 2 zero bytes with length 1.
                         if (pd_type == ParameterDirection.Input)
                         {
@@ -2494,7 +2492,7 @@ namespace DalviZo
                                         break;
                                     case (int)XGDbType.Date:
                                     case (int)XGDbType.Time:
-                                        m_size = TYPE_TIME_TZ;
+                                        m_size = 12;
                                         break;
                                     case (int)XGDbType.DateTime:
                                         m_size = 8;
@@ -2503,21 +2501,21 @@ namespace DalviZo
                                     case (int)XGDbType.Binary:
                                         // A Size of 0 or 1 is treated as unset and replaced by 128
                                         // bytes.
-                                        if (tmp_params.Size > (int)1)
+                                        if (tmp_params.Size > 1)
                                             m_size = tmp_params.Size;
                                         else
-                                            m_size = (int)128;
+                                            m_size = 128;
                                         break;
                                     case (int)XGDbType.Numeric://numeric  
-                                        m_size = XGCommand.TYPE_BLOB_I;
+                                        m_size = 40;
                                         break;
                                     default:
-                                        m_size = (int)4;
+                                        m_size = 4;
                                         break;
                                 }
                                 v_cols[i] = new byte[m_size];
                                 tx_null.CopyTo(v_cols[i], 0);
-                                param_sz[i] = (int)1;
+                                param_sz[i] = 1;
                             }
                             else
                             {
@@ -2532,27 +2530,27 @@ namespace DalviZo
                                         break;
                                     case (int)XGDbType.Date:
                                     case (int)XGDbType.Time:
-                                        m_size = TYPE_TIME_TZ;
+                                        m_size = 12;
                                         break;
                                     case (int)XGDbType.DateTime:
                                         m_size = 8;
                                         break;
                                     case (int)XGDbType.VarChar:
                                     case (int)XGDbType.Binary:
-                                        if (tmp_params.Size > (int)1)
+                                        if (tmp_params.Size > 1)
                                             m_size = tmp_params.Size;
                                         else
-                                            m_size = (int)128;
+                                            m_size = 128;
                                         break;
                                     case (int)XGDbType.Numeric://numeric  
-                                        m_size = XGCommand.TYPE_BLOB_I;
+                                        m_size = 40;
                                         break;
                                     default:
-                                        m_size = (int)4;
+                                        m_size = 4;
                                         break;
                                 }
                                 v_cols[i] = new byte[m_size];
-                                param_sz[i] = (int)0;
+                                param_sz[i] = 0;
                             }
                         }
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
@@ -2593,7 +2591,7 @@ namespace DalviZo
                                 v_cols[i] = new byte[2];
                                 param_sz[i] = 1;
                             }
-                            m_size = (int)2;
+                            m_size = 2;
                             retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, tmp_bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         }
                         break;
@@ -2616,28 +2614,28 @@ namespace DalviZo
                             v_cols[i] = new byte[4];
                             param_sz[i] = 1;
                         }
-                        m_size = (int)4;
+                        m_size = 4;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         break;
                     case XGDbType.SmallInt://short
                         if (pd_type == ParameterDirection.Input)
                         {
                             v_cols[i] = BitConverter.GetBytes((short)((XGParameters)xgparams_list[i]).Value);
-                            param_sz[i] = (int)2;
+                            param_sz[i] = 2;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             byte[] tmp_val2 = BitConverter.GetBytes((short)((XGParameters)xgparams_list[i]).Value);
-                            param_sz[i] = (int)2;
+                            param_sz[i] = 2;
                             v_cols[i] = new byte[2];
                             tmp_val2.CopyTo(v_cols[i], 0);
                         }
                         else
                         {
                             v_cols[i] = new byte[2];
-                            param_sz[i] = (int)2;
+                            param_sz[i] = 2;
                         }
-                        m_size = (int)2;
+                        m_size = 2;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Int://int
@@ -2645,7 +2643,7 @@ namespace DalviZo
                         {
                             var _tmp_m = (int)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((int)((XGParameters)xgparams_list[i]).Value);
-                            param_sz[i] = (int)4;
+                            param_sz[i] = 4;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
@@ -2655,7 +2653,7 @@ namespace DalviZo
                             {
                                 var _tmp_m = (int)((XGParameters)xgparams_list[i]).Value;
                                 byte[] tmp_val1 = BitConverter.GetBytes((int)((XGParameters)xgparams_list[i]).Value);
-                                param_sz[i] = (int)4;
+                                param_sz[i] = 4;
                                 v_cols[i] = new byte[8];
                                 tmp_val1.CopyTo(v_cols[i], 0);
                             }
@@ -2663,7 +2661,7 @@ namespace DalviZo
                             {
                                 var _tmp_m = (int)((XGParameters)xgparams_list[i]).Value;
                                 v_cols[i] = BitConverter.GetBytes((int)((XGParameters)xgparams_list[i]).Value);
-                                param_sz[i] = (int)4;
+                                param_sz[i] = 4;
                             }
                         }
                         else
@@ -2674,7 +2672,7 @@ namespace DalviZo
                             }
                             else
                                 v_cols[i] = new byte[4];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
                         // The capacity follows the buffer actually allocated, 4 or 8.
                         m_size = v_cols[i].Length;
@@ -2685,20 +2683,20 @@ namespace DalviZo
                         {
                             float double_tmp_val = (float)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((float)double_tmp_val);
-                            param_sz[i] = (int)4;
+                            param_sz[i] = 4;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             float double_tmp_val = (float)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((float)double_tmp_val);
-                            param_sz[i] = (int)4;
+                            param_sz[i] = 4;
                         }
                         else
                         {
                             v_cols[i] = new byte[4];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
-                        m_size = (int)4;
+                        m_size = 4;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         break;
                     case XGDbType.BigInt://long
@@ -2706,20 +2704,20 @@ namespace DalviZo
                         {
                             long long_tmp_val = (long)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes(long_tmp_val);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             long long_tmp_val = (long)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes(long_tmp_val);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
                             v_cols[i] = new byte[8];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
-                        m_size = (int)8;
+                        m_size = 8;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Double://double
@@ -2727,20 +2725,20 @@ namespace DalviZo
                         {
                             double double_tmp_val = (double)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((double)double_tmp_val);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             double double_tmp_val = (double)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((double)double_tmp_val);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
                             v_cols[i] = new byte[8];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
-                        m_size = (int)8;
+                        m_size = 8;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         break;
                     case XGDbType.DateTime://datetiem
@@ -2750,21 +2748,21 @@ namespace DalviZo
                             // Microseconds since 1970-01-01 as an 8-byte value. Output and
                             // InputOutput get 12 bytes of room, the capacity passed.
                             v_cols[i] = BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             DateTime Time_val = ((DateTime)((XGParameters)xgparams_list[i]).Value);
-                            v_cols[i] = new byte[TYPE_TIME_TZ];
+                            v_cols[i] = new byte[12];
                             BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10).CopyTo(v_cols[i], 0);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
-                            v_cols[i] = new byte[TYPE_TIME_TZ];
-                            param_sz[i] = (int)0;
+                            v_cols[i] = new byte[12];
+                            param_sz[i] = 0;
                         }
-                        m_size = TYPE_TIME_TZ;
+                        m_size = 12;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Date://date
@@ -2778,16 +2776,16 @@ namespace DalviZo
                         {
 
                             byte[] tmp_val2 = System.Text.Encoding.Default.GetBytes((string)((XGParameters)xgparams_list[i]).Value);
-                            v_cols[i] = new byte[TYPE_INTERVAL_D2H];
+                            v_cols[i] = new byte[19];
                             tmp_val2.CopyTo(v_cols[i], 0);
                             param_sz[i] = tmp_val2.Length;
                         }
                         else
                         {
-                            v_cols[i] = new byte[TYPE_INTERVAL_D2H];
-                            param_sz[i] = (int)0;
+                            v_cols[i] = new byte[19];
+                            param_sz[i] = 0;
                         }
-                        m_size = TYPE_INTERVAL_D2H;
+                        m_size = 19;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Time://time
@@ -2800,16 +2798,16 @@ namespace DalviZo
                         {
 
                             byte[] tmp_val2 = System.Text.Encoding.Default.GetBytes((string)((XGParameters)xgparams_list[i]).Value);
-                            v_cols[i] = new byte[TYPE_INTERVAL_D2H];
+                            v_cols[i] = new byte[19];
                             tmp_val2.CopyTo(v_cols[i], 0);
                             param_sz[i] = tmp_val2.Length;
                         }
                         else
                         {
-                            v_cols[i] = new byte[TYPE_TIME_TZ];
-                            param_sz[i] = (int)0;
+                            v_cols[i] = new byte[12];
+                            param_sz[i] = 0;
                         }
-                        m_size = TYPE_TIME_TZ;
+                        m_size = 12;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Numeric://numeric      
@@ -2841,9 +2839,9 @@ namespace DalviZo
                             else
                             {
                                 // Output numerics without a Size get 42 bytes.
-                                if (arry_len <= (int)0)
+                                if (arry_len <= 0)
                                 {
-                                    arry_len = TYPE_BLOB_M;
+                                    arry_len = 42;
                                 }
                                 v_cols[i] = new byte[arry_len];
                                 param_sz[i] = 0;
@@ -2872,10 +2870,10 @@ namespace DalviZo
                                 else
                                 {
                                     // When the text fills Size, a DateTime-declared parameter gets
-                                    // 20 bytes (TYPE_INTERVAL_H); the buffer always holds the text.
+                                    // 20 bytes; the buffer always holds the text.
                                     if (tmp_params.m_DbType == XGDbType.DateTime)
                                     {
-                                        arry_len = TYPE_INTERVAL_H;
+                                        arry_len = 20;
                                     }
                                     v_cols[i] = new byte[Math.Max(arry_len, tmp_val1.Length)];
                                     tmp_val1.CopyTo(v_cols[i], 0);
@@ -2884,7 +2882,7 @@ namespace DalviZo
                             }
                             else
                             {
-                                if (arry_len <= (int)0)
+                                if (arry_len <= 0)
                                 {
                                     arry_len = 8000;
                                 }
@@ -2927,7 +2925,7 @@ namespace DalviZo
                             }
                             else
                             {
-                                if (arry_len <= (int)0)
+                                if (arry_len <= 0)
                                 {
                                     arry_len = 8000;
                                 }
@@ -2979,18 +2977,18 @@ namespace DalviZo
                             // not as their contents.
                             XGClob ty_clob = (XGClob)tmpx1;
                             v_cols[i] = System.BitConverter.GetBytes(ty_clob.p_Bindata.ToInt64());
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             XGClob ty_clob = (XGClob)tmpx1;
                             v_cols[i] = System.BitConverter.GetBytes(ty_clob.p_Bindata.ToInt64());
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
                             v_cols[i] = new byte[8];
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         m_size = v_cols[i].Length;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
@@ -3000,18 +2998,18 @@ namespace DalviZo
                         {
                             XGBlob ty_blob = (XGBlob)tmpx1;
                             v_cols[i] = System.BitConverter.GetBytes(ty_blob.p_Bindata.ToInt64());
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             XGBlob ty_blob = (XGBlob)tmpx1;
                             v_cols[i] = System.BitConverter.GetBytes(ty_blob.p_Bindata.ToInt64());
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
                             v_cols[i] = new byte[8];
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         m_size = v_cols[i].Length;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
@@ -3038,10 +3036,10 @@ namespace DalviZo
                             }
                             else
                             {
-                                // Output Y2M intervals get 14 bytes (TYPE_DATETIME_TZ).
-                                val_len = XGCommand.TYPE_DATETIME_TZ;
+                                // Output Y2M intervals get 14 bytes.
+                                val_len = 14;
                                 v_cols[i] = new byte[val_len];
-                                param_sz[i] = (int)0;
+                                param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
                             retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
@@ -3069,10 +3067,10 @@ namespace DalviZo
                             }
                             else
                             {
-                                // Output D2S intervals get 16 bytes (TYPE_INTERVAL_Y2M).
-                                val_len = XGCommand.TYPE_INTERVAL_Y2M;
+                                // Output D2S intervals get 16 bytes.
+                                val_len = 16;
                                 v_cols[i] = new byte[val_len];
-                                param_sz[i] = (int)0;
+                                param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
                             retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
@@ -3082,12 +3080,12 @@ namespace DalviZo
                         if (pd_type == ParameterDirection.Output)
                         {
                             v_cols[i] = new byte[128];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
                         else if (pd_type == ParameterDirection.ReturnValue)
                         {
                             v_cols[i] = new byte[128];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
                         else
                             throw new Exception("System.CommandExecuteException:BindParamsByPos RefCursor not output or return  error: " + bind_type.ToString());
@@ -3115,7 +3113,7 @@ namespace DalviZo
                                 {
                                     if (tmp_params.m_DbType == XGDbType.DateTime)
                                     {
-                                        arry_len = TYPE_INTERVAL_H;
+                                        arry_len = 20;
                                     }
                                     v_cols[i] = new byte[Math.Max(arry_len, tmp_val1.Length)];
                                     tmp_val1.CopyTo(v_cols[i], 0);
@@ -3124,7 +3122,7 @@ namespace DalviZo
                             }
                             else
                             {
-                                if (arry_len <= (int)0)
+                                if (arry_len <= 0)
                                 {
                                     arry_len = 8000;
                                 }
@@ -3188,7 +3186,7 @@ namespace DalviZo
                 Type tmpx_typ = typeof(System.DBNull);
                 XGParameters tmp_params = (XGParameters)xgparams_list[i];
                 object tmpx1 = tmp_params.Value;
-                int m_size = (int)0;
+                int m_size = 0;
                 if (tmp_params.ParameterName[0] == ':')
                 {
                     param_name_list[i] = tmp_params.ParameterName.Substring(1);
@@ -3205,7 +3203,7 @@ namespace DalviZo
                 switch (bind_type)
                 {
                     case XGDbType.Empty://empty
-                        m_size = (int)4;
+                        m_size = 4;
                         if (pd_type == ParameterDirection.Input)
                         {
                             v_cols[i] = new byte[2];
@@ -3227,28 +3225,28 @@ namespace DalviZo
                                         break;
                                     case (int)XGDbType.Date:
                                     case (int)XGDbType.Time:
-                                        m_size = TYPE_TIME_TZ;
+                                        m_size = 12;
                                         break;
                                     case (int)XGDbType.DateTime:
                                         m_size = 8;
                                         break;
                                     case (int)XGDbType.VarChar:
                                     case (int)XGDbType.Binary:
-                                        if (tmp_params.Size > (int)1)
+                                        if (tmp_params.Size > 1)
                                             m_size = tmp_params.Size;
                                         else
-                                            m_size = (int)128;
+                                            m_size = 128;
                                         break;
                                     case (int)XGDbType.Numeric://numeric  
-                                        m_size = XGCommand.TYPE_BLOB_I;
+                                        m_size = 40;
                                         break;
                                     default:
-                                        m_size = (int)4;
+                                        m_size = 4;
                                         break;
                                 }
                                 v_cols[i] = new byte[m_size];
                                 tx_null.CopyTo(v_cols[i], 0);
-                                param_sz[i] = (int)1;
+                                param_sz[i] = 1;
                             }
                             else
                             {
@@ -3263,7 +3261,7 @@ namespace DalviZo
                                         break;
                                     case (int)XGDbType.Date:
                                     case (int)XGDbType.Time:
-                                        m_size = TYPE_TIME_TZ;
+                                        m_size = 12;
                                         break;
                                     case (int)XGDbType.DateTime:
                                         m_size = 8;
@@ -3276,10 +3274,10 @@ namespace DalviZo
                                             m_size = 128;
                                         break;
                                     case (int)XGDbType.Numeric://numeric  
-                                        m_size = XGCommand.TYPE_BLOB_I;
+                                        m_size = 40;
                                         break;
                                     default:
-                                        m_size = (int)4;
+                                        m_size = 4;
                                         break;
                                 }
                                 v_cols[i] = new byte[m_size];
@@ -3324,7 +3322,7 @@ namespace DalviZo
                                 v_cols[i] = new byte[2];
                                 param_sz[i] = 1;
                             }
-                            m_size = (int)2;
+                            m_size = 2;
                             retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, tmp_bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
                             break;
                         }
@@ -3346,28 +3344,28 @@ namespace DalviZo
                             v_cols[i] = new byte[4];
                             param_sz[i] = 1;
                         }
-                        m_size = (int)4;
+                        m_size = 4;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.SmallInt://short
                         if (pd_type == ParameterDirection.Input)
                         {
                             v_cols[i] = BitConverter.GetBytes((short)((XGParameters)xgparams_list[i]).Value);
-                            param_sz[i] = (int)2;
+                            param_sz[i] = 2;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             byte[] tmp_val2 = BitConverter.GetBytes((short)((XGParameters)xgparams_list[i]).Value);
-                            param_sz[i] = (int)2;
+                            param_sz[i] = 2;
                             v_cols[i] = new byte[2];
                             tmp_val2.CopyTo(v_cols[i], 0);
                         }
                         else
                         {
                             v_cols[i] = new byte[2];
-                            param_sz[i] = (int)2;
+                            param_sz[i] = 2;
                         }
-                        m_size = (int)2;
+                        m_size = 2;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Int://int
@@ -3375,7 +3373,7 @@ namespace DalviZo
                         {
                             var _tmp_m = (int)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((int)((XGParameters)xgparams_list[i]).Value);
-                            param_sz[i] = (int)4;
+                            param_sz[i] = 4;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
@@ -3383,7 +3381,7 @@ namespace DalviZo
                             {
                                 var _tmp_m = (int)((XGParameters)xgparams_list[i]).Value;
                                 byte[] tmp_val2 = BitConverter.GetBytes((int)((XGParameters)xgparams_list[i]).Value);
-                                param_sz[i] = (int)4;
+                                param_sz[i] = 4;
                                 v_cols[i] = new byte[8];
                                 tmp_val2.CopyTo(v_cols[i], 0);
                             }
@@ -3391,7 +3389,7 @@ namespace DalviZo
                             {
                                 var _tmp_m = (int)((XGParameters)xgparams_list[i]).Value;
                                 v_cols[i] = BitConverter.GetBytes((int)((XGParameters)xgparams_list[i]).Value);
-                                param_sz[i] = (int)4;
+                                param_sz[i] = 4;
                             }
                         }
                         else
@@ -3402,7 +3400,7 @@ namespace DalviZo
                             }
                             else
                                 v_cols[i] = new byte[4];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
                         m_size = v_cols[i].Length;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
@@ -3412,20 +3410,20 @@ namespace DalviZo
                         {
                             float double_tmp_val = (float)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((float)double_tmp_val);
-                            param_sz[i] = (int)4;
+                            param_sz[i] = 4;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             float double_tmp_val = (float)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((float)double_tmp_val);
-                            param_sz[i] = (int)4;
+                            param_sz[i] = 4;
                         }
                         else
                         {
                             v_cols[i] = new byte[4];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
-                        m_size = (int)4;
+                        m_size = 4;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.BigInt://long
@@ -3433,20 +3431,20 @@ namespace DalviZo
                         {
                             long long_tmp_val = (long)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes(long_tmp_val);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             long long_tmp_val = (long)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes(long_tmp_val);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
                             v_cols[i] = new byte[8];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
-                        m_size = (int)8;
+                        m_size = 8;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Double://double
@@ -3454,20 +3452,20 @@ namespace DalviZo
                         {
                             double double_tmp_val = (double)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((double)double_tmp_val);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             double double_tmp_val = (double)((XGParameters)xgparams_list[i]).Value;
                             v_cols[i] = BitConverter.GetBytes((double)double_tmp_val);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
                             v_cols[i] = new byte[8];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
-                        m_size = (int)8;
+                        m_size = 8;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.DateTime://datetime
@@ -3475,21 +3473,21 @@ namespace DalviZo
                         {
                             DateTime Time_val = ((DateTime)((XGParameters)xgparams_list[i]).Value);
                             v_cols[i] = BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             DateTime Time_val = ((DateTime)((XGParameters)xgparams_list[i]).Value);
-                            v_cols[i] = new byte[TYPE_TIME_TZ];
+                            v_cols[i] = new byte[12];
                             BitConverter.GetBytes((Time_val.Ticks - 621355968000000000L) / 10).CopyTo(v_cols[i], 0);
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
-                            v_cols[i] = new byte[TYPE_TIME_TZ];
-                            param_sz[i] = (int)0;
+                            v_cols[i] = new byte[12];
+                            param_sz[i] = 0;
                         }
-                        m_size = TYPE_TIME_TZ;
+                        m_size = 12;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Date://date
@@ -3502,16 +3500,16 @@ namespace DalviZo
                         {
 
                             byte[] tmp_val2 = System.Text.Encoding.Default.GetBytes((string)((XGParameters)xgparams_list[i]).Value);
-                            v_cols[i] = new byte[TYPE_INTERVAL_D2H];
+                            v_cols[i] = new byte[19];
                             tmp_val2.CopyTo(v_cols[i], 0);
                             param_sz[i] = tmp_val2.Length;
                         }
                         else
                         {
-                            v_cols[i] = new byte[XGCommand.TYPE_INTERVAL_D2H];
-                            param_sz[i] = (int)0;
+                            v_cols[i] = new byte[19];
+                            param_sz[i] = 0;
                         }
-                        m_size = TYPE_INTERVAL_D2H;
+                        m_size = 19;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Time://time
@@ -3524,16 +3522,16 @@ namespace DalviZo
                         {
 
                             byte[] tmp_val2 = System.Text.Encoding.Default.GetBytes((string)((XGParameters)xgparams_list[i]).Value);
-                            v_cols[i] = new byte[TYPE_INTERVAL_D2H];
+                            v_cols[i] = new byte[19];
                             tmp_val2.CopyTo(v_cols[i], 0);
                             param_sz[i] = tmp_val2.Length;
                         }
                         else
                         {
-                            v_cols[i] = new byte[TYPE_TIME_TZ];
-                            param_sz[i] = (int)0;
+                            v_cols[i] = new byte[12];
+                            param_sz[i] = 0;
                         }
-                        m_size = TYPE_TIME_TZ;
+                        m_size = 12;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Numeric://numeric      
@@ -3561,9 +3559,9 @@ namespace DalviZo
                             }
                             else
                             {
-                                if (arry_len <= (int)0)
+                                if (arry_len <= 0)
                                 {
-                                    arry_len = XGCommand.TYPE_BLOB_I;
+                                    arry_len = 40;
                                 }
                                 // Output numerics get 2 bytes more than Size, or 42 bytes when
                                 // Size is unset.
@@ -3595,7 +3593,7 @@ namespace DalviZo
                                 {
                                     if (tmp_params.m_DbType == XGDbType.DateTime)
                                     {
-                                        arry_len = TYPE_INTERVAL_H;
+                                        arry_len = 20;
                                     }
                                     v_cols[i] = new byte[Math.Max(arry_len, tmp_val1.Length)];
                                     tmp_val1.CopyTo(v_cols[i], 0);
@@ -3604,7 +3602,7 @@ namespace DalviZo
                             }
                             else
                             {
-                                if (arry_len <= (int)0)
+                                if (arry_len <= 0)
                                 {
                                     arry_len = 8000;
                                 }
@@ -3688,18 +3686,18 @@ namespace DalviZo
                         {
                             XGClob ty_clob = (XGClob)tmpx1;
                             v_cols[i] = System.BitConverter.GetBytes(ty_clob.p_Bindata.ToInt64());
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             XGClob ty_clob = (XGClob)tmpx1;
                             v_cols[i] = System.BitConverter.GetBytes(ty_clob.p_Bindata.ToInt64());
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
                             v_cols[i] = new byte[8];
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         m_size = v_cols[i].Length;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
@@ -3709,18 +3707,18 @@ namespace DalviZo
                         {
                             XGBlob ty_blob = (XGBlob)tmpx1;
                             v_cols[i] = System.BitConverter.GetBytes(ty_blob.p_Bindata.ToInt64());
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else if (pd_type == ParameterDirection.InputOutput)
                         {
                             XGBlob ty_blob = (XGBlob)tmpx1;
                             v_cols[i] = System.BitConverter.GetBytes(ty_blob.p_Bindata.ToInt64());
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         else
                         {
                             v_cols[i] = new byte[8];
-                            param_sz[i] = (int)8;
+                            param_sz[i] = 8;
                         }
                         m_size = v_cols[i].Length;
                         retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
@@ -3748,9 +3746,9 @@ namespace DalviZo
                             }
                             else
                             {
-                                val_len = XGCommand.TYPE_DATETIME_TZ;
+                                val_len = 14;
                                 v_cols[i] = new byte[val_len];
-                                param_sz[i] = (int)0;
+                                param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
                             retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
@@ -3777,9 +3775,9 @@ namespace DalviZo
                             }
                             else
                             {
-                                val_len = XGCommand.TYPE_INTERVAL_Y2M;
+                                val_len = 16;
                                 v_cols[i] = new byte[val_len];
-                                param_sz[i] = (int)0;
+                                param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
                             retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
@@ -3790,12 +3788,12 @@ namespace DalviZo
                         if (pd_type == ParameterDirection.Output)
                         {
                             v_cols[i] = new byte[128];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
                         else if (pd_type == ParameterDirection.ReturnValue)
                         {
                             v_cols[i] = new byte[128];
-                            param_sz[i] = (int)0;
+                            param_sz[i] = 0;
                         }
                         else
                             throw new Exception("System.CommandExecuteException:BindParamsByName RefCursor not output nor return  error: " + bind_type.ToString());
@@ -3953,7 +3951,7 @@ namespace DalviZo
                             {
                                 object[] double_tmpx1 = (object[])((XGParameters)tmp_params).Value;
                                 v_cols_arry_b[i] = new byte[(int)(sizeof(double) * Arry_Sz)];
-                                byte[] temp_size = BitConverter.GetBytes((int)(8));
+                                byte[] temp_size = BitConverter.GetBytes(8);
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
                                     if (double_tmpx1[k] == (object)System.DBNull.Value || null == double_tmpx1[k])
@@ -3993,7 +3991,7 @@ namespace DalviZo
                                 // Dates are packed end to end with no padding, and the length
                                 // array marks where each one ends. The buffer holds 12 bytes per
                                 // row, so rows averaging more than 12 bytes overflow it.
-                                v_cols_arry_b[i] = new byte[(int)(TYPE_TIME_TZ * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[12 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4003,7 +4001,7 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(TYPE_TIME_TZ), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 12, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.Time://time
@@ -4011,7 +4009,7 @@ namespace DalviZo
                                 object[] date_params = (object[])((XGParameters)tmp_params).Value;
                                 // Times get 14 bytes per row and numerics 42 bytes per row, packed
                                 // the same way.
-                                v_cols_arry_b[i] = new byte[(int)(XGCommand.TYPE_DATETIME_TZ * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[14 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4021,13 +4019,13 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(XGCommand.TYPE_DATETIME_TZ), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 14, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.Numeric://numeric   
                             {
                                 object[] date_params = (object[])((XGParameters)tmp_params).Value;
-                                v_cols_arry_b[i] = new byte[(int)(XGCommand.TYPE_BLOB_M * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[42 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4037,7 +4035,7 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(XGCommand.TYPE_BLOB_M), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 42, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.VarChar:
@@ -4102,7 +4100,7 @@ namespace DalviZo
                         case XGDbType.IntervalY2M:
                             {
                                 object[] date_params = (object[])((XGParameters)tmp_params).Value;
-                                v_cols_arry_b[i] = new byte[(int)(XGCommand.TYPE_DATETIME_TZ * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[14 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4112,13 +4110,13 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(XGCommand.TYPE_DATETIME_TZ), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 14, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.IntervalD2s:
                             {
                                 object[] date_params = (object[])((XGParameters)tmp_params).Value;
-                                v_cols_arry_b[i] = new byte[(int)(XGCommand.TYPE_INTERVAL_Y2M * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[16 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4128,7 +4126,7 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(XGCommand.TYPE_INTERVAL_Y2M), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 16, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.RefCursor://refcursor
@@ -4276,7 +4274,7 @@ namespace DalviZo
                         case XGDbType.Date://date
                             {
                                 string[] date_params = (string[])((XGParameters)tmp_params).Value;
-                                v_cols_arry_b[i] = new byte[(int)(XGCommand.TYPE_TIME_TZ * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[12 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4286,13 +4284,13 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(TYPE_TIME_TZ), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 12, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.Time://time
                             {
                                 string[] date_params = (string[])((XGParameters)tmp_params).Value;
-                                v_cols_arry_b[i] = new byte[(int)(XGCommand.TYPE_DATETIME_TZ * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[14 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4302,13 +4300,13 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(XGCommand.TYPE_DATETIME_TZ), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 14, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.Numeric://numeric   
                             {
                                 string[] date_params = (string[])((XGParameters)tmp_params).Value;
-                                v_cols_arry_b[i] = new byte[(int)(XGCommand.TYPE_BLOB_M * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[42 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4318,7 +4316,7 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(XGCommand.TYPE_BLOB_M), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 42, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.VarChar:
@@ -4376,7 +4374,7 @@ namespace DalviZo
                         case XGDbType.IntervalY2M:
                             {
                                 string[] date_params = (string[])((XGParameters)tmp_params).Value;
-                                v_cols_arry_b[i] = new byte[(int)(XGCommand.TYPE_DATETIME_TZ * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[14 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4386,13 +4384,13 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(XGCommand.TYPE_DATETIME_TZ), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 14, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.IntervalD2s:
                             {
                                 string[] date_params = (string[])((XGParameters)tmp_params).Value;
-                                v_cols_arry_b[i] = new byte[(int)(XGCommand.TYPE_INTERVAL_Y2M * Arry_Sz)];
+                                v_cols_arry_b[i] = new byte[16 * Arry_Sz];
                                 int date_size = 0;
                                 for (int k = 0; k < Arry_Sz; k++)
                                 {
@@ -4402,7 +4400,7 @@ namespace DalviZo
                                     Array.Copy(str_date, 0, v_cols_arry_b[i], date_size, date_length);
                                     date_size += date_length;
                                 }
-                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], (int)(XGCommand.TYPE_INTERVAL_Y2M), ref v_acl_len[i][0]);
+                                retcode = XGCSBindParamArrayByPos(ref connpx, i + 1, _Count, (int)(ParameterDirection.Input), bind_type, Arry_Sz, ref v_cols_arry_b[i][0], 16, ref v_acl_len[i][0]);
                             }
                             break;
                         case XGDbType.RefCursor://refcursor
@@ -4512,7 +4510,7 @@ namespace DalviZo
                         string tmp_f = ":MI:SS";
                         // A colon within the last 6 characters counts as a named placeholder
                         // without checking for ":MI:SS".
-                        if (cmdsql.Substring(idx_pos).Length <= (int)6)
+                        if (cmdsql.Substring(idx_pos).Length <= 6)
                             return 3;
                         string tmp_sub = cmdsql.Substring(idx_pos, 6);
                         if (tmp_f == tmp_sub.ToUpper())
@@ -4558,7 +4556,7 @@ namespace DalviZo
                     else
                     {
                         string tmp_f = ":MI:SS";
-                        if (cmdsql.Substring(idx_pos).Length <= (int)6)
+                        if (cmdsql.Substring(idx_pos).Length <= 6)
                             return true;
                         string tmp_sub = cmdsql.Substring(idx_pos, 6);
                         if (tmp_f == tmp_sub.ToUpper())

@@ -2230,15 +2230,13 @@ namespace DalviZo
                                 }
                                 else
                                 {
-                                    sbyte bool_out_ = (sbyte)bool_tmp;
-                                    Parameters.m_paramlist[idx].Value = bool_out_;
+                                    Parameters.m_paramlist[idx].Value = (sbyte)bool_tmp;
                                 }
                             }
                             break;
                         case XGDbType.SmallInt://short
                             {
-                                short I2_tmp_val = BitConverter.ToInt16(param_list_Byte[idx], 0);
-                                Parameters.m_paramlist[idx].Value = I2_tmp_val;
+                                Parameters.m_paramlist[idx].Value = BitConverter.ToInt16(param_list_Byte[idx], 0);
                             }
                             break;
                         case XGDbType.Int://int
@@ -2246,25 +2244,21 @@ namespace DalviZo
                             // Value changes type from int to long.
                             if ((parm_.m_DbType == XGDbType.BigInt) && param_rlen_list[idx] == 8)
                             {
-                                long I4_tmp_val_ = BitConverter.ToInt64(param_list_Byte[idx], 0);
-                                Parameters.m_paramlist[idx].Value = I4_tmp_val_;
+                                Parameters.m_paramlist[idx].Value = BitConverter.ToInt64(param_list_Byte[idx], 0);
                             }
                             else
                             {
-                                int I4_tmp_val = BitConverter.ToInt32(param_list_Byte[idx], 0);
-                                Parameters.m_paramlist[idx].Value = I4_tmp_val;
+                                Parameters.m_paramlist[idx].Value = BitConverter.ToInt32(param_list_Byte[idx], 0);
                             }
                             break;
                         case XGDbType.BigInt://long
                             {
-                                long I8_tmp_val = (long)0;
-                                I8_tmp_val = BitConverter.ToInt64(param_list_Byte[idx], 0);
-                                Parameters.m_paramlist[idx].Value = I8_tmp_val;
+                                Parameters.m_paramlist[idx].Value = BitConverter.ToInt64(param_list_Byte[idx], 0);
                             }
                             break;
                         case XGDbType.Double://double
                             {
-                                double R8_tmp_val = (double)0;
+                                double R8_tmp_val;
                                 // A 4-byte reply is read as float and widened, so a double
                                 // parameter can receive a float result.
                                 if (4 == param_rlen_list[idx])
@@ -2278,15 +2272,11 @@ namespace DalviZo
                             {
                                 if (4 == param_rlen_list[idx])
                                 {
-                                    float R4_tmp_val = (float)0;
-                                    R4_tmp_val = BitConverter.ToSingle(param_list_Byte[idx], 0);
-                                    Parameters.m_paramlist[idx].Value = R4_tmp_val;
+                                    Parameters.m_paramlist[idx].Value = BitConverter.ToSingle(param_list_Byte[idx], 0);
                                 }
                                 else
                                 {
-                                    double R4_tmp_val = (double)0;
-                                    R4_tmp_val = BitConverter.ToDouble(param_list_Byte[idx], 0);
-                                    Parameters.m_paramlist[idx].Value = R4_tmp_val;
+                                    Parameters.m_paramlist[idx].Value = BitConverter.ToDouble(param_list_Byte[idx], 0);
                                 }
                             }
                             break;

@@ -77,7 +77,7 @@ namespace DalviZo
         /// this call.
         /// </summary>
         [DllImport("xugusql", EntryPoint = "XGC_Execute_procesure", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        private static extern int execute_procesure_CS(ref IntPtr p_conn, byte[] cmd_sql, ref IntPtr para);
+        private static extern int execute_procedure_CS(ref IntPtr p_conn, byte[] cmd_sql, ref IntPtr para);
 
         /// <summary>
         /// Opens a named ref cursor returned by a procedure. Cache_Num is passed in as the
@@ -205,7 +205,7 @@ namespace DalviZo
         /// Same null-terminated encoding for procedure execution. para is passed by reference for
         /// the native side to fill.
         /// </summary>
-        private int execute_procesure(ref IntPtr p_conn, string cmd_sql, ref IntPtr para)
+        private int execute_procedure(ref IntPtr p_conn, string cmd_sql, ref IntPtr para)
         {
             int retcode;
             byte[] cmdsql = System.Text.Encoding.Default.GetBytes(cmd_sql);
@@ -216,7 +216,7 @@ namespace DalviZo
                 nullend[i] = cmdsql[i];
             }
             nullend[(nullend.Length - 1)] = (byte)0;
-            retcode = execute_procesure_CS(ref p_conn, nullend, ref para);
+            retcode = execute_procedure_CS(ref p_conn, nullend, ref para);
             return retcode;
         }
 
@@ -539,8 +539,7 @@ namespace DalviZo
                 object[] tmp_params_list = new object[p_num];
                 byte[][] params_list = new byte[p_num][];
                 int[] rlen_params = new int[p_num];
-                // corry_size is the number of rows in the array bind.
-                int corry_size = ArrayBindCount;
+                int batch_rows = ArrayBindCount;
                 byte[][] params_list_all = new byte[p_num][];
                 object[] params_type_list_all = new object[p_num];
                 byte[][] params_size_list_all = new byte[p_num][];
@@ -550,7 +549,7 @@ namespace DalviZo
                     {
                         // One 4-byte length slot per row for each parameter. Example: 100 rows
                         // need 400 bytes per parameter.
-                        params_size_list_all[i] = new byte[4 * corry_size];
+                        params_size_list_all[i] = new byte[4 * batch_rows];
                     }
                 }
 
@@ -573,11 +572,11 @@ namespace DalviZo
                     int bind_ret = judge_sqlparams(CommandText, p_num);
                     if (2 == bind_ret)
                     {
-                        BindParamsArray_By_Pos(this.connp, this.Parameters, corry_size, params_list_all, params_size_list_all);
+                        BindParamsArray_By_Pos(this.connp, this.Parameters, batch_rows, params_list_all, params_size_list_all);
                     }
                     else if (3 == bind_ret)
                     {
-                        BindParamsArray_By_Names(this.connp, this.Parameters, corry_size, params_list_all, params_size_list_all, CommandText);
+                        BindParamsArray_By_Names(this.connp, this.Parameters, batch_rows, params_list_all, params_size_list_all, CommandText);
                     }
                 }
                 if (ArrayBindCount == 0)
@@ -1548,7 +1547,7 @@ namespace DalviZo
                 }
             }
             IntPtr cursor_addr = new IntPtr();
-            retcode = execute_procesure(ref connp, cmd_string, ref cursor_addr);
+            retcode = execute_procedure(ref connp, cmd_string, ref cursor_addr);
             if (retcode < 0)
             {
                 // -12 means an output value did not fit its buffer. The loop reports the first
@@ -2140,7 +2139,7 @@ namespace DalviZo
             }
 
             IntPtr cursor_addr = new IntPtr();
-            retcode = execute_procesure(ref connp, cmd_string, ref cursor_addr);
+            retcode = execute_procedure(ref connp, cmd_string, ref cursor_addr);
             if (retcode < 0)
             {
                 if (retcode == -12)

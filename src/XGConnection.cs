@@ -31,7 +31,7 @@ namespace DalviZo
         public int state;
         internal ConnectionState m_state;
         internal bool m_intrans;
-        Csh_ConnAttrs Arm_conn_Attrs;
+        Csh_ConnAttrs conn_attrs;
         private int cursor_num;
         // Numbers the prepared statements of all commands on this connection: "STC1", "STC2", ...
         internal int prepare_num;
@@ -46,7 +46,7 @@ namespace DalviZo
         private static extern int XGC_OpenConn(string connstr, out IntPtr p_conn);
         //使用多IP连接
         [DllImport("xugusql", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl, EntryPoint = "XGC_OpenConn_Ips")]
-        private static extern int OpenConn_Ips(string connstr,int ntimes ,ref IntPtr turnIP_attrs,out IntPtr p_conn);
+        private static extern int OpenConn_Ips(string connstr,int ntimes ,ref IntPtr ip_attrs,out IntPtr p_conn);
         //关闭连接
         [DllImport("xugusql", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl, EntryPoint = "XGC_CloseConn")]
         private static extern int CloseConn(ref IntPtr p_conn);
@@ -326,9 +326,9 @@ namespace DalviZo
             this.state = 1;
             // Database and DataSource are read back from the native connection struct, with
             // padding NULs trimmed, so they reflect what the server actually connected to.
-            this.Arm_conn_Attrs = (Csh_ConnAttrs)Marshal.PtrToStructure(pconn, typeof(Csh_ConnAttrs));
-            string db = new string(this.Arm_conn_Attrs.db_name).TrimEnd('\0');
-            string aip = new string(this.Arm_conn_Attrs.ip_str).TrimEnd('\0');
+            this.conn_attrs = (Csh_ConnAttrs)Marshal.PtrToStructure(pconn, typeof(Csh_ConnAttrs));
+            string db = new string(this.conn_attrs.db_name).TrimEnd('\0');
+            string aip = new string(this.conn_attrs.ip_str).TrimEnd('\0');
             m_database = db;
             m_dataSource = aip;
         }

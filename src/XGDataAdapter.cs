@@ -250,17 +250,17 @@ namespace DalviZo
                 //禁止相同列名出现
                 if (i > 0)
                 {
-                    int isexit_ = dataTable.Columns.IndexOf(colname[i]);
-                    if (isexit_ == -1)
+                    int exist_idx = dataTable.Columns.IndexOf(colname[i]);
+                    if (exist_idx == -1)
                         dataTable.Columns.Add(colname[i], coltype[i]);
                     else
                     {
                         int cnt = 1;
                         string tmp_colname = colname[i];
-                        while (isexit_ >= 0)
+                        while (exist_idx >= 0)
                         {
                             tmp_colname = colname[i] + cnt.ToString();
-                            isexit_ = dataTable.Columns.IndexOf(tmp_colname);
+                            exist_idx = dataTable.Columns.IndexOf(tmp_colname);
                             cnt++;
                         }
                         colname[i] = tmp_colname;
@@ -382,17 +382,17 @@ namespace DalviZo
                 //禁止相同列名出现
                 if (i > 0)
                 {
-                    int isexit_ = dataTable.Columns.IndexOf(colname[i]);
-                    if (isexit_ == -1)
+                    int exist_idx = dataTable.Columns.IndexOf(colname[i]);
+                    if (exist_idx == -1)
                         dataTable.Columns.Add(colname[i], coltype[i]);
                     else
                     {
                         int cnt = 1;
                         string tmp_colname = colname[i];
-                        while (isexit_ >= 0)
+                        while (exist_idx >= 0)
                         {
                             tmp_colname = colname[i] + cnt.ToString();
-                            isexit_ = dataTable.Columns.IndexOf(tmp_colname);
+                            exist_idx = dataTable.Columns.IndexOf(tmp_colname);
                             cnt++;
                         }
                         colname[i] = tmp_colname;
@@ -449,7 +449,7 @@ namespace DalviZo
         {
             DataTable dataTable = dataSet.Tables[srcTable];
             int count = 0;
-            XGDbType[] datagrp_;
+            XGDbType[] col_types;
             String tablename = m_Select_TableName;
             
             string wh_sql_ = "";
@@ -484,13 +484,13 @@ namespace DalviZo
                 m_Update_sql = "UPDATE " + tablename + " SET " + extra_stmt_ + " WHERE " + wh_sql_;
                 m_UpdateCommand.CommandText = m_Update_sql;
                 int m_column_num_ = m_Cur_FieldCount;
-                datagrp_ = new XGDbType[m_column_num_];
+                col_types = new XGDbType[m_column_num_];
                 for (int k = 0; k < m_column_num_; k++)
                 {
-                    datagrp_[k] = Common_.turn_SiglDbtype2ObbenexDbType(m_Cur_ColType[k], XGDbType.VarChar);
+                    col_types[k] = Common_.turn_SiglDbtype2ObbenexDbType(m_Cur_ColType[k], XGDbType.VarChar);
                     // Parameters are positional and take the row values from index 1 onward; index
                     // 0 holds the row position.
-                    this.m_UpdateCommand.Parameters.Add("?", datagrp_[k]).Value = update_row[k + 1];
+                    this.m_UpdateCommand.Parameters.Add("?", col_types[k]).Value = update_row[k + 1];
                 }
                 count += this.m_UpdateCommand.ExecuteNonQuery();
                 this.m_UpdateCommand.Parameters.Clear();
@@ -526,7 +526,7 @@ namespace DalviZo
                 int m_column_num_ = m_Cur_FieldCount;
                 int m_null_cnt_ = 0;
                 byte[] nlindicator = new byte[m_column_num_];
-                datagrp_ = new XGDbType[m_column_num_];
+                col_types = new XGDbType[m_column_num_];
                 for (int k = 0; k < m_column_num_; k++)
                 {
                     nlindicator[k] = 0;
@@ -537,8 +537,8 @@ namespace DalviZo
                     }
                     else
                     {
-                        datagrp_[k] = Common_.turn_SiglDbtype2ObbenexDbType(m_Cur_ColType[k], XGDbType.VarChar);
-                        this.m_InsertCommand.Parameters.Add("?", datagrp_[k]).Value = update_row[k + 1];
+                        col_types[k] = Common_.turn_SiglDbtype2ObbenexDbType(m_Cur_ColType[k], XGDbType.VarChar);
+                        this.m_InsertCommand.Parameters.Add("?", col_types[k]).Value = update_row[k + 1];
                     }
                 }
                 // When any value is null the statement is rebuilt to name only the non-null
@@ -628,7 +628,7 @@ namespace DalviZo
             }
             for (int i = 0; i < _Update_list.Count; i++)
             {
-                XGDbType[] datagrp_;
+                XGDbType[] col_types;
                 object j = _Update_list[i];
                 if (this.m_UpdateCommand == null)
                     this.m_UpdateCommand = new XGCommand();
@@ -639,11 +639,11 @@ namespace DalviZo
                 m_Update_sql = "UPDATE " + tablename + " SET " + extra_stmt_ + " WHERE " + wh_sql_;
                 m_UpdateCommand.CommandText = m_Update_sql;
                 int m_column_num_ = m_Cur_FieldCount;
-                datagrp_ = new XGDbType[m_column_num_];
+                col_types = new XGDbType[m_column_num_];
                 for (int k = 0; k < m_column_num_; k++)
                 {
-                    datagrp_[k] = Common_.turn_SiglDbtype2ObbenexDbType(m_Cur_ColType[k], XGDbType.VarChar);
-                    this.m_UpdateCommand.Parameters.Add("?", datagrp_[k]).Value = update_row[k + 1];
+                    col_types[k] = Common_.turn_SiglDbtype2ObbenexDbType(m_Cur_ColType[k], XGDbType.VarChar);
+                    this.m_UpdateCommand.Parameters.Add("?", col_types[k]).Value = update_row[k + 1];
                 }
                 count += this.m_UpdateCommand.ExecuteNonQuery();
                 this.m_UpdateCommand.Parameters.Clear();
@@ -671,7 +671,7 @@ namespace DalviZo
 
             for (int i = 0; i < _Insert_list.Count; i++)
             {
-                XGDbType[] datagrp_;
+                XGDbType[] col_types;
                 object j = _Insert_list[i];
                 if (this.m_InsertCommand == null)
                     this.m_InsertCommand = new XGCommand();
@@ -679,11 +679,11 @@ namespace DalviZo
                 this.m_InsertCommand.CommandText = m_Insert_sql;
                 Object[] update_row = (Object[])j;
                 int m_column_num_ = m_Cur_FieldCount;
-                datagrp_ = new XGDbType[m_column_num_];
+                col_types = new XGDbType[m_column_num_];
                 for (int k = 0; k < m_column_num_; k++)
                 {
-                    datagrp_[k] = Common_.turn_SiglDbtype2ObbenexDbType(m_Cur_ColType[k], XGDbType.VarChar);
-                    this.m_InsertCommand.Parameters.Add("?", datagrp_[k]).Value = update_row[k + 1];
+                    col_types[k] = Common_.turn_SiglDbtype2ObbenexDbType(m_Cur_ColType[k], XGDbType.VarChar);
+                    this.m_InsertCommand.Parameters.Add("?", col_types[k]).Value = update_row[k + 1];
                 }
                 count += this.m_InsertCommand.ExecuteNonQuery();
                 this.m_InsertCommand.Parameters.Clear();

@@ -1479,8 +1479,8 @@ namespace DalviZo
             string tmpstring = Encoding.Default.GetString(realstring);
             string pattern = @"\(.*?\)";
             MatchCollection pmatches = Regex.Matches(tmpstring, pattern);
-            XGPoint[] boxs = { BuildPoint(pmatches[0].Value), BuildPoint(pmatches[1].Value) };
-            return new XGBox(boxs[0], boxs[1]);
+            XGPoint[] corners = { BuildPoint(pmatches[0].Value), BuildPoint(pmatches[1].Value) };
+            return new XGBox(corners[0], corners[1]);
         }
         public XGPath? GetPath(int i)
         {
@@ -1693,7 +1693,7 @@ namespace DalviZo
         private Array GetArray<T>(int i)
         {
             //解析数据内容
-            int rankasarr = 0;
+            int rank = 0;
             // The array value is read as text and parsed here. A database NULL does not reach this
             // point, because GetValue checks IsDBNull first.
             string tmpstr = GetString(i);
@@ -1705,12 +1705,12 @@ namespace DalviZo
             }
             // The number of leading braces is the rank, so "{{1,2}}" has rank 2. An empty array
             // literal is handled above, so at least one character exists to test here.
-            while (tmpstr[rankasarr] == '{')
+            while (tmpstr[rank] == '{')
             {
-                rankasarr++;
+                rank++;
             }
-            int[] arraydim = new int[rankasarr];
-            int[] dimstep = new int[rankasarr];
+            int[] arraydim = new int[rank];
+            int[] dimstep = new int[rank];
             List<string> columnItems = new List<string>();
             bool inString = false;
             int bracketLevel = 0;
@@ -1787,12 +1787,12 @@ namespace DalviZo
             // as arraydim = {2, 4}, and 4 / 2 gives a 2 x 2 array. The loop runs from the
             // innermost level outward, so each division still uses the undivided count of its
             // outer level.
-            for (int i1 = rankasarr - 1; i1 > 0; i1--)
+            for (int i1 = rank - 1; i1 > 0; i1--)
             {
                 arraydim[i1] = arraydim[i1] / arraydim[i1 - 1];
             }
             Array retarray;
-            switch (rankasarr)
+            switch (rank)
             {
                 case 6:
                     {

@@ -387,7 +387,7 @@ namespace DalviZo
         /// </summary>
         public override void Cancel()
         {
-            if (m_trans != null)//not in transaction,cancel is not surpported
+            if (m_trans != null)//not in transaction,cancel is not supported
             {
                 m_trans.Rollback();
             }
@@ -2730,7 +2730,7 @@ namespace DalviZo
                         m_size = 8;
                         retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
                         break;
-                    case XGDbType.DateTime://datetiem
+                    case XGDbType.DateTime://datetime
                         if (pd_type == ParameterDirection.Input)
                         {
                             DateTime Time_val = ((DateTime)((XGParameters)xgparams_list[i]).Value);

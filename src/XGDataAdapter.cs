@@ -111,7 +111,7 @@ namespace DalviZo
 
         
         /// <summary>
-        /// DeleteCommand is automatically generated when fill the DataSet if the querry command is able to modify.
+        /// DeleteCommand is automatically generated when fill the DataSet if the query command is able to modify.
         /// </summary>
         public new XGCommand DeleteCommand
         {
@@ -129,7 +129,7 @@ namespace DalviZo
         }
 
         /// <summary>
-        /// InsertCommand is automatically generated when fill the DataSet if the querry command is able to modify.
+        /// InsertCommand is automatically generated when fill the DataSet if the query command is able to modify.
         /// </summary>
         public new XGCommand InsertCommand
         {
@@ -162,7 +162,7 @@ namespace DalviZo
         }
 
         /// <summary>
-        /// UpdateCommand is automatically generated when fill the DataSet if the querry command is able to modify.
+        /// UpdateCommand is automatically generated when fill the DataSet if the query command is able to modify.
         /// </summary>
         public new XGCommand UpdateCommand
         {
@@ -215,7 +215,7 @@ namespace DalviZo
             this.m_SelectCommand.CommandText = sql_;
             m_Select_TableName = GetFullTableName(sql_);
             int col_num = reader.FieldCount;
-            //determin whether extra rowid column existed or not,if not,the record set will be not able to update.
+            //determine whether extra rowid column existed or not,if not,the record set will be not able to update.
             string colname_c = reader.GetName((col_num - 1)).TrimEnd('\0');
             // The loop strips every trailing ROWID column, so col_num ends at the count of real
             // columns; a result made only of ROWID columns would index below zero.
@@ -440,7 +440,7 @@ namespace DalviZo
         }
 
         /// <summary>
-        /// Calls the respective INSERT, UPDATE, GDELETE statements for each inserted, updated, or deleted row in the System.Data.DataTable whose name is the System.Data.IDataAdapter.Update(System.Data.DataSet).
+        /// Calls the respective INSERT, UPDATE, DELETE statements for each inserted, updated, or deleted row in the System.Data.DataTable whose name is the System.Data.IDataAdapter.Update(System.Data.DataSet).
         /// </summary>
         /// <param name="dataSet">A System.Data.DataSet to use to update the data source.</param>
         /// <param name="srcTable">The name of the source table in the System.Data.DataSet.</param>
@@ -458,7 +458,7 @@ namespace DalviZo
             // statement is sent.
             if (!m_event_isOn)
                 throw new Exception("[E34601]:System.InValidUpdateException:多表连接查询或基于统计的查询不允许数据更改");
-            //Update asist
+            // Updates
             if (_Update_list.Count > 0)
             {
                 // The SET list covers every column in table order, e.g. " A=?, B=?"; parameters
@@ -496,7 +496,7 @@ namespace DalviZo
                 this.m_UpdateCommand.Parameters.Clear();
             }
             _Update_list.Clear();
-            //Insert asist
+            // Inserts
             string stmt_2 = "";
             string stmt_3 = "";
             if (_Insert_list.Count > 0)
@@ -571,7 +571,7 @@ namespace DalviZo
                 Inserted(dataTable, (int)update_row[0]);
             }
             _Insert_list.Clear();
-            //Delete asist
+            // Deletes
             for (int i = 0; i < _Delete_list.Count; i++)
             {
                 object j = _Delete_list[i];
@@ -590,7 +590,7 @@ namespace DalviZo
         }
 
         /// <summary>
-        /// Calls the respective INSERT, UPDATE, GDELETE statements for each inserted, updated, or deleted row in the System.Data.DataTable whose index is the System.Data.DataSet.Tables[0] and it's name is the System.Data.IDataAdapter.Update(System.Data.DataSet).
+        /// Calls the respective INSERT, UPDATE, DELETE statements for each inserted, updated, or deleted row in the System.Data.DataTable whose index is the System.Data.DataSet.Tables[0] and it's name is the System.Data.IDataAdapter.Update(System.Data.DataSet).
         /// </summary>
         /// <param name="dataSet">A System.Data.DataSet to use to update the data source.</param>
         /// <returns>The number of rows successfully updated in the data source.</returns>
@@ -602,7 +602,7 @@ namespace DalviZo
         }
 
         /// <summary>
-        /// Calls the respective INSERT, UPDATE, GDELETE statements for each inserted, updated, or deleted row in the System.Data.DataTable.
+        /// Calls the respective INSERT, UPDATE, DELETE statements for each inserted, updated, or deleted row in the System.Data.DataTable.
         /// </summary>
         /// <param name="dataTable">A System.Data.DataTable to use to update the data source.</param>
         /// <returns>The number of rows successfully updated or refreshed in the System.Data.DataTable.</returns>
@@ -616,7 +616,7 @@ namespace DalviZo
 
             string wh_sql_ = "";
             string extra_stmt_ = "";
-            //Update asist
+            // Updates
             if (_Update_list.Count > 0)
             {
                 for (int j = 0; j < this.m_Cur_FieldCount; j++)
@@ -649,7 +649,7 @@ namespace DalviZo
                 this.m_UpdateCommand.Parameters.Clear();
             }
             _Update_list.Clear();
-            //Insert asist
+            // Inserts
             string stmt_2 = "";
             string stmt_3 = "";
             if (_Insert_list.Count > 0)
@@ -690,7 +690,7 @@ namespace DalviZo
                 Inserted(dataTable, (int)update_row[0]);
             }
             _Insert_list.Clear();
-            //Delete asist
+            // Deletes
             for (int i = 0; i < _Delete_list.Count; i++)
             {
                 object j = _Delete_list[i];

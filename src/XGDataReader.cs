@@ -2024,13 +2024,13 @@ namespace DalviZo
                     value = this.GetInt16(i);
                     break;
                 case XG_C_SHORT:
-                    value = this.GetInt16(i);////Rederr
+                    value = this.GetInt16(i);
                     break;
                 case XG_C_INTEGER:
-                    value = this.GetInt32(i);////Rederr
+                    value = this.GetInt32(i);
                     break;
                 case XG_C_BIGINT:
-                    value = this.GetInt64(i);//Rederr
+                    value = this.GetInt64(i);
                     break;
                 case XG_C_NUMERIC:
                     value = this.GetString(i);//Reader

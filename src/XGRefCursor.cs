@@ -23,7 +23,7 @@ namespace DalviZo
 
         private bool m_reader_on;
 
-        /*Manaaged data*/
+        /*Managed data*/
         public string Cursor_Name;
 
         [DllImport("xugusql", EntryPoint = "XGC_FetchRefCursorHead", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]

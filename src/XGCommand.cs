@@ -481,7 +481,7 @@ namespace DalviZo
             // Parameters that are present but have no placeholder in the text are ignored, so the
             // statement runs unbound.
             if (!(Judge_withParam(this.cmdText)))
-                p_num = 0; ;
+                p_num = 0;
             // Plain path: no placeholders, a single native execute, and the return code is passed
             // through.
             if (p_num == 0)
@@ -642,7 +642,7 @@ namespace DalviZo
                 throw new System.Exception("[E34301]:System.ConnectionException: 连接异常或者尚未打开 ");
             int p_num = Parameters.Count;
             if (!(Judge_withParam(this.cmdText)))
-                p_num = 0; ;
+                p_num = 0;
             int retcode = 0;
             if (p_num != 0)
             {
@@ -799,7 +799,7 @@ namespace DalviZo
 
             int p_num = Parameters.Count;
             if (!(Judge_withParam(this.cmdText)))
-                p_num = 0; ;
+                p_num = 0;
             if (p_num != 0)
             {
                 int[] param_sz = new int[p_num];
@@ -937,7 +937,7 @@ namespace DalviZo
 
             int p_num = Parameters.Count;
             if (!(Judge_withParam(this.cmdText)))
-                p_num = 0; ;
+                p_num = 0;
             if (p_num != 0)
             {
                 int[] param_sz = new int[p_num];

@@ -425,7 +425,7 @@ namespace DalviZo
                 dataTable.RowDeleting += On_DataRowChange_delete;
                 setrowid.CommandText = "SET RETURN_ROWID OFF;";
                 setrowid.ExecuteNonQuery();
-                this._Update_list = new ArrayList(); ;
+                this._Update_list = new ArrayList();
                 this._Insert_list = new ArrayList();
                 this._Delete_list = new ArrayList();
                 m_event_isOn = true;

@@ -483,7 +483,7 @@ namespace DalviZo
 
         public override int IndexOf(object value)
         {
-            int index = -1; ;
+            int index = -1;
             int count = -1;
             foreach (XGParameters item in m_paramlist)
             {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DalviZo.Tests
 {
-    /// <summary>Jobs 11 (data adapter) and 12 (command builder).</summary>
+    /// <summary>The data adapter and the command builder.</summary>
     public class AdapterTests
     {
         static XGConnection Table(string name)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DalviZo.Tests
 {
-    /// <summary>Jobs 6 (array-bound batches), 7 (Prepare) and 10 (transactions).</summary>
+    /// <summary>Array-bound batches, Prepare and transactions.</summary>
     public class BatchTests
     {
         static long Count(XGConnection conn, string table) =>

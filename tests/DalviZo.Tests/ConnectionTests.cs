@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DalviZo.Tests
 {
-    /// <summary>Jobs 1 (connect), 2 (statements), 3 (single values) and 16 (schema).</summary>
+    /// <summary>Connecting, statements, single values and the schema.</summary>
     public class ConnectionTests
     {
         [Fact]

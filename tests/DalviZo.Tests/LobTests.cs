@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DalviZo.Tests
 {
-    /// <summary>Job 15: LOBs.</summary>
+    /// <summary>LOBs.</summary>
     public class LobTests
     {
         static XGClob Clob(string text)

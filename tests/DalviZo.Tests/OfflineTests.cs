@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DalviZo.Tests
 {
-    /// <summary>Jobs that need no server: 13's argument checks, 14, 18 and 19.</summary>
+    /// <summary>What needs no server: the pool's argument checks, the connection string builder, the factory and the geometric values.</summary>
     public class OfflineTests
     {
         [Fact]

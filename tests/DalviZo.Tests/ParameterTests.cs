@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DalviZo.Tests
 {
-    /// <summary>Jobs 5 (parameters), 17 (last insert id) and 19's values sent as parameters.</summary>
+    /// <summary>Parameters, the last insert id, and the geometric values sent as parameters.</summary>
     public class ParameterTests
     {
         const string Columns = "c_null int, c_char varchar(2), c_bool bool, c_byte smallint, c_short smallint, c_int int, c_long bigint," +

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DalviZo.Tests
 {
-    /// <summary>Jobs 13 (connection pool) and 18 (the factory's objects working together).</summary>
+    /// <summary>The connection pool, and the factory's objects working together.</summary>
     public class PoolTests
     {
         static XGConnectionPool Pool()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DalviZo.Tests
 {
-    /// <summary>Jobs 8 (server cursors) and 9 (stored procedures and ref cursors).</summary>
+    /// <summary>Server cursors, stored procedures and ref cursors.</summary>
     public class ProcedureTests
     {
         static long Scalar(XGConnection conn, string sql) => Convert.ToInt64(new XGCommand(sql, conn).ExecuteScalar());

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DalviZo.Tests
 {
-    /// <summary>Job 4 (readers) and job 19's values read back from the server.</summary>
+    /// <summary>Readers, and the geometric values read back from the server.</summary>
     public class ReaderTests
     {
         static XGDataReader Query(XGConnection conn, string sql)

@@ -2542,7 +2542,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                         }
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.TinyInt://char
                         {
@@ -2581,7 +2581,7 @@ namespace DalviZo
                                 param_sz[i] = 1;
                             }
                             m_size = 2;
-                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, tmp_bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, tmp_bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         }
                         break;
                     case XGDbType.Bool://bool
@@ -2604,7 +2604,7 @@ namespace DalviZo
                             param_sz[i] = 1;
                         }
                         m_size = 4;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.SmallInt://short
                         if (pd_type == ParameterDirection.Input)
@@ -2625,7 +2625,7 @@ namespace DalviZo
                             param_sz[i] = 2;
                         }
                         m_size = 2;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Int://int
                         if (pd_type == ParameterDirection.Input)
@@ -2665,7 +2665,7 @@ namespace DalviZo
                         }
                         // The capacity follows the buffer actually allocated, 4 or 8.
                         m_size = v_cols[i].Length;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Real://float
                         if (pd_type == ParameterDirection.Input)
@@ -2686,7 +2686,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 4;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.BigInt://long
                         if (pd_type == ParameterDirection.Input)
@@ -2707,7 +2707,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 8;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Double://double
                         if (pd_type == ParameterDirection.Input)
@@ -2728,7 +2728,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 8;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.DateTime://datetime
                         if (pd_type == ParameterDirection.Input)
@@ -2752,7 +2752,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 12;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Date://date
                         if (pd_type == ParameterDirection.Input)
@@ -2775,7 +2775,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 19;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Time://time
                         if (pd_type == ParameterDirection.Input)
@@ -2797,7 +2797,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 12;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.Numeric://numeric      
                         {
@@ -2836,7 +2836,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         }
                         break;
                     case XGDbType.VarChar://varchar       
@@ -2886,7 +2886,7 @@ namespace DalviZo
                                 param_sz[i] = 1;
                                 v_cols[i] = new byte[2];
                             }
-                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         }
                         break;
                     case XGDbType.Guid://xid 
@@ -2927,7 +2927,7 @@ namespace DalviZo
                                 param_sz[i] = 1;
                                 v_cols[i] = new byte[2];
                             }
-                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         }
                         break;
                     case XGDbType.Binary:
@@ -2956,7 +2956,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         }
                         break;
                     case XGDbType.LongVarChar:
@@ -2980,7 +2980,7 @@ namespace DalviZo
                             param_sz[i] = 8;
                         }
                         m_size = v_cols[i].Length;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.LongVarBinary:
                         if (pd_type == ParameterDirection.Input)
@@ -3001,7 +3001,7 @@ namespace DalviZo
                             param_sz[i] = 8;
                         }
                         m_size = v_cols[i].Length;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     case XGDbType.IntervalY2M:
                         {
@@ -3031,7 +3031,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         }
                         break;
                     case XGDbType.IntervalD2s:
@@ -3062,7 +3062,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         }
                         break;
                     case XGDbType.RefCursor://refcursor
@@ -3079,7 +3079,7 @@ namespace DalviZo
                         else
                             throw new Exception("System.CommandExecuteException:BindParamsByPos RefCursor not output or return  error: " + bind_type.ToString());
                         m_size = v_cols[i].Length;
-                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                        retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref param_sz[i]);
                         break;
                     // Spatial values are sent as their ToString() text, bound as VarChar.
                     case XGDbType.Spatial:
@@ -3124,7 +3124,7 @@ namespace DalviZo
                                 param_sz[i] = 1;
                                 v_cols[i] = new byte[2];
                             }
-                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, XGDbType.VarChar, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, XGDbType.VarChar, ref v_cols[i][0], m_size, ref param_sz[i]);
                         }
                         break;
                     // An array value is sent as the text "{a,b,c}" built from each element's
@@ -3145,7 +3145,7 @@ namespace DalviZo
                             param_sz[i] = v_cols[i].Length;
                             m_size = v_cols[i].Length;
 
-                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, XGDbType.VarChar, ref v_cols[i][0], (int)m_size, ref param_sz[i]);
+                            retcode = XGCSBindParamByPos(ref connpx, i + 1, ObbenexParamDirection, XGDbType.VarChar, ref v_cols[i][0], m_size, ref param_sz[i]);
                         }
                         break;
                     default:
@@ -3273,7 +3273,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                         }
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.TinyInt://char
                         {
@@ -3312,7 +3312,7 @@ namespace DalviZo
                                 param_sz[i] = 1;
                             }
                             m_size = 2;
-                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, tmp_bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, tmp_bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                             break;
                         }
                     case XGDbType.Bool://bool
@@ -3334,7 +3334,7 @@ namespace DalviZo
                             param_sz[i] = 1;
                         }
                         m_size = 4;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.SmallInt://short
                         if (pd_type == ParameterDirection.Input)
@@ -3355,7 +3355,7 @@ namespace DalviZo
                             param_sz[i] = 2;
                         }
                         m_size = 2;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Int://int
                         if (pd_type == ParameterDirection.Input)
@@ -3392,7 +3392,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = v_cols[i].Length;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Real://float
                         if (pd_type == ParameterDirection.Input)
@@ -3413,7 +3413,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 4;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.BigInt://long
                         if (pd_type == ParameterDirection.Input)
@@ -3434,7 +3434,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 8;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Double://double
                         if (pd_type == ParameterDirection.Input)
@@ -3455,7 +3455,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 8;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.DateTime://datetime
                         if (pd_type == ParameterDirection.Input)
@@ -3477,7 +3477,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 12;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Date://date
                         if (pd_type == ParameterDirection.Input)
@@ -3499,7 +3499,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 19;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Time://time
                         if (pd_type == ParameterDirection.Input)
@@ -3521,7 +3521,7 @@ namespace DalviZo
                             param_sz[i] = 0;
                         }
                         m_size = 12;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.Numeric://numeric      
                         {
@@ -3558,7 +3558,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         }
                         break;
                     case XGDbType.VarChar://varchar       
@@ -3607,7 +3607,7 @@ namespace DalviZo
                             // Recomputed after an empty string is replaced, so the capacity passed
                             // is 2 rather than 0.
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         }
                         break;
                     case XGDbType.Guid://xid 
@@ -3641,7 +3641,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, XGDbType.VarChar, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, XGDbType.VarChar, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         }
                         break;
                     case XGDbType.Binary:
@@ -3667,7 +3667,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         }
                         break;
                     case XGDbType.LongVarChar:
@@ -3689,7 +3689,7 @@ namespace DalviZo
                             param_sz[i] = 8;
                         }
                         m_size = v_cols[i].Length;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.LongVarBinary:
                         if (pd_type == ParameterDirection.Input)
@@ -3710,7 +3710,7 @@ namespace DalviZo
                             param_sz[i] = 8;
                         }
                         m_size = v_cols[i].Length;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     case XGDbType.IntervalY2M:
                         {
@@ -3740,7 +3740,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         }
                         break;
                     case XGDbType.IntervalD2s:
@@ -3769,7 +3769,7 @@ namespace DalviZo
                                 param_sz[i] = 0;
                             }
                             m_size = v_cols[i].Length;
-                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                            retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         }
                         break;
 
@@ -3787,7 +3787,7 @@ namespace DalviZo
                         else
                             throw new Exception("System.CommandExecuteException:BindParamsByName RefCursor not output nor return  error: " + bind_type.ToString());
                         m_size = v_cols[i].Length;
-                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], (int)m_size, ref rt_code[i], ref param_sz[i]);
+                        retcode = XGCSBindParamByName(ref connpx, param_name_list[i], ObbenexParamDirection, bind_type, ref v_cols[i][0], m_size, ref rt_code[i], ref param_sz[i]);
                         break;
                     default:
                         throw new Exception("System.CommandExecuteException:BindParamsByName bindtype error: " + bind_type.ToString());
